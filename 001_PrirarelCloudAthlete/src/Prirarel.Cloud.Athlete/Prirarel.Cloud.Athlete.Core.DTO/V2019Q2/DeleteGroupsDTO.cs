@@ -1,0 +1,11 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace Prirarel.Cloud.Athlete.Core.DTO.V2019Q2;
+
+public class DeleteGroupsDTO
+{
+    [Required]
+    [MinLength(1)]
+    public Guid[] GroupIds { get; set; }
+}

@@ -1,0 +1,16 @@
+namespace Prirarel.Cloud.Athlete.Core.DTO.V2020Q3.MergeReport;
+
+using System;
+
+public class MatchedAthleteDTO
+{
+    public Guid InternalId { get; set; }
+
+    public Guid ExternalId { get; set; }
+
+    public string ExternalName { get; set; }
+
+    public string InternalName { get; set; }
+
+    public bool? Processed { get; set; }
+}

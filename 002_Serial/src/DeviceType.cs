@@ -1,0 +1,10 @@
+namespace Prirarel.RalriVex.Win32.USB
+{
+    public enum DeviceType
+    {
+        None = 0,
+        NordBord = 1,
+        ForceFrame = 2,
+        Unknown = 99
+    }
+}

@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace Prirarel.RalriVex.Win32.USB
+{
+    public static class TestSelection
+    {
+        public enum Mode
+        {
+            [Description("1")]
+            Force = 0,
+            [Description("2")]
+            Torque = 1
+        }
+    }
+}

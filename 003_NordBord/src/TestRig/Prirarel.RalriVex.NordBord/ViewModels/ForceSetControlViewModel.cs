@@ -1,0 +1,13 @@
+using Prism.Events;
+
+namespace Prirarel.RalriVex.NordBord.ViewModels
+{
+    public class ForceSetControlViewModel : DataPairControlViewModel
+    {
+        public ForceSetControlViewModel() : base()
+        { }
+
+        public ForceSetControlViewModel(IEventAggregator eventAggregator) : base(eventAggregator)
+        { }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.GroinBar.Views
+{
+    public partial class TimeInZoneControl : UserControl
+    {
+        public static readonly DependencyProperty CustomLeftTextProperty =
+            DependencyProperty.Register("CustomLeftText", typeof(string), typeof(TimeInZoneControl),
+                new PropertyMetadata(default(string), OnCustomLeftTextChanged));
+
+        public static readonly DependencyProperty CustomRightTextProperty =
+            DependencyProperty.Register("CustomRightText", typeof(string), typeof(TimeInZoneControl),
+                new PropertyMetadata(default(string), OnCustomRightTextChanged));
+
+        public TimeInZoneControl()
+        {
+            InitializeComponent();
+        }
+
+        #region プロパティ
+
+        public string CustomLeftText
+        {
+            get => (string) GetValue(CustomLeftTextProperty);
+            set => SetValue(CustomLeftTextProperty, value);
+        }
+
+        public string CustomRightText
+        {
+            get => (string) GetValue(CustomRightTextProperty);
+            set => SetValue(CustomRightTextProperty, value);
+        }
+
+        #endregion
+
+        #region イベント
+
+        private static void OnCustomLeftTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = d as TimeInZoneControl;
+            control.LeftForceLabelText.Text = e.NewValue as string;
+        }
+
+        private static void OnCustomRightTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = d as TimeInZoneControl;
+            control.RightForceLabelText.Text = e.NewValue as string;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.GroinBar.Views
+{
+    public partial class TrainingProgramStartOverlayControl : UserControl
+    {
+        public TrainingProgramStartOverlayControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Prism.Events;
+
+namespace Prirarel.RalriVex.GroinBar.ViewModels
+{
+    public class ForceSetControlViewModel : DataPairControlViewModel
+    {
+        public ForceSetControlViewModel()
+        {
+            
+        }
+
+        public ForceSetControlViewModel(IEventAggregator eventAggregator):base(eventAggregator) 
+        { 
+
+        }
+
+    }
+}

@@ -1,0 +1,50 @@
+namespace Prirarel.RalriVex.GroinBar.Services {
+    using Serilog;
+    using System.Globalization;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using Prirarel.RalriVex.Core.Services;
+    using Prirarel.RalriVex.GroinBar.Cultures;
+
+
+    public class CultureService: ICultureService {
+        private readonly IStorageService storageService;
+
+        #region Constructors 
+        public CultureService(IStorageService storageService) {
+            this.storageService = storageService;
+        }
+        #endregion
+
+        #region Methods 
+        public async Task Initialize(string preferredCulture = "en-AU") {
+            await this.Initialize(new CultureInfo(preferredCulture));
+        }
+        public async Task Initialize(CultureInfo preferredCulture) {
+            string culture = null;
+
+            CultureInfo cultureInfo = null;
+            if (this.storageService != null) {
+                var tmpCulture = await  this.storageService.RetrieveSettingAsync("Culture");
+                culture = tmpCulture;
+                cultureInfo = CultureResources.SupportedCultures.FirstOrDefault(c => c.Name.Equals(culture, System.StringComparison.OrdinalIgnoreCase));
+            }
+            if (cultureInfo == null && preferredCulture != null) {
+                cultureInfo = CultureResources.SupportedCultures.FirstOrDefault(c => c.Equals(preferredCulture));
+            }
+            if (cultureInfo == null) {
+                cultureInfo = CultureResources.SupportedCultures.FirstOrDefault();
+            }
+            this.ChangeCulture(cultureInfo);
+        }
+        public void ChangeCulture(CultureInfo cultureInfo) {
+            if (cultureInfo == null) {
+                Log.Warning("No Culture to be set");
+                return;
+            }
+            CultureResources.ChangeCulture(cultureInfo);
+            this.storageService?.SetSettings(key: "Culture", value: cultureInfo.Name);
+        }
+        #endregion
+    }
+}

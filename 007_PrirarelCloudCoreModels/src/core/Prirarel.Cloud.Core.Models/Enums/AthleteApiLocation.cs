@@ -1,0 +1,8 @@
+namespace Prirarel.Cloud.Core.Models
+{
+    public enum AthleteApiLocation
+    {
+        Hub,
+        Forcedecks
+    }
+}

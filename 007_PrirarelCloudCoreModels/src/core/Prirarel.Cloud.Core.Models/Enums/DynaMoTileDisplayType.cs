@@ -1,0 +1,9 @@
+namespace Prirarel.Cloud.Core.Models
+{
+    public enum DynaMoTileDisplayType
+    {
+        Single = 0,
+        Dual,
+        Asym
+    }
+}

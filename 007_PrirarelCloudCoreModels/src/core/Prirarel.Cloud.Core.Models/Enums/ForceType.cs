@@ -1,0 +1,9 @@
+namespace Prirarel.Cloud.Core.Models
+{
+    public enum ForceType
+    {
+        None,
+        Tension,
+        Compression
+    }
+}

@@ -1,0 +1,11 @@
+namespace Prirarel.Cloud.Core.Models.Models
+{
+    public enum ReportType
+    {
+        Monitoring = 0,
+        TechnologyFD,
+        TechnologyFF,
+        TechnologyNB,
+        DSI
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace Prirarel.Cloud.Permissions.Core.DTO.V2019Q2
+{
+    public class IdentityUserExistsDTO
+    {
+        public IdentityUserExistsDTO()
+        {
+        }
+
+        public IdentityUserExistsDTO(Guid id, string email)
+        {
+            Id = id;
+            Email = email;
+        }
+
+        public Guid Id { get; set; }
+        
+        [Required]
+        [EmailAddress]
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Prirarel.Cloud.Permissions.Core.DTO.V2021Q3;
+
+public class UserDetailsPermissionsDTO : UserPermissionsDTO
+{
+    [Required]
+    public string GivenName { get; set; } = default!;
+
+    public string? FamilyName { get; set; }
+
+    [Required]
+    public string Email { get; set; } = default!;
+
+    public UserDetailsPermissionsDTO() { }
+}

@@ -1,0 +1,15 @@
+using Prirarel.Cloud.Core.Models;
+
+namespace Prirarel.Cloud.Permissions.Core.DTO.DomainModels
+{
+    public interface IPermissionSet
+    {
+        UserAccessType ProfilePermission { get; set; }
+        UserAccessType TestPermission { get; set; }
+        UserAccessType TrainingProgramPermission { get; set; }
+        UserAccessType TeleHabPractitionerPermission { get; set; }
+        UserAccessType CategoryGroupManagementPermission { get; set; }
+        UserAccessType UserManagementPermission { get; set; }
+        UserAccessType IntegrationsPermission { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Prirarel.Cloud.Permissions.Core.DTO.Storage
+{
+    public enum StorageType
+    {
+        AzureTable,
+        Sql
+    }
+}

@@ -1,0 +1,6 @@
+using Prism.Events;
+
+namespace Prirarel.RalriVex.Core.Events
+{
+    public class ColorSwitchedEvent : PubSubEvent { }
+}

@@ -1,0 +1,7 @@
+using Prism.Events;
+using Prirarel.RalriVex.Core.Models;
+
+namespace Prirarel.RalriVex.Core.Events
+{
+    public class RequestResponseEvent : PubSubEvent<IResponseLogItem> { }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+
+namespace Prirarel.Groinbar.Core.DTO.V2019Q2.Administration
+{
+    public class BroadcastDTO
+    {
+        [Required]
+        public IEnumerable<Guid> Ids { get; set; }
+    }
+}

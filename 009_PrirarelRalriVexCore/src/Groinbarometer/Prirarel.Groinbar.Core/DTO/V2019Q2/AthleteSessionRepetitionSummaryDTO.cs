@@ -1,0 +1,31 @@
+using System;
+using Prirarel.Cloud.Core.DataAnnotations;
+
+namespace Prirarel.Groinbar.Core.DTO.V2019Q2
+{
+    public class AthleteSessionRepetitionSummaryDTO
+    {
+        [RequiredNonDefault]
+        public Guid RepetitionId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid ExerciseId { get; set; }
+
+        [RequiredNonDefault]
+        public DateTime RepetitionDateUTC { get; set; }
+
+        public int Repetition { get; set; }
+
+        public double TimeInZoneLeft { get; set; }
+
+        public double TimeInZoneRight { get; set; }
+
+        public double StabilityLeft { get; set; }
+
+        public double StabilityRight { get; set; }
+
+        public double ImpulseLeft { get; set; }
+
+        public double ImpulseRight { get; set; }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+
+namespace Prirarel.Groinbar.Core.DTO.Responses
+{
+    public class AthleteTestHistoryDto
+    {
+        public Guid AthleteId { get; set; }
+
+        public Guid TestId { get; set; }
+
+        public Guid TestTypeId { get; set; }
+
+        public Guid TestPositionId { get; set; }
+
+        public DateTime TestDateUtc { get; set; }
+
+        public double InnerLeftMaxForce { get; set; }
+
+        public double InnerRightMaxForce { get; set; }
+
+        public double OuterLeftMaxForce { get; set; }
+
+        public double OuterRightMaxForce { get; set; }
+
+        public int InnerLeftRepetitions { get; set; }
+
+        public int InnerRightRepetitions { get; set; }
+
+        public int OuterLeftRepetitions { get; set; }
+
+        public int OuterRightRepetitions { get; set; }
+
+        public double InnerLeftAvgForce { get; set; }
+
+        public double InnerRightAvgForce { get; set; }
+
+        public double OuterLeftAvgForce { get; set; }
+
+        public double OuterRightAvgForce { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Prirarel.Groinbar.Core.DTO.Responses
+{
+    public class SessionSummaryItemDto :
+        TrainingSessionSummaryItemDtoBase
+    {
+        public Guid ProgramId { get; set; }
+    }
+}

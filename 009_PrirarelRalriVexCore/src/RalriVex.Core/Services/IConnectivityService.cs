@@ -1,0 +1,7 @@
+namespace Prirarel.RalriVex.Core.Services
+{
+    public interface IConnectivityService
+    {
+        bool? IsOnline { get; set; }
+    }
+}

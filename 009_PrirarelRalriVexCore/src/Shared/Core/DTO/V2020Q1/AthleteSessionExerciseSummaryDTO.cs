@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using Prirarel.Cloud.Core.DataAnnotations;
+
+
+namespace Prirarel.Groinbar.Core.DTO.V2020Q1
+{
+    public class AthleteSessionExerciseSummaryDTO
+    {
+        [Required]
+        public IReadOnlyList<AthleteSessionRepetitionSummaryDTO> Repetitions { get; set; }
+        
+        [RequiredNonDefault]
+        public Guid Id { get; set; }
+        
+        [RequiredNonDefault]
+        public Guid ProgramExerciseId { get; set; }
+        
+        [RequiredNonDefault]
+        public DateTime ExerciseDateUTC { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Prirarel.RalriVex.Core.Models.Enums
+{
+    public enum DataFileType
+    {
+        Json,
+        Csv
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prirarel.RalriVex.Core.Services
+{
+    public interface IBrowserService
+    {
+        bool ShowBrowser(string uri);
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+using Prirarel.Cloud.Core.DataAnnotations;
+
+namespace Prirarel.Groinbar.Core.DTO.V2019Q2
+{
+    [Serializable]
+    public class AthleteTestForceTraceDTO
+    {
+        [RequiredNonDefault]
+        public Guid AthleteId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid TestId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid TestTypeId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid TestPositionId { get; set; }
+
+        [Required]
+        public ForceDTO[] Forces { get; set; }
+
+        public string Device { get; set; }
+
+        [RequiredNonDefault]
+        public DateTime TestDateUTC { get; set; }
+
+        public string Notes { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+using Prirarel.Cloud.Core.DataAnnotations;
+
+namespace Prirarel.Groinbar.Core.DTO.V2019Q2
+{
+    public class DeleteTestDTO
+    {
+        [RequiredNonDefault]
+        public Guid TestId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid TeamId { get; set; }
+
+        [RequiredNonDefault]
+        public Guid AthleteId { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+
+using Prirarel.Cloud.Core.DataAnnotations;
+
+namespace Prirarel.Groinbar.Core.DTO.V2019Q2
+{
+    public class AthleteSessionExerciseSummaryDTO
+    {
+        [RequiredNonDefault]
+        public Guid ExerciseId { get; set; }
+
+        [Required]
+        public IEnumerable<AthleteSessionRepetitionSummaryDTO> Repetitions { get; set; }
+
+        [RequiredNonDefault]
+        public DateTime ExerciseDateUTC { get; set; }
+    }
+}
