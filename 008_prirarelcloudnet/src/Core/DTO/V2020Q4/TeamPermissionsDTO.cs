@@ -73,11 +73,11 @@ namespace Prirarel.Cloud.Permissions.Core.DTO.V2020Q4
             new UserPermissionsDTO(
                 userId,
                 teamId,
-                UserAccessType.Jump10 | UserAccessType.Jump5 | UserAccessType.Jump1,
-                UserAccessType.Jump10 | UserAccessType.Jump5 | UserAccessType.Jump1,
-                UserAccessType.Jump10 | UserAccessType.Jump5 | UserAccessType.Jump1,
-                UserAccessType.Jump10 | UserAccessType.Jump5 | UserAccessType.Jump1,
-                UserAccessType.Jump10 | UserAccessType.Jump5 | UserAccessType.Jump1,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
                 TeamAccessLevel.Global,
                 Array.Empty<Guid>());
 

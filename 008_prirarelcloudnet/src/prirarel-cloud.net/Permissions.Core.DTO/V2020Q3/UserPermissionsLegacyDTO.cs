@@ -34,9 +34,9 @@ namespace Prirarel.Cloud.Permissions.Core.DTO.V2020Q3
         public static UserPermissionsLegacyDTO MakeTeamAll3Permissions(string userId, Guid teamId)
         {
             return new UserPermissionsLegacyDTO(userId, teamId,
-                UserAccessType.R | UserAccessType.W | UserAccessType.D,
-                UserAccessType.R | UserAccessType.W | UserAccessType.D,
-                UserAccessType.R | UserAccessType.W | UserAccessType.D,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
+                UserAccessType.Read | UserAccessType.Write | UserAccessType.Delete,
                 TeamAccessLevel.Global,
                 new Guid[0]);
         }

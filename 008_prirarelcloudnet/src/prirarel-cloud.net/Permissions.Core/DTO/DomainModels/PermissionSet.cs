@@ -6,12 +6,12 @@ namespace Prirarel.Cloud.Permissions.Core.DTO.DomainModels
 {
     public class PermissionSet : IPermissionSet
     {
-        public const UserAccessType N = UserAccessType.N; // none   none
+        public const UserAccessType N = UserAccessType.None; // none   none
 
-        public const UserAccessType R = UserAccessType.R;  // Read   read
-        public const UserAccessType W = UserAccessType.W;  //        upd
+        public const UserAccessType R = UserAccessType.Read;  // Read   read
+        public const UserAccessType W = UserAccessType.Write;  //        upd
         public const UserAccessType Rw = R | W; // Read   read upd
-        public const UserAccessType Rwd = Rw | UserAccessType.D;// Read   read upd del
+        public const UserAccessType Rwd = Rw | UserAccessType.Delete;// Read   read upd del
 
         public UserAccessType ProfilePermission { get; set; }
         public UserAccessType TestPermission { get; set; }
