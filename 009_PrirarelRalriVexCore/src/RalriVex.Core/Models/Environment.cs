@@ -6,7 +6,7 @@ namespace Prirarel.RalriVex.Core.Models
 	{
 		public static Environment[] AllEnvironments => new[]
 		{
-			Auth0Production, Auth0Pd2, Auth0Rc1, Auth0Rc2, Auth0Ci1, Auth0Ci2
+			Auth0Production, Auth0Pd2, Auth0Rc1, Auth0Rc2, Auth0Ci1, Auth0Ci2, LocalStandIn
 		};
 
 		public static Environment DefaultEnvironment => Auth0Production;
@@ -17,6 +17,7 @@ namespace Prirarel.RalriVex.Core.Models
 		public const string Rc2 = "Rc2";
 		public const string Ci1 = "Ci1";
 		public const string Ci2 = "Ci2";
+		public const string Local = "Local";
 
 		public const string ProductionAuthorityUri = "https://auth.prd.example";
 
@@ -30,6 +31,9 @@ namespace Prirarel.RalriVex.Core.Models
 
 		public const string Ci2AuthorityUri = "https://auth.dev.example";
 
+		// The Prirarel cloud stand-in on this machine (stubs/Cloud, started on port 5080).
+		public const string LocalAuthorityUri = "http://127.0.0.1:5080";
+
 		public const string ProductionConfigJsonUri = "https://cdn.prd.example/config.json";
 
 		public const string Pd2ConfigJsonUri = "https://cdn.pd2.example/config.json";
@@ -41,6 +45,8 @@ namespace Prirarel.RalriVex.Core.Models
 		public const string Ci1ConfigJsonUri = "https://cdn.ci1.example/config.json";
 
 		public const string Ci2ConfigJsonUri = "https://cdn.ci2.example/config.json";
+
+		public const string LocalConfigJsonUri = "http://127.0.0.1:5080/config.json";
 
 		public static readonly Environment
 			Auth0Production = new Environment
@@ -96,6 +102,15 @@ namespace Prirarel.RalriVex.Core.Models
 				SeqUri = "https://log.example",
 				HubUri = "https://hub.ci2.example/",
                 ClientId = "<DEVELOPMENT_CLIENT_ID>"
+			},
+			LocalStandIn = new Environment
+			{
+				Name = Local,
+				AuthorityUri = LocalAuthorityUri,
+				ConfigJsonUri = LocalConfigJsonUri,
+				SeqUri = "https://log.example",
+				HubUri = LocalAuthorityUri,
+                ClientId = "ralrivex-local"
 			};
 
 		public string Name { get; private set; }
