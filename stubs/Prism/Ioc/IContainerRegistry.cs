@@ -1,0 +1,62 @@
+// Stands in for Prism (Prism.Core): Prism.Ioc IContainerProvider/IContainerRegistry/IContainerExtension, their generic
+// extension methods, RegisterForNavigation and ContainerLocator, written from this code's callers.
+using System;
+
+namespace Prism.Ioc
+{
+    public interface IContainerProvider
+    {
+        object Resolve(Type type);
+
+        object Resolve(Type type, string name);
+    }
+
+    public interface IContainerRegistry
+    {
+        IContainerRegistry RegisterInstance(Type type, object instance);
+
+        IContainerRegistry RegisterSingleton(Type from, Type to);
+
+        IContainerRegistry Register(Type from, Type to);
+
+        IContainerRegistry Register(Type from, Type to, string name);
+    }
+
+    public interface IContainerExtension : IContainerProvider, IContainerRegistry
+    {
+    }
+
+    public static class ContainerExtensions
+    {
+        public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
+
+        public static T Resolve<T>(this IContainerProvider provider, string name) => (T)provider.Resolve(typeof(T), name);
+
+        public static IContainerRegistry RegisterInstance<TInterface>(this IContainerRegistry registry, TInterface instance)
+            => registry.RegisterInstance(typeof(TInterface), instance);
+
+        public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
+            => registry.RegisterSingleton(typeof(TFrom), typeof(TTo));
+
+        public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry registry)
+            => registry.RegisterSingleton(typeof(T), typeof(T));
+
+        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
+            => registry.Register(typeof(TFrom), typeof(TTo));
+
+        public static IContainerRegistry Register<T>(this IContainerRegistry registry)
+            => registry.Register(typeof(T), typeof(T));
+
+        /// <summary>Registers a view for navigation as Prism does: type object to TView under the name (default: the type's name).</summary>
+        public static IContainerRegistry RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null)
+            => registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+    }
+
+    /// <summary>The application's container, for what XAML creates (view models, regions); set by PrismApplication.</summary>
+    public static class ContainerLocator
+    {
+        public static IContainerProvider Container { get; private set; }
+
+        public static void SetContainerExtension(IContainerExtension container) => Container = container;
+    }
+}
