@@ -1,5 +1,6 @@
 using Serilog;
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

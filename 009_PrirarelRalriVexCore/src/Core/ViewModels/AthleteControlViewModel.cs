@@ -15,7 +15,6 @@ using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
-using Prirarel.RalriVex.Core.Properties;
 using Serilog;
 using Prirarel.RalriVex.Core.Services;
 

@@ -25,7 +25,7 @@ namespace Prirarel.RalriVex.Core.Converters
             var min = Prirarel.RalriVex.Core.Extensions.DoubleExtension.ExtractDouble(values[2], true);
             var max = Prirarel.RalriVex.Core.Extensions.DoubleExtension.ExtractDouble(values[3], true);
             var angle = 180.0; // 終点の角度。SemiCircularGaugeBar では 180 度固定。
-            if (Prirarel.RalriVex.Core.Extensions.DoubleExtension.AnyNan(box_size, number, min, max))
+            if (Prirarel.RalriVex.Core.Extensions.DoubleExtension.AnyNan(new[] { box_size, number, min, max }))
             {
                 return System.Windows.Data.Binding.DoNothing;
             }

@@ -1,4 +1,5 @@
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -324,7 +325,7 @@ namespace Prirarel.RalriVex.Core.Services
                 Exercises = trainingProgram.Exercises?.Select( (x, i) => new TrainingExerciseDTO
                 {
                     ContractionTime = x.ContractionTime,
-                    ForceGoal = x.ForceTarget.Value == ForceTarget.Manual ? x.ForceGoal : x.AthletePercentage,
+                    ForceGoal = x.ForceTarget.Value == Models.Enums.ForceTarget.Manual ? x.ForceGoal : x.AthletePercentage,
                     Id = x.Id,
                     TestTypeId = x.ExerciseConfig?.TestTypeId ?? Guid.Empty,
                     TestPositionId = x.ExerciseConfig?.TestPositionId ?? Guid.Empty,
@@ -407,7 +408,7 @@ namespace Prirarel.RalriVex.Core.Services
 
                 var version = await apiService.GetAsync<VersionDTO>(
                     $"{baseUri}/v2019q2/version/{platform}",
-                    operationDescription: nameof(GetLatestVersionAsync),
+                    callingMethod: nameof(GetLatestVersionAsync),
                     regionCode:teamRegion.RegionCode
                 ).ConfigureAwait(false);
 
@@ -526,7 +527,7 @@ namespace Prirarel.RalriVex.Core.Services
             var testSummary = await apiService.GetAsync<AthleteTestForceTraceDTO>(
                 $"{baseUri}/v2019q2/team/{teamRegion.TeamId}/athlete/{athleteId}/test/{testId}/forcetrace",
                 cancellationToken,
-                operationDescription: nameof(GetForceTraceAsync),
+                callingMethod: nameof(GetForceTraceAsync),
                 regionCode:teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -625,7 +626,7 @@ namespace Prirarel.RalriVex.Core.Services
                 {
                     Id = t.Id,
                     Name = t.Name,
-                    Language = (Language)t.Language,
+                    Language = (Models.Enums.Language)t.Language,
                     TestPositions = t.Positions == null || !t.Positions.Any()
                         ? null
                         : new ObservableCollection<TestPositionItem>(
@@ -665,7 +666,7 @@ namespace Prirarel.RalriVex.Core.Services
             var baselines = await apiService.GetAsync<IEnumerable<AthleteTestBaselineDTO>>(
                 $"{baseUri}/v2019q2/team/{teamRegion.TeamId}/athlete/{athleteId}/testtype/{testTypeId}/baseline",
                 cancellationToken,
-                operationDescription: nameof(GetTestBaselinesAsync),
+                callingMethod: nameof(GetTestBaselinesAsync),
                 regionCode:teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -702,7 +703,7 @@ namespace Prirarel.RalriVex.Core.Services
             var baseline = await apiService.GetAsync<AthleteTestBaselineDTO>(
                 $"{baseUri}/v2019q2/team/{teamRegion.TeamId}/athlete/{athleteId}/testtype/{testTypeId}/position/{testPositionId}/baseline",
                 cancellationToken,
-                operationDescription: nameof(GetTestBaselineAsync),
+                callingMethod: nameof(GetTestBaselineAsync),
                 regionCode: teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -740,7 +741,7 @@ namespace Prirarel.RalriVex.Core.Services
             var tests = await apiService.GetAsync<IEnumerable<AthleteTestHistoryDTO>>(
                 $"{baseUri}/v2019q2/team/{teamRegion.TeamId}/athlete/{athleteId}/testtype/{testTypeId}/position/{testPositionId}/history/{limit}",
                 cancellationToken,
-                operationDescription: nameof(GetTestHistoryAsync),
+                callingMethod: nameof(GetTestHistoryAsync),
                 regionCode:teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -776,7 +777,7 @@ namespace Prirarel.RalriVex.Core.Services
             var testSummary = await apiService.GetAsync<AthleteTestSummaryDTO>(
                 $"{baseUri}/v2019q2/team/{teamRegion.TeamId}/athlete/{athleteId}/test/{testId}/summary",
                 cancellationToken,
-                operationDescription: nameof(GetTestSummaryAsync),
+                callingMethod: nameof(GetTestSummaryAsync),
                 regionCode:teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -844,7 +845,7 @@ namespace Prirarel.RalriVex.Core.Services
 
                     var legacyTrainingPrograms =
                         trainingPrograms.Select(x =>
-                            new TrainingProgram(x.Id, name: x.Name,
+                            new TrainingProgram(x.Id, instanceId: null, name: x.Name,
                                 exercises: x.Exercises?
                                     .OrderBy(e => e.Order)
                                     .Select(e => new ExerciseItem
@@ -867,7 +868,7 @@ namespace Prirarel.RalriVex.Core.Services
                                                 ? ForceTargetModel.GetAthleteMaxForceTarget()
                                                 : ForceTargetModel.GetManualForceTarget(),
                                         Id = e.Id,
-                                        Laterality = (Laterality)e.Laterality,
+                                        Laterality = (Models.Enums.Laterality)e.Laterality,
                                         Movement = e.Movement.ToMovementModel(),
                                         Joint = e.Joint.ToJointModel(),
                                         Reps = e.Repetitions,
@@ -877,7 +878,7 @@ namespace Prirarel.RalriVex.Core.Services
                                         Tolerance = e.Tolerance,
                                         ToleranceUnit = string.IsNullOrWhiteSpace(e.ToleranceUnit) ? defaultToleranceUnit : e.ToleranceUnit
                                     }),
-                                dates: x.ScheduledDatesUTC?.Select(d => DateTime.SpecifyKind(d, DateTimeKind.Local))
+                                dateTimes: x.ScheduledDatesUTC?.Select(d => DateTime.SpecifyKind(d, DateTimeKind.Local))
                                        ?? new List<DateTime>{ DateTime.Now.Date }.AsEnumerable(),
                                 modifiedDate: DateTime.SpecifyKind(x.ModifiedDate, DateTimeKind.Utc))
                             )
@@ -904,18 +905,18 @@ namespace Prirarel.RalriVex.Core.Services
                 return false;
             }
 
-            var dto = new AthleteSessionSummaryDTO()
+            var dto = new Groinbar.Core.DTO.V2020Q1.AthleteSessionSummaryDTO()
             {
                 AthleteId = summary.AthleteId,
                 ProgramId = summary.ProgramId,
                 Id = summary.SessionId,
                 SessionDateUTC = summary.SessionDateUTC,
-                Exercises = summary.Exercises.Select(e => new AthleteSessionExerciseSummaryDTO
+                Exercises = summary.Exercises.Select(e => new Groinbar.Core.DTO.V2020Q1.AthleteSessionExerciseSummaryDTO
                 {
                     Id = e.Id,
                     ProgramExerciseId = e.ExerciseId,
                     ExerciseDateUTC = e.ExerciseDateUTC,
-                    Repetitions = e.Repetitions.Select(r => new AthleteSessionRepetitionSummaryDTO
+                    Repetitions = e.Repetitions.Select(r => new Groinbar.Core.DTO.V2020Q1.AthleteSessionRepetitionSummaryDTO
                     {
                         Id = r.Id,
                         ProgramExerciseId = e.ExerciseId,
@@ -946,7 +947,7 @@ namespace Prirarel.RalriVex.Core.Services
         }
 
         /// <inheritdoc cref="IGroinBarApiService"/>
-        public async Task<bool> AddAthleteTestPositionAsync(TeamRegion teamRegion, Guid athleteId, Guid testTypeId, Guid testPositionId, BarPosition barPosition, PaddlePosition paddlePosition, FootPositionWithImage footPosition, RotationPosition rotationPosition)
+        public async Task<bool> AddAthleteTestPositionAsync(TeamRegion teamRegion, Guid athleteId, Guid testTypeId, Guid testPositionId, BarPosition barPosition, Models.PaddlePosition paddlePosition, FootPositionWithImage footPosition, RotationPosition rotationPosition)
         {
             if (!teamRegion.IsValid || athleteId == Guid.Empty || testTypeId == Guid.Empty || testPositionId == Guid.Empty || barPosition == null || rotationPosition == null || paddlePosition == null || footPosition == null)
             {
@@ -956,14 +957,14 @@ namespace Prirarel.RalriVex.Core.Services
 
             Log.Information("API: Posting Athlete {AthleteId} test position (Bar: {BarPosition}, Paddle: {PaddlePosition}, Foot: {FootPosition}, Rotation: {rotationPosition}) for Test Type {TestTypeId}", athleteId, barPosition, paddlePosition, footPosition, rotationPosition, testTypeId);
 
-            var dto = new AthleteTestPositionDTO(athleteId, testTypeId, testPositionId, barPosition.BarPositionID, rotationPosition.RotationPositionValue.GetValueOrDefault(), paddlePosition.PaddlePositionId.ToPaddlePositionDTO(), footPosition.FootPositionId.ToFootPositionDTO());
+            var dto = new Groinbar.Core.DTO.V2020Q2.AthleteTestPositionDTO(athleteId, testTypeId, testPositionId, barPosition.BarPositionID, rotationPosition.RotationPositionValue.GetValueOrDefault(), paddlePosition.PaddlePositionId.ToPaddlePositionDTO(), footPosition.FootPositionId.ToFootPositionDTO());
 
             var baseUri = await GetBaseUriAsync(teamRegion.RegionCode).ConfigureAwait(false);
 
             var result = await apiService.PostAsync(
                 $"{baseUri}/v2020q2/team/{teamRegion.TeamId}/athlete/{athleteId}/testtype/{testTypeId}/position/{testPositionId}",
                 dto,
-                explicitBackendCall: true,
+                useOfflineService: true,
                 nameof(AddAthleteTestPositionAsync),
                 teamRegion.RegionCode
             ).ConfigureAwait(false);
@@ -976,10 +977,10 @@ namespace Prirarel.RalriVex.Core.Services
         {
             var baseUri = await GetBaseUriAsync(teamRegion.RegionCode).ConfigureAwait(false);
 
-            var testPosition = await apiService.GetAsync<AthleteTestPositionDTO>(
+            var testPosition = await apiService.GetAsync<Groinbar.Core.DTO.V2020Q2.AthleteTestPositionDTO>(
                 $"{baseUri}/v2020q2/team/{teamRegion.TeamId}/athlete/{athleteId}/testtype/{testTypeId}/position/{testPositionId}",
                 cancellationToken,
-                operationDescription: nameof(GetAthleteTestPositionAsync),
+                callingMethod: nameof(GetAthleteTestPositionAsync),
                 regionCode: teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -1007,7 +1008,7 @@ namespace Prirarel.RalriVex.Core.Services
 
             var versionedExerciseConfigsDto = await apiService.GetAsync<VersionedExerciseConfigsDTO>(
                 urlEndpoint,
-                operationDescription: nameof(GetGroinBarExerciseConfigsAsync),
+                callingMethod: nameof(GetGroinBarExerciseConfigsAsync),
                 regionCode: teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -1035,7 +1036,7 @@ namespace Prirarel.RalriVex.Core.Services
 
             var version = await apiService.GetAsync<int>(
                 urlEndpoint,
-                operationDescription: nameof(GetGroinBarExerciseConfigsVersionAsync),
+                callingMethod: nameof(GetGroinBarExerciseConfigsVersionAsync),
                 regionCode: teamRegion.RegionCode
             ).ConfigureAwait(false);
 
@@ -1166,7 +1167,7 @@ namespace Prirarel.RalriVex.Core.Services
                                                 ? ForceTargetModel.GetAthleteMaxForceTarget()
                                                 : ForceTargetModel.GetManualForceTarget(),
                                         Id = e.Id,
-                                        Laterality = (Laterality)e.Laterality,
+                                        Laterality = (Models.Enums.Laterality)e.Laterality,
                                         Movement = e.Movement.ToMovementModel(),
                                         Joint = e.Joint.ToJointModel(),
                                         Reps = e.Repetitions,
@@ -1176,7 +1177,7 @@ namespace Prirarel.RalriVex.Core.Services
                                         Tolerance = e.Tolerance,
                                         ToleranceUnit = defaultToleranceUnit
                                     }),
-                                dates: x.ScheduledDatesUTC?.Select(d => DateTime.SpecifyKind(d, DateTimeKind.Local))
+                                dateTimes: x.ScheduledDatesUTC?.Select(d => DateTime.SpecifyKind(d, DateTimeKind.Local))
                                        ?? new List<DateTime>{ DateTime.Now.Date }.AsEnumerable(),
                                 modifiedDate: DateTime.SpecifyKind(x.ModifiedDate, DateTimeKind.Utc))
                             )
@@ -1272,12 +1273,12 @@ namespace Prirarel.RalriVex.Core.Services
                 ProgramInstanceId = programInstanceId,
                 ProgramUpdate = programUpdate,
                 SessionDateUTC = summary.SessionDateUTC,
-                Exercises = summary.Exercises.Select(e => new AthleteSessionExerciseSummaryDTO
+                Exercises = summary.Exercises.Select(e => new Groinbar.Core.DTO.V2020Q1.AthleteSessionExerciseSummaryDTO
                 {
                     Id = e.Id,
                     ProgramExerciseId = e.ExerciseId,
                     ExerciseDateUTC = e.ExerciseDateUTC,
-                    Repetitions = e.Repetitions.Select(r => new AthleteSessionRepetitionSummaryDTO
+                    Repetitions = e.Repetitions.Select(r => new Groinbar.Core.DTO.V2020Q1.AthleteSessionRepetitionSummaryDTO
                     {
                         Id = r.Id,
                         ProgramExerciseId = e.ExerciseId,
@@ -1323,7 +1324,7 @@ namespace Prirarel.RalriVex.Core.Services
                 {
                     Id = x.Id,
                     ContractionTime = x.ContractionTime,
-                    ForceGoal = x.ForceTarget.Value == ForceTarget.Manual ? x.ForceGoal : x.AthletePercentage,
+                    ForceGoal = x.ForceTarget.Value == Models.Enums.ForceTarget.Manual ? x.ForceGoal : x.AthletePercentage,
                     TrainingZone = (Groinbar.Core.DTO.V2019Q2.ForceTarget)x.ForceTarget.Value,
                     Laterality = (Groinbar.Core.DTO.V2019Q2.Laterality)x.Laterality,
                     Movement = x.Movement.ToMovementDTO(),

@@ -1,6 +1,7 @@
 using Akavache;
 using Serilog;
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;

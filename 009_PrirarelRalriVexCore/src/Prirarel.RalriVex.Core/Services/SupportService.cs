@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Serilog;
 using Prirarel.RalriVex.Core.Constants;
-using Prirarel.RalriVex.Core.Interfaces;
 
 namespace Prirarel.RalriVex.Core.Services
 {

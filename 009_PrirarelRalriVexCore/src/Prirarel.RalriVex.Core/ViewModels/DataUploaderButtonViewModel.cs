@@ -10,7 +10,6 @@ using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.Core.Services.Navigation;
 using Prirarel.RalriVex.Core.Views;
 
 namespace Prirarel.RalriVex.Core.ViewModels

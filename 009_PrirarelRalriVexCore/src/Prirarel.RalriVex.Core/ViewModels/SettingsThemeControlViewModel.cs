@@ -51,7 +51,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
         private void ChangeTheme()
         {
-            ThemeColor newColor = this.IsHealthTheme ? ThemeColor.Health : ThemeColor.Sports;
+            ThemeColor newColor = this.IsHealthTheme ? ThemeColor.Health : ThemeColor.Performance;
             this.themeChangerService.ChangeTheme(this.athleteContext?.SelectedTeamId ?? Guid.Empty, newColor);
         }
 

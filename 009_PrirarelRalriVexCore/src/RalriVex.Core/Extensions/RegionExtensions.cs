@@ -1,3 +1,4 @@
+using Prirarel.Cloud.Core.Models.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 
 namespace Prirarel.RalriVex.Core.Extensions
@@ -21,7 +22,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             }
         }
 
-        public static string ToRegionCode(string dataRegion)
+        public static string ToRegionCode(this string dataRegion)
         {
             if (string.IsNullOrEmpty(dataRegion))
             {
@@ -56,7 +57,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             }
         }
 
-        public static string ShortDataRegionFromCode(string regionCode)
+        public static string ShortDataRegionFromCode(this string regionCode)
         {
             if (string.IsNullOrEmpty(regionCode))
                 return null;

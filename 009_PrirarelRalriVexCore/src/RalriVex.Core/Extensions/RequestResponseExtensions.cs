@@ -31,7 +31,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             }
         }
 
-        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, Exception ex, bool isNotified)
+        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, Exception ex, bool isNotified = true)
         {
             if (requestInfo != null && ex != null && eventAggregator != null)
             {
@@ -47,7 +47,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             }
         }
 
-        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, string status, string message, bool isError, bool isNotified = true)
+        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, string status, string message, bool isError = true, bool isNotified = true)
         {
             if (requestInfo != null && !string.IsNullOrWhiteSpace(message) && eventAggregator != null)
             {

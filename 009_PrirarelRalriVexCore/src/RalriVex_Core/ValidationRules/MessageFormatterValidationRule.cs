@@ -48,7 +48,7 @@ namespace Prirarel.RalriVex.Core.ValidationRules {
 		/// <param name="key">The string key.</param>
 		/// <returns>The localized string of the key.</returns>
 		protected string LookupKey(string key) {
-			return StringUtils.GetAppResourceString(key);
+			return StringUtils.GetAppResourceString(key, key);
 		}
 
 		/// <summary>

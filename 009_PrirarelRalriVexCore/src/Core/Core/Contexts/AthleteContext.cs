@@ -477,7 +477,7 @@ namespace Prirarel.RalriVex.Core.Contexts
                 }
 
                 Log.Information("{AthleteContext}.{LoadTeams}({forceDownload}) Assign/ Re-Assign Selected Team", nameof(AthleteContext), nameof(LoadTeams), forceDownload);
-                var lastUsedTeam = await this.storageService.RetrieveSecureAsync<Team>(fetchOnly: true);
+                var lastUsedTeam = await this.storageService.RetrieveSecureAsync<Team>(ignoreError: true);
 
                 // No selected team
                 if (lastUsedTeam == null)
@@ -727,9 +727,8 @@ namespace Prirarel.RalriVex.Core.Contexts
             {
                 this.AthleteList.Clear();
 
-                var groups = this.AthleteGroups?
-                  .Where(g => g != null && g.Id != Guid.Empty)
-                  .DistinctBy(g => g.Id)
+                var groups = Enumerable.DistinctBy(this.AthleteGroups?
+                  .Where(g => g != null && g.Id != Guid.Empty), g => g.Id)
                   .ToDictionary(g => g.Id, g => g);
 
                 var list = this.Athletes

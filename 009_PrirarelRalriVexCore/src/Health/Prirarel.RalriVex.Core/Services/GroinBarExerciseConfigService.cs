@@ -330,9 +330,9 @@ namespace Prirarel.RalriVex.Core.Services
                 var configs = exerciseConfigs?.Configs;
                 if (configs == null)
                 {
-                    testMap = null;
-                    itemMap = null;
-                    positionMap = null;
+                    this.testMap = null;
+                    this.itemMap = null;
+                    this.positionMap = null;
                     return;
                 }
 

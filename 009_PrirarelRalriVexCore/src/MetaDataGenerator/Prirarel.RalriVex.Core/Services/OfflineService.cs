@@ -210,7 +210,7 @@ namespace Prirarel.RalriVex.Core.Services
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(async () =>
                                                       {
-                                                          await this.athleteContext.LoadAthletes(force: true);
+                                                          await this.athleteContext.LoadAthletes(forceDownload: true);
                                                       }));
         }
 

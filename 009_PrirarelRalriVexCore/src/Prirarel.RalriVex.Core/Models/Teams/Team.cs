@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 using Prirarel.RalriVex.Core.Extensions;
+using Prirarel.Cloud.Core.Models.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 
 namespace Prirarel.RalriVex.Core.Models

@@ -1,4 +1,5 @@
 using System;
+using Prirarel.Cloud.Core.Models.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 
 namespace Prirarel.RalriVex.Core.Models

@@ -35,7 +35,7 @@ namespace Prirarel.RalriVex.Core.Services
 				DateOfBirth = (athlete.BirthDate.Year < 1900) ? (DateTime?)null : athlete.BirthDate,
 				WeightInKG = (double)athlete.Weight,
 				HeightInCM = (double)athlete.Height,
-				Sport = athlete.Sport,
+				Sport = (Sport)athlete.Sport,
 				SportSpecificPosition = athlete.SportSpecificPosition,
 				AthleteGroups = athlete.AthleteGroups.ToArray()
 			};
@@ -97,7 +97,7 @@ namespace Prirarel.RalriVex.Core.Services
 					(decimal)athleteDTO.HeightInCM,
 					(decimal)athleteDTO.WeightInKG,
 					athleteDTO.SportSpecificPosition,
-					athleteDTO.Sport,
+					(Models.Enums.Sport)athleteDTO.Sport,
 					athleteDTO.FullName);
 			}
 			return null;
@@ -179,7 +179,7 @@ namespace Prirarel.RalriVex.Core.Services
 						(decimal)x.HeightInCM,
 						(decimal)x.WeightInKG,
 						x.SportSpecificPosition,
-						x.Sport,
+						(Models.Enums.Sport)x.Sport,
 						x.FullName)
 				);
 			}
@@ -247,7 +247,7 @@ namespace Prirarel.RalriVex.Core.Services
 		#region Helper Methods
 		private static Sex ToSexDTO(Models.Enums.Sex sex)
 		{
-			Sex sexDTO = Sex.NotSpecified;
+			Sex sexDTO = Sex.Unknown;
 			Enum.TryParse<Sex>(sex.ToString(), true, out sexDTO);
 
 			return sexDTO;

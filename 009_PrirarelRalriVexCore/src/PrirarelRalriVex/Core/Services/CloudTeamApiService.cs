@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Prirarel.RalriVex.Core.Extensions;
-using Prirarel.RalriVex.Core.Interfaces.Services;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using TeamDTO = Prirarel.Cloud.Team.Core.DTO.V2019Q2.TeamDTO;
@@ -43,10 +42,9 @@ namespace Prirarel.RalriVex.Core.Services
 
             var regionsToSearch = (string.IsNullOrEmpty(teamRegion.RegionCode)
                                    ? fallbackRegions
-                                   : Enumerable
+                                   : Enumerable.DistinctBy(Enumerable
                                        .Repeat((teamRegion.RegionCode, isFallback: false), 1)
-                                       .Concat(fallbackRegions)
-                                       .DistinctBy(i => i.Item1))
+                                       .Concat(fallbackRegions), i => i.Item1))
                 .ToArray();
 
             foreach (var (regionCode, isFallback) in regionsToSearch)
@@ -82,18 +80,15 @@ namespace Prirarel.RalriVex.Core.Services
                 apiResponse?.SetError(allTeams.Select(r => r.apiResponse.Error).FirstOrDefault(e => e != null));
                 apiResponse?.SetIsQueued(allTeams.Any(r => r.apiResponse.IsQueued));
 
-                var defaultRegionTeams = allTeams
-                    .SelectMany(r => r.defaultRegionTeams ?? Enumerable.Empty<Team>())
-                    .DistinctBy(team => team.Id)
+                var defaultRegionTeams = Enumerable.DistinctBy(allTeams
+                    .SelectMany(r => r.defaultRegionTeams ?? Enumerable.Empty<Team>()), team => team.Id)
                     .ToList();
-                var otherTeams = allTeams
-                    .SelectMany(r => r.otherTeams ?? Enumerable.Empty<Team>())
-                    .DistinctBy(team => team.Id)
+                var otherTeams = Enumerable.DistinctBy(allTeams
+                    .SelectMany(r => r.otherTeams ?? Enumerable.Empty<Team>()), team => team.Id)
                     .ToList();
 
-                return defaultRegionTeams
-                    .Concat(otherTeams)
-                    .DistinctBy(team => team.Id)
+                return Enumerable.DistinctBy(defaultRegionTeams
+                    .Concat(otherTeams), team => team.Id)
                     .OrderBy(team => team.Name)
                     .ToList();
             }
@@ -118,17 +113,17 @@ namespace Prirarel.RalriVex.Core.Services
                       {
                           AddressLine1 = team.AddressLine1,
                           AddressLine2 = team.AddressLine2,
-                          Brand = team.Brand,
+                          Brand = (Prirarel.Cloud.Team.Core.DTO.PRIRARELBrand)team.Brand,
                           City = team.City,
-                          Country = team.Country.Value,
+                          Country = (Prirarel.Cloud.Team.Core.DTO.V2019Q2.Country)team.Country.Value,
                           DateFormat = team.DateFormat,
-                          DefaultLanguage = team.DefaultLanguage.Value,
+                          DefaultLanguage = (Prirarel.Cloud.Team.Core.DTO.V2019Q2.Language)team.DefaultLanguage.Value,
                           Id = team.Id,
                           League = team.League,
                           LegacyId = team.LegacyId,
                           Name = team.Name,
                           PostalCode = team.PostalCode,
-                          Sport = team.Sport.Value,
+                          Sport = (Prirarel.Cloud.Team.Core.DTO.V2019Q2.Sport)team.Sport.Value,
                           State = team.State,
                           UseMetricSystem = team.UseMetricSystem
                       };
@@ -201,7 +196,7 @@ namespace Prirarel.RalriVex.Core.Services
                                                 defaultRegion,
                                                 teamDataRegion?.ToString(),
                                                 dataRegion,
-                                                t.Brand);
+                                                (PRIRARELBrand)t.Brand);
                             })
                     .OrderBy(team => team.Name)
                     .ToList();
@@ -255,19 +250,19 @@ namespace Prirarel.RalriVex.Core.Services
                                     useMetricSystem: useMetricSystem,
                                     logoUri: logoUri,
                                     defaultRegion,
-                                    teamDataRegion: teamDataRegion?.ToString(),
-                                    dataRegion: RegionExtensions.DataRegionFromCode(regionCode),
-                                    brand: result.Brand,
+                                    dataRegion: teamDataRegion?.ToString(),
+                                    foundDataRegion: RegionExtensions.DataRegionFromCode(regionCode),
+                                    brand: (PRIRARELBrand)result.Brand,
                                     legacyId: result.LegacyId,
                                     addressLine1: result.AddressLine1,
                                     addressLine2: result.AddressLine2,
                                     city: result.City,
                                     state: result.State,
-                                    country: result.Country,
+                                    country: (Country)result.Country,
                                     postalCode: result.PostalCode,
-                                    sport: result.Sport,
+                                    sport: (Sport)result.Sport,
                                     league: result.League,
-                                    defaultLanguage: result.DefaultLanguage,
+                                    defaultLanguage: (Language)result.DefaultLanguage,
                                     dateFormat: result.DateFormat);
             }
             catch (Exception ex)

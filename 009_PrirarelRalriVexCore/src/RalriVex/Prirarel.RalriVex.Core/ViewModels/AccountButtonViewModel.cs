@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;

@@ -265,7 +265,7 @@ namespace Prirarel.RalriVex.Core.Extensions
 
         public static ExerciseItem NewExerciseItem()
         {
-            var item = new ExerciseItem(Joint.Knee, Movement.None, ContractionType.NA, ExercisePosition.None,
+            var item = new ExerciseItem(Joint.Knee, Movement.Invalid, ContractionType.NA, ExercisePosition.None,
                 Laterality.Bilateral, 0, WeightUnit.NA, 1, ForceTarget.Manual, 100, Constants.Constants.NewtonUnit, 0.75,
                 10, Constants.Constants.PercentageUnit, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.FromSeconds(5));
             item.IsEditable = true;
@@ -308,7 +308,7 @@ namespace Prirarel.RalriVex.Core.Extensions
                 Log.Warning($"Unable to find test type match of [{exerciseItem.Joint}] [{exerciseItem.Movement}] [{exerciseItem.Position}].");
                 if (source != null)
                 {
-                    result = source.FirstOrDefault(t => (t?.Name?.Contains(exerciseItem.Movement.GetEnumDescription(), StringComparison.OrdinalIgnoreCase).GetValueOrDefault() == true
+                    result = source.FirstOrDefault(t => (t?.Name?.Contains(exerciseItem.Movement.GetEnumDescription(), StringComparison.OrdinalIgnoreCase) == true
                                                          || (t?.Name != null && t.Name.Contains(exerciseItem.Position.GetEnumDescription(), StringComparison.OrdinalIgnoreCase))));
                     LogTestType(result); // debugging
                 }

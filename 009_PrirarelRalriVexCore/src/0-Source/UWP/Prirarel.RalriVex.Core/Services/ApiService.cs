@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Prism.Events;
 using Serilog;
 using System;
+using Environment = System.Environment;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;

@@ -9,6 +9,10 @@ namespace Prirarel.Nordbord.Core.DTO.V2019Q2
     {
         public long Ticks { get; set; }
 
+        public double LeftForce { get; set; }
+
+        public double RightForce { get; set; }
+
         public double InnerLeftForce { get; set; }
 
         public double InnerRightForce { get; set; }

@@ -1,0 +1,22 @@
+using System;
+
+namespace Prirarel.RalriVex.Core.Models
+{
+    /// <summary>
+    /// The force trace of an athlete's test, NordBord's or ForceFrame's, as it is uploaded.
+    /// </summary>
+    public interface IAthleteTestForceTrace
+    {
+        Guid AthleteId { get; set; }
+
+        Guid TestId { get; set; }
+
+        Guid TestTypeId { get; set; }
+
+        string Device { get; set; }
+
+        string Notes { get; set; }
+
+        DateTime TestDateUTC { get; set; }
+    }
+}
