@@ -19,7 +19,9 @@ namespace Prirarel.RalriVex.Win32.USB
         CalStream = 0x0b,
         AddCalPoint = 0x0c,
         ClrCalTable = 0x0d, // 13
+        ClearCalibrationTable = ClrCalTable,
         ReqCalTable = 0x0e, // 14
+        GetCalibrationTable = ReqCalTable,
         AnsCalTable = 0x0f, // 15
         KeepTestAlive = 0x10,   // 16
         ResendData = 0x11,      // 17
@@ -56,6 +58,7 @@ namespace Prirarel.RalriVex.Win32.USB
         GetMeasMode = 0x2E,//46
         AnsMeasMode = 0x2F,//47
         StartMeasExt = 0x30,//48
+        SetMeasModeMainStream = StartMeasExt, // the mode packet starts the main stream
         StreamDataExt = 0x31,
         StreamDataExtDelta = 0x32,
         GetComsStatus = 0x33,

@@ -5,6 +5,7 @@ namespace Prirarel.RalriVex.Win32.USB
         None = 0,
         NordBord = 1,
         ForceFrame = 2,
+        KneeBar = 3,
         Unknown = 99
     }
 }

@@ -9,7 +9,10 @@ namespace Prirarel.RalriVex.Win32.USB
             [Description("1")]
             Force = 0,
             [Description("2")]
-            Torque = 1
+            Torque = 1,
+            Manual = 2,
+            SingleTest = 3,
+            FTARGET_PEAK = 4
         }
     }
 }

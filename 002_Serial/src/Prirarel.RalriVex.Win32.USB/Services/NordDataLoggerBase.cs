@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Serilog;
+using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Win32.USB.Resources;
 using Prirarel.RalriVex.Win32.USB.Utils;
 

@@ -1,0 +1,7 @@
+namespace Prirarel.RalriVex.Win32.USB
+{
+    public enum Connection
+    {
+        USB
+    }
+}
