@@ -2,14 +2,17 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
+using Prism.Ioc;
+using Prism.Unity;
 using Prirarel.RalriVex.DeviceStandIn;
 using Prirarel.RalriVex.Win32.USB;
+using Prirarel.RalriVex.Win32.USB.Modules;
 using Prirarel.RalriVex.Win32.USB.Services;
 using Xunit;
 
 namespace Prirarel.RalriVex.Tests
 {
-    // The data logger against the stand-in device on its pseudo-terminal
+    // The data logger, as DeviceModule registers it, against the stand-in device on its pseudo-terminal
     public sealed class DeviceTests : IDisposable
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
@@ -19,7 +22,9 @@ namespace Prirarel.RalriVex.Tests
         private IDataLogger Connect(bool forceFrame, string serialNumber = "1234", int attachmentType = 1)
         {
             device = new StandInDevice(forceFrame, serialNumber, attachmentType);
-            logger = new NordDataLogger();
+            var container = new UnityContainerExtension();
+            new DeviceModule().RegisterTypes(container);
+            logger = container.Resolve<IDataLogger>();
             logger.SetComPortNumber(device.PortName);
             return logger;
         }
