@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Serilog;
+using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Win32.USB.Resources;
 using Prirarel.RalriVex.Win32.USB.Utils;
 
@@ -225,7 +226,7 @@ namespace Prirarel.RalriVex.Win32.USB.Services
         protected RepetitionState leftLegSqueeze1 = RepetitionState.NotInRepetition;
         protected RepetitionState rightLegSqueeze1 = RepetitionState.NotInRepetition;
         protected RepetitionState bothLegs = RepetitionState.NotInRepetition;
-        public Dispatcher Dispatcher { get; set; }
+        public Dispatcher Dispatcher { get; }
 
         public SerialPort GetOpenPort(string portNumber)
         {
