@@ -21,7 +21,6 @@ using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.Core.Utilities;
 using Prirarel.RalriVex.Win32.USB;
 using Prirarel.RalriVex.Win32.USB.Services;
 

@@ -16,12 +16,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Data;
 using Prirarel.RalriVex.Core.Constants;
-using Prirarel.RalriVex.Core.Enumerations;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.Core.Validators;
 using Prirarel.RalriVex.Win32.USB.Services;
 
 namespace Prirarel.RalriVex.Core.Contexts

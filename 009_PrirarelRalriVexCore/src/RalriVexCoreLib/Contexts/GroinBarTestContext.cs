@@ -11,6 +11,7 @@ using System.Windows.Data;
 using Prism.Events;
 using Prism.Mvvm;
 using Serilog;
+using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
@@ -906,7 +907,7 @@ namespace Prirarel.RalriVex.Core.Contexts
             try
             {
                 var notRotation = !this.isBarFrameAttached ?? false;
-                IReadOnlyCollection<FlattenedTestTypeWithPositionItem> returnTestTypes = this.TestTypes?.FlattenTestTypeWithPosition(this.ExerciseConfigFinder);
+                IReadOnlyCollection<FlattenedTestTypeWithPositionItem> returnTestTypes = this.TestTypes?.FlattenTestTypeWithPosition(this.ExerciseConfigFinder, true);
                 if (notRotation)
                 {
                     returnTestTypes = returnTestTypes?.Where(t => (t != null) && t.IsDynoTestType()).ToList().AsReadOnly();
@@ -1003,10 +1004,10 @@ namespace Prirarel.RalriVex.Core.Contexts
             var testAvgAdduction = this.AverageAdduction;
             var testAvgAbduction = this.AverageAbduction;
 
-            var innerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, useImpulseThresholdFixed: true, fSampleFrequency: this.Frequency) ?? (double)0;
-            var innerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, useImpulseThresholdFixed: true, fSampleFrequency: this.Frequency) ?? (double)0;
-            var outerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, useImpulseThresholdFixed: true, fSampleFrequency: this.Frequency) ?? (double)0;
-            var outerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, useImpulseThresholdFixed: true, fSampleFrequency: this.Frequency) ?? (double)0;
+            var innerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
+            var innerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
+            var outerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
+            var outerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
 
             var countLeftAdd = this.RepLeftAdductionIsEnabledCount;
             var countRightAdd = this.RepRightAdductionIsEnabledCount;
@@ -1122,10 +1123,10 @@ namespace Prirarel.RalriVex.Core.Contexts
                 if (testSummary.TestTypeId.IsDynoTestId())
                 {
                     // Rolling as a Dyno - Transfer values to the correct properties
-                    this.MaxAdduction = new ForceSet(leftN: testSummary.InnerLeftMaxForce, rightN: Math.Max(testSummary.InnerRightMaxForce, testSummary.OuterRightMaxForce), timeStamp: this.TestDate);
+                    this.MaxAdduction = new ForceSet(leftForce: testSummary.InnerLeftMaxForce, rightForce: Math.Max(testSummary.InnerRightMaxForce, testSummary.OuterRightMaxForce), date: this.TestDate);
                     this.MaxAbduction = ForceSet.Zero;
 
-                    this.AverageAdduction = new ForceSet(leftN: testSummary.OuterLeftMaxForce, rightN: Math.Max(testSummary.InnerRightAvgForce, testSummary.OuterRightMaxForce), timeStamp: this.TestDate);
+                    this.AverageAdduction = new ForceSet(leftForce: testSummary.OuterLeftMaxForce, rightForce: Math.Max(testSummary.InnerRightAvgForce, testSummary.OuterRightMaxForce), date: this.TestDate);
                     this.AverageAbduction = ForceSet.Zero;
 
                     this.RepLeftAdductionCount = Math.Max(testSummary.InnerLeftRepetitions, testSummary.OuterLeftRepetitions);
@@ -1135,11 +1136,11 @@ namespace Prirarel.RalriVex.Core.Contexts
                 }
                 else
                 {
-                    this.MaxAdduction = new ForceSet(leftN: testSummary.InnerLeftMaxForce, rightN: testSummary.InnerRightMaxForce, timeStamp: this.TestDate);
-                    this.MaxAbduction = new ForceSet(leftN: testSummary.OuterLeftMaxForce, rightN: testSummary.OuterRightMaxForce, timeStamp: this.TestDate);
+                    this.MaxAdduction = new ForceSet(leftForce: testSummary.InnerLeftMaxForce, rightForce: testSummary.InnerRightMaxForce, date: this.TestDate);
+                    this.MaxAbduction = new ForceSet(leftForce: testSummary.OuterLeftMaxForce, rightForce: testSummary.OuterRightMaxForce, date: this.TestDate);
 
-                    this.AverageAdduction = new ForceSet(leftN: testSummary.InnerLeftAvgForce, rightN: testSummary.InnerRightAvgForce, timeStamp: this.TestDate);
-                    this.AverageAbduction = new ForceSet(leftN: testSummary.OuterLeftAvgForce, rightN: testSummary.OuterRightAvgForce, timeStamp: this.TestDate);
+                    this.AverageAdduction = new ForceSet(leftForce: testSummary.InnerLeftAvgForce, rightForce: testSummary.InnerRightAvgForce, date: this.TestDate);
+                    this.AverageAbduction = new ForceSet(leftForce: testSummary.OuterLeftAvgForce, rightForce: testSummary.OuterRightAvgForce, date: this.TestDate);
 
                     this.RepLeftAdductionCount = testSummary.InnerLeftRepetitions;
                     this.RepRightAdductionCount = testSummary.InnerRightRepetitions;

@@ -704,7 +704,7 @@ namespace Prirarel.RalriVex.Core.Contexts
                 toAdd.SetModified();
                 this.TrainingPrograms.Add(toAdd);
 
-                await this.groinBarService.UploadTrainingProgramAsync(this.athleteContext.SelectedTeamRegion, toAdd, force: true);
+                await this.groinBarService.UploadTrainingProgramAsync(this.athleteContext.SelectedTeamRegion, toAdd, queueOffline: true);
             }
 
             this.RaisePropertyChanged(nameof(this.FlattenedTrainingPrograms));
@@ -1290,8 +1290,8 @@ namespace Prirarel.RalriVex.Core.Contexts
                                         StabilityRight = repetitionProgress.StabilityRight,
                                         TimeInZoneLeft = repetitionProgress.TimeInZoneLeft,
                                         TimeInZoneRight = repetitionProgress.TimeInZoneRight,
-                                        ImpulseLeft = repetitionProgress.RawForceData?.Select(f => Math.Max(f.InnerLeftForce, f.OuterLeftForce)).CalculateImpulse(this.ImpulseThresholdFixed ?? 25, isSplitImpulse: true, this.Frequency) ?? 0,
-                                        ImpulseRight = repetitionProgress.RawForceData?.Select(f => Math.Max(f.InnerRightForce, f.OuterRightForce)).CalculateImpulse(this.ImpulseThresholdFixed ?? 25, isSplitImpulse: true, this.Frequency) ?? 0,
+                                        ImpulseLeft = repetitionProgress.RawForceData?.Select(f => Math.Max(f.InnerLeftForce, f.OuterLeftForce)).CalculateImpulse(this.ImpulseThresholdFixed ?? 25, isFixedThreshold: true, this.Frequency) ?? 0,
+                                        ImpulseRight = repetitionProgress.RawForceData?.Select(f => Math.Max(f.InnerRightForce, f.OuterRightForce)).CalculateImpulse(this.ImpulseThresholdFixed ?? 25, isFixedThreshold: true, this.Frequency) ?? 0,
                                     };
 
                                     exerciseSummary.Repetitions.Add(repetitionSummary);
@@ -1373,7 +1373,7 @@ namespace Prirarel.RalriVex.Core.Contexts
         /// </summary>
         private async void Refresh_EventHandler()
         {
-            await this.UpdateExerciseConfigFinderAsync(force: true);
+            await this.UpdateExerciseConfigFinderAsync(forceDownload: true);
             await this.LoadExercises(forceDownload: true);
         }
 
@@ -1447,7 +1447,7 @@ namespace Prirarel.RalriVex.Core.Contexts
         /// <param name="e">The e.</param>
         private async void TeamSelected_EventHandler((Team team, bool value) e)
         {
-            await this.UpdateExerciseConfigFinderAsync(force: e.value);
+            await this.UpdateExerciseConfigFinderAsync(forceDownload: e.value);
             await this.LoadExercises(forceDownload: e.value);
         }
 
