@@ -476,12 +476,12 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         private void ExportToCsv()
         {
-            dataExporterService.ExportAs(DataFileType.CSV);
+            dataExporterService.ExportAs(DataFileType.Csv);
         }
 
         private void ExportToJson()
         {
-            dataExporterService.ExportAs(DataFileType.JSON);
+            dataExporterService.ExportAs(DataFileType.Json);
         }
 
         private void UpdatePreCondition()

@@ -155,7 +155,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
             if (!navigationContext.Parameters.TryGetValue(nameof(TrainingProgram.Id), out Guid id))
             {
-                TrainingProgram = new TrainingProgram(true);
+                TrainingProgram = new TrainingProgram();
                 string defaultNewName = Resources.NewExercise + " - " + (string.IsNullOrEmpty(athleteContext.SelectedAthlete?.FullName) ? string.Empty : athleteContext.SelectedAthlete.FullName + " - ") + "{0}";
                 for (int i = 1; i < int.MaxValue - 1; i++)
                 {

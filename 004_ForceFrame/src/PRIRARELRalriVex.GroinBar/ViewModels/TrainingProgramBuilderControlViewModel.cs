@@ -208,7 +208,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             Log.Debug($"OnNavigatedTo TrainingProgramBuilderControlViewModel-{(this.IsReadOnly ? "ReadOnly" : (this.IsAdd ? "Add": "Edit"))}");
             if (this.baseModel == null)
             {
-                this.TrainingProgram = new TrainingProgram(true);
+                this.TrainingProgram = new TrainingProgram();
                 string newModel = $"{Properties.Resources.NewExercise} - {(string.IsNullOrEmpty(this.athleteContext.SelectedAthlete?.FullName) ? string.Empty : this.athleteContext.SelectedAthlete.FullName + " - ")}{{0}}";
 
                 for (int i = 1; i < int.MaxValue - 1; i++)

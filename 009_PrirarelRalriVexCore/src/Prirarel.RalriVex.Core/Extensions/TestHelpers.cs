@@ -98,7 +98,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             // if not fixed threshold, convert to force value if needed.
             if (!isFixedThreshold)
             {
-                var maxIndex = forceTrace.MaxIndex();
+                var maxIndex = trace.MaxIndex();
                 var peak = trace[maxIndex];
                 fixedThreshold = threshold * peak;
             }

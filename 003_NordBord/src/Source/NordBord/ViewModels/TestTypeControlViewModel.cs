@@ -222,7 +222,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 if (!testTypeItem.Name.Equals(Custom, StringComparison.OrdinalIgnoreCase))
                 {
                     testTypeItem.RenewId();
-                    testTypeItem.Language = Language.en;
+                    testTypeItem.Language = Language.English;
                     await this.nordBordTestContext.AddTestTypeAsync(testTypeItem, false);
                 }
             }

@@ -195,9 +195,9 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
             if (!SupportMultipleLanguages)
             {
-                if (string.IsNullOrEmpty(testType.Name) || testType.Language == Language.Unknown)
+                if (string.IsNullOrEmpty(testType.Name) || testType.Language == default(Language))
                 {
-                    EmptyNameTestTypes = testType.Language != Language.Unknown ? $"{testType.Language}" : !string.IsNullOrEmpty(testType.Name) ? testType.Name : "Error";
+                    EmptyNameTestTypes = testType.Language != default(Language) ? $"{testType.Language}" : !string.IsNullOrEmpty(testType.Name) ? testType.Name : "Error";
                     return;
                 }
 
