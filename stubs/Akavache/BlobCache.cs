@@ -17,6 +17,8 @@ namespace Akavache
         IObservable<byte[]> Get(string key);
 
         IObservable<Unit> Invalidate(string key);
+
+        IObservable<Unit> InvalidateAll();
     }
 
     public interface ISecureBlobCache : IBlobCache

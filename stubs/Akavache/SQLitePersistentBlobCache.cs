@@ -65,6 +65,19 @@ namespace Akavache.Sqlite3
             });
         }
 
+        public IObservable<Unit> InvalidateAll()
+        {
+            return Run(() =>
+            {
+                lock (this.connection)
+                {
+                    this.connection.Execute("delete from CacheElement");
+                }
+
+                return Unit.Default;
+            });
+        }
+
         public void Dispose() => this.connection.Dispose();
 
         protected virtual byte[] BeforeWriteToDisk(byte[] data) => data;

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Reflection;
-using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
@@ -103,7 +102,7 @@ namespace Prirarel.RalriVex.Core.Services
         {
             try
             {
-                string appTitle = (typeof(Application).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute)).FirstOrDefault()
+                string appTitle = (Assembly.GetEntryAssembly()?.GetCustomAttributes(typeof(AssemblyTitleAttribute)).FirstOrDefault()
                     as AssemblyTitleAttribute)?.Title ?? "RalriVex";
 
                 Log.Logger = new LoggerConfiguration()

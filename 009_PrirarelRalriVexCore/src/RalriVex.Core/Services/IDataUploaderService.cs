@@ -8,6 +8,6 @@ namespace Prirarel.RalriVex.Core.Services
     {
         Task<bool> QueueAsync(
             IAthleteTestForceTrace forceTrace, IAthleteTestSummary athleteTestSummary, bool useMaxAsBaseline,
-            Guid teamId, Guid athleteId, Guid testId, Guid? testPositionId);
+            Guid teamId, Guid athleteId, Guid testId, Guid? testPositionId = null);
     }
 }

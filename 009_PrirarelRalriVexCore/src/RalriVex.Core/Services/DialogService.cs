@@ -1,10 +1,9 @@
 using Prism.Events;
 using Prism.Regions;
 using System.Linq;
-using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 
-namespace Prirarel.RalriVex.GroinBar.Services
+namespace Prirarel.RalriVex.Core.Services
 {
     class DialogService : IDialogService
     {

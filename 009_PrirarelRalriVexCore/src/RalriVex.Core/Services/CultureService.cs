@@ -1,10 +1,9 @@
-namespace Prirarel.RalriVex.GroinBar.Services {
+namespace Prirarel.RalriVex.Core.Services {
     using Serilog;
     using System.Globalization;
     using System.Linq;
     using System.Threading.Tasks;
-    using Prirarel.RalriVex.Core.Services;
-    using Prirarel.RalriVex.GroinBar.Cultures;
+    using Prirarel.RalriVex.Core.Cultures;
 
 
     public class CultureService: ICultureService {
@@ -43,7 +42,7 @@ namespace Prirarel.RalriVex.GroinBar.Services {
                 return;
             }
             CultureResources.ChangeCulture(cultureInfo);
-            this.storageService?.SetSettings(key: "Culture", value: cultureInfo.Name);
+            this.storageService?.SetSettings(setting: "Culture", value: cultureInfo.Name);
         }
         #endregion
     }
