@@ -18,9 +18,10 @@ namespace Prirarel.RalriVex.Core.Browser
     public class OidcInteractiveLogin : IInteractiveLogin
     {
         /// <summary>
-        /// The window the sign-in window is shown over (set by the shell).
+        /// The window the sign-in window is shown over (set by the shell). A field: the container reads no WPF type
+        /// from it (the container reflects over properties), so the login resolves where WPF does not load.
         /// </summary>
-        public static System.Windows.Window OwnerWindow { get; set; }
+        public static System.Windows.Window OwnerWindow;
 
         public async Task<LoginResult> LoginAsync(string authority, string clientId, string scopes, CancellationToken cancellationToken)
         {
@@ -36,7 +37,7 @@ namespace Prirarel.RalriVex.Core.Browser
             {
                 AccessToken = result.AccessToken,
                 AccessTokenExpiration = result.AccessTokenExpiration.UtcDateTime,
-                AuthenticationTime = result.AuthenticationTime.UtcDateTime,
+                AuthenticationTime = result.AuthenticationTime?.UtcDateTime ?? DateTime.UtcNow,
                 User = result.User?.FindFirst("email")?.Value ?? result.User?.FindFirst("name")?.Value ?? result.User?.Identity?.Name,
                 RefreshToken = result.RefreshToken
             };

@@ -270,7 +270,7 @@ namespace Prirarel.RalriVex.Core.Services
                 "{DownloadTrainingProgramsAsync}({teamId}) = {items}",
                 nameof(DownloadTrainingProgramsAsync),
                 teamRegion.TeamId,
-                string.Join(Environment.NewLine, items?.Select(i => i?.Name) ?? new string[0]));
+                string.Join(System.Environment.NewLine, items?.Select(i => i?.Name) ?? new string[0]));
 
             return items;
         }
