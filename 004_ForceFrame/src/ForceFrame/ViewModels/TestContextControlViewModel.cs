@@ -17,10 +17,8 @@ using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.Core.Tools;
 using Prirarel.RalriVex.Core.ViewModels;
 using Prirarel.RalriVex.GroinBar.Events;
-using Prirarel.RalriVex.GroinBar.Models.Data;
 using Prirarel.RalriVex.GroinBar.Properties;
 
 #endregion
@@ -302,8 +300,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
         private void UpdateMaxAndAverage()
         {
-            groinBarTrainingContext.NotifyPropertyChanged(nameof(AbstractTestContext<TestTypeItem>.MaxAdduction));
-            groinBarTrainingContext.NotifyPropertyChanged(nameof(AbstractTestContext<TestTypeItem>.MaxAbduction));
+            groinBarTrainingContext.NotifyPropertyChanged(nameof(GroinBarTestContext.MaxAdduction));
+            groinBarTrainingContext.NotifyPropertyChanged(nameof(GroinBarTestContext.MaxAbduction));
         }
 
         private void IsOneForce_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -321,7 +319,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 switch (oneForcePaddle)
                 {
-                    case PaddleSide.Left:
+                    case PaddleSide.InnerLeft:
                         MaxForce = groinBarTrainingContext?
                             .ObserveProperty(t => t.MaxAdduction)
                             .Select(m => new ForceFullControlViewModel(m, Resources.Max, false))
@@ -352,7 +350,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             .ToReadOnlyReactiveProperty();
 
                         break;
-                    case PaddleSide.Right:
+                    case PaddleSide.InnerRight:
                         MaxForce = groinBarTrainingContext?
                             .ObserveProperty(t => t.MaxAdduction)
                             .Select(m => new ForceFullControlViewModel(m, Resources.Max, true))
@@ -383,7 +381,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             .ToReadOnlyReactiveProperty();
 
                         break;
-                    case PaddleSide.LeftAbduction:
+                    case PaddleSide.OuterLeft:
                         MaxForce = groinBarTrainingContext?
                             .ObserveProperty(t => t.MaxAbduction)
                             .Select(m => new ForceFullControlViewModel(m, Resources.Max, false))
@@ -414,7 +412,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             .ToReadOnlyReactiveProperty();
 
                         break;
-                    case PaddleSide.RightAbduction:
+                    case PaddleSide.OuterRight:
                         MaxForce = groinBarTrainingContext?
                             .ObserveProperty(t => t.MaxAbduction)
                             .Select(m => new ForceFullControlViewModel(m, Resources.Max, true))
@@ -445,7 +443,6 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             .ToReadOnlyReactiveProperty();
 
                         break;
-                    case PaddleSide.Both:
                     default:
                         MaxForce = null;
                         LiveMaxForce = null;

@@ -1,8 +1,6 @@
 using Akavache.Sqlite3;
 using Prirarel.RalriVex.Common;
-using Prirarel.RalriVex.Common.ViewModel;
 using Prirarel.RalriVex.GroinBar;
-using Prirarel.RalriVex.GroinBar.Services;
 using Prirarel.RalriVex.GroinBar.ViewModels;
 using Prirarel.RalriVex.GroinBar.Views;
 

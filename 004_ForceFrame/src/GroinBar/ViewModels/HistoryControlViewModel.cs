@@ -14,7 +14,6 @@ using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.Core.Utilities;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels
 {
@@ -280,7 +279,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 switch (oneForcePaddle)
                 {
-                    case PaddleSide.Left:
+                    case PaddleSide.InnerLeft:
                         PersonalBestForce = groinBarTestHistoryContext
                             .ObserveProperty(t => t.MaxAdduction)
                             .Select(m =>
@@ -328,7 +327,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         MovingAverageForceTestCount = groinBarTestHistoryContext
                             .ToReactivePropertyAsSynchronized(t => t.MovingAverageAdductionCount);
                         break;
-                    case PaddleSide.Right:
+                    case PaddleSide.InnerRight:
                         PersonalBestForce = groinBarTestHistoryContext
                             .ObserveProperty(t => t.MaxAdduction)
                             .Select(m =>

@@ -44,7 +44,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     .ToReadOnlyReactiveProperty();
 
             InnerPaddlesAreActive = SelectedExercise
-                .Select(e => e?.ExerciseConfig?.GetExerciseSupportedTestGroups()?.Any(t => t.TestGroup == TestGroupType.Innerpress) ?? false)
+                .Select(e => e?.ExerciseConfig?.FindTestTypeWithPosition(this.groinBarTrainingContext.FlattenedTestTypes)?.InnerPaddlesAreActive ?? false)
                 .ToReadOnlyReactiveProperty();
 
             IsOneForceTest = SelectedExercise
@@ -105,10 +105,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 switch (oneForcePaddle)
                 {
-                    case PaddleSide.Right:
+                    case PaddleSide.InnerRight:
                         LiveMaxOneForce = groinBarTrainingContext.ObserveProperty(t => t.LiveMaxAdduction).Select(m => new ForceFullControlViewModel(m, Properties.Resources.Max)).ToReadOnlyReactiveProperty();
                         break;
-                    case PaddleSide.Left:
+                    case PaddleSide.InnerLeft:
                         LiveMaxOneForce = groinBarTrainingContext.ObserveProperty(t => t.LiveMaxAdduction).Select(m => new ForceFullControlViewModel(m, Properties.Resources.Max, true)).ToReadOnlyReactiveProperty();
                         break;
                     case PaddleSide.OuterRight:

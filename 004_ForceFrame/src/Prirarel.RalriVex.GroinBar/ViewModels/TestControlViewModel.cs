@@ -141,22 +141,21 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         {
             switch (TrainingState.Value)
             {
-                case Core.Models.Enums.TrainingState.Prepared:
-                case Core.Models.Enums.TrainingState.PartiallyPrepared:
+                case Core.Models.Enums.TrainingState.ProgramStart:
+                case Core.Models.Enums.TrainingState.ProgramStartNext:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingProgramStartOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
-                case Core.Models.Enums.TrainingState.Starting:
-                case Core.Models.Enums.TrainingState.Working:
-                case Core.Models.Enums.TrainingState.BreakStarting:
+                case Core.Models.Enums.TrainingState.GetReady:
+                case Core.Models.Enums.TrainingState.Training:
+                case Core.Models.Enums.TrainingState.RestRep:
+                case Core.Models.Enums.TrainingState.RestSet:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingCountDownOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
-                case Core.Models.Enums.TrainingState.Finish:
+                case Core.Models.Enums.TrainingState.Finished:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingFinishedOverlayControl");
                     IsChartsOverlayVisible.Value = true;
-                    break;
-                case Core.Models.Enums.TrainingState.Paused:
                     break;
                 default:
                     IsChartsOverlayVisible.Value = false;
@@ -207,8 +206,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 switch (TrainingState.Value)
                 {
-                    case Core.Models.Enums.TrainingState.Prepared:
-                    case Core.Models.Enums.TrainingState.PartiallyPrepared:
+                    case Core.Models.Enums.TrainingState.ProgramStart:
+                    case Core.Models.Enums.TrainingState.ProgramStartNext:
                         if (groinBarTrainingContext.CurrentExerciseItemIndex > 0)
                         {
                             int index = (groinBarTrainingContext.CurrentExerciseItemIndex > 0) ? (groinBarTrainingContext.CurrentExerciseItemIndex - 1) : 0;
@@ -216,7 +215,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             regionManager.RequestNavigate("RightSideBarRegion", "TrainingProgressResultControl", navigationParam);
                         }
                         break;
-                    case Core.Models.Enums.TrainingState.Finish:
+                    case Core.Models.Enums.TrainingState.Finished:
                         regionManager.RequestNavigate("RightSideBarRegion", "TrainingProgressResultSummaryControl");
                         break;
                     default:

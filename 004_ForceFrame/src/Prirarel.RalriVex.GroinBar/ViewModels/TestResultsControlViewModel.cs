@@ -125,27 +125,26 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 switch (oneForcePaddle)
                 {
-                    case PaddleSide.Left:
+                    case PaddleSide.InnerLeft:
                         RepResults = LeftAdductionResults;
                         RepCount = RepLeftAdductionCount;
                         break;
 
-                    case PaddleSide.Right:
+                    case PaddleSide.InnerRight:
                         RepResults = RightAdductionResults;
                         RepCount = RepRightAdductionCount;
                         break;
 
-                    case PaddleSide.AbductionLeft:
+                    case PaddleSide.OuterLeft:
                         RepResults = LeftAbductionResults;
                         RepCount = RepLeftAbductionCount;
                         break;
 
-                    case PaddleSide.AbductionRight:
+                    case PaddleSide.OuterRight:
                         RepResults = RightAbductionResults;
                         RepCount = RepRightAbductionCount;
                         break;
 
-                    case PaddleSide.Both:
                     default:
                         break;
                 }

@@ -35,7 +35,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             this.IsOneForceTest = this.TestType.Select(t =>
                 {
-                    var isOneForce = t.IsOneForce(ref this.oneForcePaddle);
+                    var isOneForce = t.IsOneForce(out this.oneForcePaddle);
                     this.IsOneForceVisible = isOneForce;
                     return isOneForce;
                 }).ToReadOnlyReactivePropertySlim();
@@ -94,7 +94,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 switch (this.oneForcePaddle)
                 {
-                    case PaddleSide.LeftOuter:
+                    case PaddleSide.OuterLeft:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
                             .Select(f =>
                             {
@@ -107,7 +107,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             })
                             .ToReadOnlyReactiveProperty();
                         break;
-                    case PaddleSide.LeftInner:
+                    case PaddleSide.InnerLeft:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
                             .Select(f =>
                             {
@@ -120,7 +120,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             })
                             .ToReadOnlyReactiveProperty();
                         break;
-                    case PaddleSide.RightOuter:
+                    case PaddleSide.OuterRight:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAbduction, true)
                             .Select(f =>
                             {
@@ -133,7 +133,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             })
                             .ToReadOnlyReactiveProperty();
                         break;
-                    case PaddleSide.RightInner:
+                    case PaddleSide.InnerRight:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAbduction, true)
                             .Select(f =>
                             {

@@ -1,3 +1,4 @@
+using Prirarel.RalriVex.Core.Constants;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Prism.Commands;

@@ -1,3 +1,4 @@
+using Prirarel.RalriVex.Core.Constants;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reactive.Linq;

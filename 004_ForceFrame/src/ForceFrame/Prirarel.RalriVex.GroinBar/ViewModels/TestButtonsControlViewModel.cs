@@ -18,7 +18,6 @@ using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.Core.ViewModels.Extensions;
 using Prirarel.RalriVex.GroinBar.Events;
 using Prirarel.RalriVex.GroinBar.Properties;
 using Prirarel.RalriVex.Win32.USB.Services;
@@ -432,7 +431,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 }
             }
 
-            bool result = groinBarTrainingContext.IsTrainingMode && groinBarTrainingContext.CurrentTrainingState != TrainingState.TrainingFinished && groinBarTrainingContext.CurrentTrainingState != TrainingState.None;
+            bool result = groinBarTrainingContext.IsTrainingMode && groinBarTrainingContext.CurrentTrainingState != TrainingState.Finished && groinBarTrainingContext.CurrentTrainingState != TrainingState.None;
             if (result)
             {
                 ((ObservableCollection<RawForceDataExtended>)groinBarTrainingContext.RawResultsForFourInputs).CollectionChanged -= RawResults_CollectionChanged;
@@ -711,8 +710,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     trainingDataUploaderService.CurrentStatus == UploadStatus.Deleted)
                 {
                     eventAggregator.GetEvent<TestButtonsPopupEvent>().Publish((TestButtonId.None, Resources.UploadDeleted, false, null));
-                    if (dataUploaderService.CurrentStatus == UploadStatus.Deleted) dataUploaderService.CurrentStatus = UploadStatus.NoUpload;
-                    if (trainingDataUploaderService.CurrentStatus == UploadStatus.Deleted) trainingDataUploaderService.CurrentStatus = UploadStatus.NoUpload;
+                    if (dataUploaderService.CurrentStatus == UploadStatus.Deleted) dataUploaderService.CurrentStatus = UploadStatus.None;
+                    if (trainingDataUploaderService.CurrentStatus == UploadStatus.Deleted) trainingDataUploaderService.CurrentStatus = UploadStatus.None;
                 }
                 else
                 {

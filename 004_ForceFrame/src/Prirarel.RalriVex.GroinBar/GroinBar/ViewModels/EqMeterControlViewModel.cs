@@ -161,7 +161,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             // トレーニング準備状態、またはトレーニング状態の場合
             switch (this.TrainingState.Value)
             {
-                case Core.Models.Enums.TrainingState.Ready:    // トレーニング準備状態
+                case Core.Models.Enums.TrainingState.GetReady:    // トレーニング準備状態
                     this.UpdateTrainingTarget(this.groinBarTrainingContext.CurrentExerciseItem);
                     break;
 
@@ -210,13 +210,13 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             switch (this.move)
             {
                 // 内転
-                case Move.Adduction:
+                case Move.Inner:
                     this.leftForce = Math.Abs(data.LeftInner);
                     this.rightForce = Math.Abs(data.RightInner);
                     break;
 
                 // 外転
-                case Move.Abduction:
+                case Move.Outer:
                     this.leftForce = Math.Abs(data.LeftOuter);
                     this.rightForce = Math.Abs(data.RightOuter);
                     break;

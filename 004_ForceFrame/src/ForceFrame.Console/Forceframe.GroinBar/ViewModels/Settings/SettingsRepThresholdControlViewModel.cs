@@ -6,7 +6,6 @@ using Reactive.Bindings.Extensions;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
-using Prirarel.RalriVex.GroinBar.Models;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels {
     internal class SettingsRepThresholdControlViewModel: BindableBase {

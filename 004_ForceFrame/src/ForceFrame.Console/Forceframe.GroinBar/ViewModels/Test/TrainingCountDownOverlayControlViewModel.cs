@@ -61,14 +61,14 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels {
 
         private bool CanSkip() =>
             this.IsTestRunning.Value &&
-            this.TrainingState.Value != TrainingState.Recovery &&
-            this.TrainingState.Value != TrainingState.Waiting;
+            this.TrainingState.Value != Core.Models.Enums.TrainingState.RestSet &&
+            this.TrainingState.Value != Core.Models.Enums.TrainingState.Ramp;
 
         private void Skip() {
             switch(this.TrainingState.Value) {
-            case TrainingState.Preparation:
-            case TrainingState.TrainingSet:
-            case TrainingState.TrainingRest:
+            case Core.Models.Enums.TrainingState.GetReady:
+            case Core.Models.Enums.TrainingState.Training:
+            case Core.Models.Enums.TrainingState.RestRep:
                 this.groinBarTrainingContext.ProceedToNextExercise(false);
                 break;
             }

@@ -502,6 +502,27 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     && groinBarTrainingContext?.RotationPosition != null;
             }
         }
+        private bool InitializeDevice()
+        {
+            try
+            {
+                dataLogger.SetComPortNumber(usbDeviceService.SelectedDevice.COMPort);
+                dataLogger.SetDeviceVersion(usbDeviceService.SelectedDevice.DeviceVersion);
+                dataLogger.SetIsBLE(usbDeviceService.SelectedDevice.DeviceDescription == "BLE");
+                dataLogger.SetBleDeviceId(usbDeviceService.SelectedDevice.DeviceId);
+                dataLogger.SetSampleRate($"{groinBarTrainingContext.Frequency}Hz", usbDeviceService.SelectedDevice.DeviceDescription);
+            }
+            catch (Exception e)
+            {
+                eventAggregator.GetEvent<TestButtonsPopupEvent>().Publish((TestButtonId.StartPause, Resources.InitialiseDeviceError, false, null));
+                eventAggregator.GetEvent<DeviceErrorEvent>().Publish();
+                Log.Error(e, "Unable to Start Test");
+                groinBarTrainingContext.PauseExercise();
+                return false;
+            }
+            return true;
+        }
+
         private async void StartTest()
         {
             Log.Debug("StartTest: Begin.");
@@ -563,7 +584,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 }
                 if (!await groinBarTrainingContext.StartExercise())
                 {
-                    if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.SubNewExerciseTargetGoal) // Test Not Started but Exercise is still active (training not finished)
+                    if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.None) // Test Not Started but Exercise is still active (training not finished)
                     {
                         ShowErrorAndNavigateToTrainingProgramBuilder(Resources.NoForceTargetAvailable);
                     }
@@ -672,7 +693,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         {
             if (groinBarTrainingContext.IsTrainingMode && groinBarTrainingContext.CurrentExerciseItem != null)
             {
-                if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.WarmingUp)
+                if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.Ramp)
                 {
                     groinBarTrainingContext.CurrentTrainingState = TrainingStates.Training;
                 }
@@ -776,7 +797,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     switch (oneForcePaddle)
                     {
-                        case PaddleSide.LeftAdduction:
+                        case PaddleSide.InnerLeft:
                             groinBarTrainingContext.RawResultsForFourInputs.AddRange(dataOutputList.Select(o =>
                             {
                                 var item = new RawForceDataExtended
@@ -788,7 +809,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 return item;
                             })); // Doesn't hurt the Ticks to be updated rapidly
                             break;
-                        case PaddleSide.RightAdduction:
+                        case PaddleSide.InnerRight:
                             groinBarTrainingContext.RawResultsForFourInputs.AddRange(dataOutputList.Select(o =>
                             {
                                 var item = new RawForceDataExtended
@@ -800,7 +821,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 return item;
                             }));
                             break;
-                        case PaddleSide.LeftAbduction:
+                        case PaddleSide.OuterLeft:
                             groinBarTrainingContext.RawResultsForFourInputs.AddRange(dataOutputList.Select(o =>
                             {
                                 var item = new RawForceDataExtended
@@ -812,7 +833,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 return item;
                             }));
                             break;
-                        case PaddleSide.RightAbduction:
+                        case PaddleSide.OuterRight:
                             groinBarTrainingContext.RawResultsForFourInputs.AddRange(dataOutputList.Select(o =>
                             {
                                 var item = new RawForceDataExtended
@@ -850,25 +871,25 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     switch (oneForcePaddle)
                     {
-                        case PaddleSide.LeftAdduction:
+                        case PaddleSide.InnerLeft:
                             if (CanRecordInnerPaddles)
                             {
                                 LeftForceValues.AddRange(dataOutputList.Select(o => o.LeftInner));
                             }
                             break;
-                        case PaddleSide.RightAdduction:
+                        case PaddleSide.InnerRight:
                             if (CanRecordInnerPaddles)
                             {
                                 RightForceValues.AddRange(dataOutputList.Select(o => o.RightInner));
                             }
                             break;
-                        case PaddleSide.LeftAbduction:
+                        case PaddleSide.OuterLeft:
                             if (CanRecordOuterPaddles)
                             {
                                 LeftForce2Values.AddRange(dataOutputList.Select(o => o.LeftOuter));
                             }
                             break;
-                        case PaddleSide.RightAbduction:
+                        case PaddleSide.OuterRight:
                             if (CanRecordOuterPaddles)
                             {
                                 RightForce2Values.AddRange(dataOutputList.Select(o => o.RightOuter));
@@ -913,13 +934,13 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     switch (oneForcePaddle)
                     {
-                        case PaddleSide.LeftAbduction:
+                        case PaddleSide.OuterLeft:
                             count = LeftForce2Values.Count;
                             break;
-                        case PaddleSide.RightAbduction:
+                        case PaddleSide.OuterRight:
                             count = RightForce2Values.Count;
                             break;
-                        case PaddleSide.LeftAdduction:
+                        case PaddleSide.InnerLeft:
                             count = LeftForceValues.Count;
                             break;
                         default:
@@ -943,25 +964,25 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     {
                         switch (oneForcePaddle)
                         {
-                            case PaddleSide.LeftAdduction:
+                            case PaddleSide.InnerLeft:
                                 if (CanRecordInnerPaddles)
                                 {
                                     forceTraceValues.Add(LeftForceValues);
                                 }
                                 break;
-                            case PaddleSide.RightAdduction:
+                            case PaddleSide.InnerRight:
                                 if (CanRecordInnerPaddles)
                                 {
                                     forceTraceValues.Add(RightForceValues);
                                 }
                                 break;
-                            case PaddleSide.LeftAbduction:
+                            case PaddleSide.OuterLeft:
                                 if (CanRecordOuterPaddles)
                                 {
                                     forceTraceValues.Add(LeftForce2Values);
                                 }
                                 break;
-                            case PaddleSide.RightAbduction:
+                            case PaddleSide.OuterRight:
                                 if (CanRecordOuterPaddles)
                                 {
                                     forceTraceValues.Add(RightForce2Values);
@@ -1011,10 +1032,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                {
                    if (CanRecordOuterPaddles)
                    {
-                       var maxLeft = (oneForcePaddle.HasFlag(PaddleSide.LeftAbduction))
+                       var maxLeft = (oneForcePaddle.HasFlag(PaddleSide.OuterLeft))
                                                            ? dataOutputList.Max(o => o.LeftInner > o.LeftOuter ? o.LeftInner : o.LeftOuter)
                                                            : 0;
-                       var maxRight = (oneForcePaddle.HasFlag(PaddleSide.RightAbduction))
+                       var maxRight = (oneForcePaddle.HasFlag(PaddleSide.OuterRight))
                                                            ? dataOutputList.Max(o => o.RightInner > o.RightOuter ? o.RightInner : o.RightOuter)
                                                            : 0;
                        if (MaxLeft < maxLeft)
@@ -1043,10 +1064,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                    if (CanRecordInnerPaddles)
                    {
-                       var minLeft = (oneForcePaddle.HasFlag(PaddleSide.LeftAdduction))
+                       var minLeft = (oneForcePaddle.HasFlag(PaddleSide.InnerLeft))
                                            ? dataOutputList.Min(o => o.LeftInner < o.LeftOuter ? o.LeftInner : o.LeftOuter)
                                            : 0;
-                       var minRight = (oneForcePaddle.HasFlag(PaddleSide.RightAdduction))
+                       var minRight = (oneForcePaddle.HasFlag(PaddleSide.InnerRight))
                                            ? dataOutputList.Min(o => o.RightInner < o.RightOuter ? o.RightInner : o.RightOuter)
                                            : 0;
                        if (MinLeft > minLeft)
@@ -1118,7 +1139,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 return rawData;
             });
 
-            if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.WarmingUp)
+            if (groinBarTrainingContext.CurrentTrainingState == TrainingStates.Ramp)
             {
                 if (!groinBarTrainingContext.CurrentExerciseItem.PeekProgress(data, groinBarTrainingContext.Frequency))
                 {
@@ -1143,7 +1164,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 return; // Ignore Negotiator
             }
-            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.LeftAbduction)) { return; }
+            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.OuterLeft)) { return; }
 
             var repList = ((RepsLists)e).RepsList;
             var rep = repList?.LastOrDefault();
@@ -1158,7 +1179,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     groinBarTrainingContext.RepLeftAbductionResults.Add(item);
                 }
-                CalculateRFD(IsDynoTest.Value ? PaddleSide.LeftAdduction : PaddleSide.LeftAbduction);
+                CalculateRFD(IsDynoTest.Value ? PaddleSide.InnerLeft : PaddleSide.OuterLeft);
             }
         }
 
@@ -1168,7 +1189,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 return; // Ignore Negotiator
             }
-            if (isOneForce && !(oneForcePaddle.HasFlag(PaddleSide.RightAbduction) || oneForcePaddle.HasFlag(PaddleSide.RightAdduction))) { return; }
+            if (isOneForce && !(oneForcePaddle.HasFlag(PaddleSide.OuterRight) || oneForcePaddle.HasFlag(PaddleSide.InnerRight))) { return; }
 
             var repList = ((RepsLists)e).RepsList;
             var rep = repList?.LastOrDefault();
@@ -1183,7 +1204,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     groinBarTrainingContext.RepRightAbductionResults.Add(item);
                 }
-                CalculateRFD(IsDynoTest.Value ? PaddleSide.RightAdduction : PaddleSide.RightAbduction);
+                CalculateRFD(IsDynoTest.Value ? PaddleSide.InnerRight : PaddleSide.OuterRight);
             }
         }
 
@@ -1193,14 +1214,14 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 return; // Ignore Isometric and Squeeze
             }
-            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.LeftAdduction)) { return; }
+            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.InnerLeft)) { return; }
 
             var rep = ((RepsLists)e).RepsList.LastOrDefault();
             if (rep != null)
             {
                 var item = new Force(-rep.Left, rep.Id.ToString(), true, true, null) { Ticks = rep.RepetitionData?.Ticks ?? 0 };
                 groinBarTrainingContext.RepLeftAdductionResults.Add(item);
-                CalculateRFD(PaddleSide.LeftAdduction);
+                CalculateRFD(PaddleSide.InnerLeft);
             }
         }
 
@@ -1210,14 +1231,14 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 return; // Ignore Isometric and Squeeze
             }
-            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.RightAdduction)) { return; }
+            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.InnerRight)) { return; }
 
             var rep = ((RepsLists)e).RepsList.LastOrDefault();
             if (rep != null)
             {
                 var item = new Force(-rep.Right, rep.Id.ToString(), true, true, null) { Ticks = rep.RepetitionData?.Ticks ?? 0 };
                 groinBarTrainingContext.RepRightAdductionResults.Add(item);
-                CalculateRFD(PaddleSide.RightAdduction);
+                CalculateRFD(PaddleSide.InnerRight);
             }
         }
 
@@ -1300,7 +1321,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 .Add(new AxisSection
                                 {
                                     Value = RightForceValues.Count,
-                                    ToolTip = TrainingStates.NewExerciseStart.GetEnumDescription(),
+                                    ToolTip = TrainingStates.ProgramStartNext.GetEnumDescription(),
                                     Stroke = Brushes.Gray,
                                     StrokeDashArray = StrokeDashArray,
                                 });
@@ -1312,32 +1333,32 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         StartTest();
                     }
                     break;
-                case TrainingStates.ReTestAfterFailedReps:
-                case TrainingStates.VerificationTest:
+                case TrainingStates.StartClosed:
+                case TrainingStates.Skip:
                     ZeroCharts(false);
                     PauseTest();
                     break;
-                case TrainingStates.NewExerciseStart:
+                case TrainingStates.ProgramStart:
                     UpdateTrainingTargetZoomView(groinBarTrainingContext.CurrentExerciseItem, groinBarTrainingContext.ZoomBoundRate);
                     ResetView(ViewState.ResetDefaultX);
                     break;
-                case TrainingStates.WarmingUp:
+                case TrainingStates.Ramp:
                     if (!groinBarTrainingContext.IsTestRunning)
                     {
                         StartTest();
                     }
                     break;
-                case TrainingStates.ReadyForNewExerciseTest:
+                case TrainingStates.ProgramStartNext:
                     ClearCharts(true);
                     break;
-                case TrainingStates.RestingRecovery:
+                case TrainingStates.RestRep:
                     ZeroCharts(false);
                     break;
-                case TrainingStates.EndOfTrainingRecovery:
+                case TrainingStates.Finished:
                     TrainingStateSections.Add(new AxisSection
                     {
                         Value = RightForceValues.Count,
-                        ToolTip = TrainingStates.EndOfTrainingRecovery.GetEnumDescription(),
+                        ToolTip = TrainingStates.Finished.GetEnumDescription(),
                         Stroke = Brushes.Gray,
                         StrokeDashArray = StrokeDashArray,
                     });
@@ -1422,7 +1443,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         {
             var isTrainingMode = IsTrainingMode.Value;
             var testType = isTrainingMode ? TrainingTestType.Value : TestType.Value;
-            isOneForce = testType.IsOneForce(ref oneForcePaddle);
+            isOneForce = testType.IsOneForce(out oneForcePaddle);
             bool? supportsInnerTrace = testType != null ? testType.InnerPaddlesAreActive || testType.IsDynoTestType() : (bool?)null;
             var supportsOuterTrace = testType?.OuterPaddlesAreActive;
 
@@ -1491,7 +1512,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 TrainingStateSections.Add(new AxisSection
                 {
                     Value = RightForceValues.Count,
-                    ToolTip = TrainingStates.EndOfTrainingRecovery.GetEnumDescription(),
+                    ToolTip = TrainingStates.Finished.GetEnumDescription(),
                     Stroke = Brushes.Gray,
                     StrokeDashArray = StrokeDashArray,
                 });
@@ -1589,7 +1610,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         TrainingStateSections.Add(new AxisSection
                         {
                             Value = RightForceValues.Count,
-                            ToolTip = TrainingStates.EndOfTrainingRecovery.GetEnumDescription(),
+                            ToolTip = TrainingStates.Finished.GetEnumDescription(),
                             Stroke = Brushes.Gray,
                             StrokeDashArray = StrokeDashArray,
                         });
@@ -1768,19 +1789,19 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             ObservableCollection<Force> repResults = null;
             switch (paddleSide)
             {
-                case PaddleSide.LeftAbduction:
+                case PaddleSide.OuterLeft:
                     repResults = groinBarTrainingContext.RepLeftAbductionResults;
                     break;
-                case PaddleSide.RightAbduction:
+                case PaddleSide.OuterRight:
                     repResults = groinBarTrainingContext.RepRightAbductionResults;
                     break;
-                case PaddleSide.LeftAdduction:
+                case PaddleSide.InnerLeft:
                     repResults = groinBarTrainingContext.RepLeftAdductionResults;
                     break;
-                case PaddleSide.RightAdduction:
+                case PaddleSide.InnerRight:
                     repResults = groinBarTrainingContext.RepRightAdductionResults;
                     break;
-                case PaddleSide.Unknown:
+                case PaddleSide.None:
                     //not handled
                     break;
             }
@@ -1814,7 +1835,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             switch (side)
             {
-                case PaddleSide.LeftAdduction:
+                case PaddleSide.InnerLeft:
                     Func<NordBordData, double> adductionLeftSelector = d => Math.Abs(d.LeftInner);
                     var maxAdductionLeft = data.Max(adductionLeftSelector);
                     if (groinBarTrainingContext.LiveMaxAdduction.Left < maxAdductionLeft)
@@ -1823,7 +1844,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         groinBarTrainingContext.NotifyPropertyChanged(nameof(GroinBarTrainingContext.LiveMaxAdduction));
                     }
                     break;
-                case PaddleSide.RightAdduction:
+                case PaddleSide.InnerRight:
                     Func<NordBordData, double> adductionRightSelector = d => Math.Abs(d.RightInner);
                     var maxAdductionRight = data.Max(adductionRightSelector);
                     if (groinBarTrainingContext.LiveMaxAdduction.Right < maxAdductionRight)
@@ -1832,7 +1853,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         groinBarTrainingContext.NotifyPropertyChanged(nameof(GroinBarTrainingContext.LiveMaxAdduction));
                     }
                     break;
-                case PaddleSide.LeftAbduction:
+                case PaddleSide.OuterLeft:
                     double maxAbductionLeft;
                     if (isBarAndFrameAttached.HasValue && isBarAndFrameAttached.Value)
                     {
@@ -1853,7 +1874,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                         groinBarTrainingContext.NotifyPropertyChanged(nameof(GroinBarTrainingContext.LiveMaxAbduction));
                     }
                     break;
-                case PaddleSide.RightAbduction:
+                case PaddleSide.OuterRight:
                     double maxAbductionRight;
                     if (isBarAndFrameAttached.HasValue && isBarAndFrameAttached.Value)
                     {

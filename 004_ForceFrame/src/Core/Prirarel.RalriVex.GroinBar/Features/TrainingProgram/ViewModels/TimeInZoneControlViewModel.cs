@@ -4,7 +4,6 @@ using Prism.Commands;
 using Prirarel.RalriVex.Core.Events;
 using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
-using Prirarel.RalriVex.Core.Common.Extensions;
 using Prism.Events;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels

@@ -75,8 +75,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 switch (ExerciseItem.Laterality)
                 {
-                    case Laterality.Static:
-                    case Laterality.Uni:                        
+                    case Laterality.Bilateral:
+                    case Laterality.UnilateralAlternating:                        
                         RepetitionLeft = index2;
                         RepetitionRight = index2;
                         break;

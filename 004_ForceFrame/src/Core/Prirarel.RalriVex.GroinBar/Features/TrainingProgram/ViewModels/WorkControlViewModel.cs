@@ -7,7 +7,6 @@ using Prirarel.RalriVex.Core.Events;
 using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Extensions;
-using Prirarel.RalriVex.Core.Common.Extensions;
 using Prism.Events;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels
