@@ -25,6 +25,8 @@ namespace Prirarel.RalriVex.Core.Services
         {
             this.groinBarApiService = groinBarApiService;
             this.groinBarService = groinBarService;
+
+            this.RestartUploads();
         }
 
         public async Task<bool> QueueAsync(

@@ -24,6 +24,8 @@ namespace Prirarel.RalriVex.Core.Services
         {
             this.nordBordApiService = nordBordApiService;
             this.nordBordService = nordBordService;
+
+            this.RestartUploads();
         }
 
         public async Task<bool> QueueAsync(

@@ -23,6 +23,8 @@ namespace Prirarel.RalriVex.Core.Services
             : base("gb-session", athleteContext, authenticationService, eventAggregator)
         {
             this.groinBarApiService = groinBarApiService;
+
+            this.RestartUploads();
         }
 
         public async Task<bool> QueueAsync(

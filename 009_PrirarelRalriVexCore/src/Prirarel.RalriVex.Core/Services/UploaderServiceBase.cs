@@ -18,7 +18,8 @@ namespace Prirarel.RalriVex.Core.Services
     /// <summary>
     /// Upload queue of tests or sessions: each team's queued items are kept in the secure cache (so across runs)
     /// until the API takes them; the selected team's queue is uploaded on queueing, login, getting online,
-    /// team selection and restart.
+    /// team selection and restart (an uploader starts with the queue kept from the last run: its constructor ends
+    /// with <see cref="RestartUploads"/>).
     /// </summary>
     /// <typeparam name="TItem">the queued item</typeparam>
     public abstract class UploaderServiceBase<TItem> : BindableBase, IUploaderService
@@ -50,8 +51,6 @@ namespace Prirarel.RalriVex.Core.Services
             this.EventAggregator.GetEvent<LoginTokenRefreshEvent>().Subscribe(this.RestartUploads);
             this.EventAggregator.GetEvent<LogoutEvent>().Subscribe(this.CancelAllUploads);
             this.EventAggregator.GetEvent<ConnectivityEvent>().Subscribe(this.ConnectivityEventHandler);
-
-            this.RestartUploads();
         }
 
         ~UploaderServiceBase()
