@@ -136,7 +136,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
                     groinBarData.ForceTrace,
                     groinBarData.TestSummary,
                     groinBarData.UseMaxAsBaseline ?? false,
-                    nordBordData.TeamId ?? Guid.Empty,
+                    groinBarData.TeamId ?? Guid.Empty,
                     groinBarData.TestSummary.AthleteId,
                     groinBarData.TestSummary.TestId,
                     groinBarData.TestSummary.TestPositionId);
