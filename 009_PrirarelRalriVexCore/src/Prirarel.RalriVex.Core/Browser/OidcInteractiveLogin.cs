@@ -77,9 +77,7 @@ namespace Prirarel.RalriVex.Core.Browser
                 ClientId = clientId,
                 Scope = scopes,
                 RedirectUri = authority.TrimEnd('/') + "/mobile",
-                Browser = browser,
-                // The identity token comes straight from the token endpoint (code flow): its claims are read unverified.
-                Policy = new Policy { RequireIdentityTokenSignature = false }
+                Browser = browser
             });
         }
     }
