@@ -1,18 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using Akavache;
 using Akavache.Sqlite3;
-using Microsoft.AspNetCore.Builder;
-using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Unity;
-using Prirarel.Cloud.StandIn;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
@@ -71,22 +65,22 @@ namespace Prirarel.RalriVex.Tests
             var permissions = this.container.Resolve<IPermissionsService>();
             Assert.False(permissions.Permissions.AthleteManagementPermission.HasWritePermission());
 
-            await using var cloud = await StartCloudAsync();
-            await this.SignInAsync();
-            await Until(() => permissions.Permissions.AthleteManagementPermission.HasWritePermission());
+            await using var cloud = await TestHost.StartCloudAsync();
+            await TestHost.SignInAsync(this.container);
+            await TestHost.Until(() => permissions.Permissions.AthleteManagementPermission.HasWritePermission());
 
             // A team the cloud does not hold: no permissions, no writes.
             var team = this.container.Resolve<AthleteContext>().SelectedTeam;
             this.container.Resolve<IEventAggregator>().GetEvent<Core.Events.TeamSelectedEvent>()
                 .Publish((new Team { Id = Guid.NewGuid(), DataRegion = team.DataRegion, DefaultRegion = team.DefaultRegion }, false));
-            await Until(() => !permissions.Permissions.AthleteManagementPermission.HasWritePermission());
+            await TestHost.Until(() => !permissions.Permissions.AthleteManagementPermission.HasWritePermission());
         }
 
         [Fact]
         public async Task A_queued_test_is_kept_while_the_api_is_unreachable_and_sent_when_it_is_reachable()
         {
-            var cloud = await StartCloudAsync();
-            await this.SignInAsync();
+            var cloud = await TestHost.StartCloudAsync();
+            await TestHost.SignInAsync(this.container);
             await cloud.DisposeAsync();
 
             var athleteContext = this.container.Resolve<AthleteContext>();
@@ -98,18 +92,18 @@ namespace Prirarel.RalriVex.Tests
             var uploader = (NordBordDataUploaderService)this.container.Resolve<IDataUploaderService>();
 
             Assert.True(await uploader.QueueAsync(forceTrace, summary, false, teamRegion.TeamId, athleteId, testId));
-            await Until(() => uploader.CurrentStatus == UploadStatus.None);
+            await TestHost.Until(() => uploader.CurrentStatus == UploadStatus.None);
             Assert.Equal(1, uploader.UploadCount);
 
-            await using var restarted = await StartCloudAsync();
-            var token = await SignInAtCloudAsync(); // the restarted cloud signs with a new key
+            await using var restarted = await TestHost.StartCloudAsync();
+            var token = await TestHost.SignInAtCloudAsync(); // the restarted cloud signs with a new key
             this.container.Resolve<IStorageService>().InsertSecure(new AuthenticationToken
             {
                 AccessToken = (string)token["access_token"], AccessTokenExpiration = DateTime.UtcNow.AddHours(1), AuthenticationTime = DateTime.UtcNow
             });
             uploader.RestartUploads();
 
-            await Until(() => uploader.UploadCount == 0);
+            await TestHost.Until(() => uploader.UploadCount == 0);
             var sent = await this.container.Resolve<INordBordApiService>().GetTestSummaryAsync(teamRegion, athleteId, testId, CancellationToken.None);
             Assert.Equal(310, sent.LeftMaxForce);
         }
@@ -121,52 +115,6 @@ namespace Prirarel.RalriVex.Tests
             new CoreModule().RegisterTypes(container);
             new NordBordCoreModule().RegisterTypes(container);
             return container;
-        }
-
-        private static async Task<WebApplication> StartCloudAsync()
-        {
-            var cloud = CloudStandIn.Create(CloudStandIn.DefaultPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
-            await cloud.StartAsync();
-            return cloud;
-        }
-
-        /// <summary>The coach signs in as the program does on start: with the refresh token kept from the last run.</summary>
-        private async Task SignInAsync()
-        {
-            var storage = this.container.Resolve<IStorageService>();
-            storage.SetSettings("ActiveConfiguration", Core.Models.Environment.Local);
-            storage.InsertSecure(new AuthenticationToken { RefreshToken = (string)(await SignInAtCloudAsync())["refresh_token"] });
-
-            Assert.True(await this.container.Resolve<IAuthenticationService>().LoginAsync());
-            await this.container.Resolve<AthleteContext>().InitializeAsync();
-            Assert.True(this.container.Resolve<AthleteContext>().SelectedTeamRegion.IsValid);
-        }
-
-        /// <summary>The browser step of a sign-in at the stand-in: its tokens.</summary>
-        private static async Task<JObject> SignInAtCloudAsync()
-        {
-            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-            var authority = Core.Models.Environment.LocalAuthorityUri;
-            const string redirectUri = "http://localhost/callback";
-            var authorize = await http.GetAsync($"{authority}/authorize?response_type=code&client_id=ralrivex-local&redirect_uri={redirectUri}&login_hint=coach@example.com");
-            var token = await http.PostAsync($"{authority}/oauth/token", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["grant_type"] = "authorization_code",
-                ["code"] = HttpUtility.ParseQueryString(authorize.Headers.Location.Query)["code"],
-                ["redirect_uri"] = redirectUri,
-                ["client_id"] = "ralrivex-local"
-            }));
-            return JObject.Parse(await token.Content.ReadAsStringAsync());
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-            {
-                await Task.Delay(50);
-            }
-
-            Assert.True(condition());
         }
     }
 }
