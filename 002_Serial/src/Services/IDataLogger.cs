@@ -54,6 +54,6 @@ namespace Prirarel.RalriVex.Win32.USB.Services
         void CalibrateDevice(int newtons, byte channel, bool isDirect = false);
         void ClearCalibrationTable(int channel, string deviceType = "");
         void GetCalibrationTable(byte channel = 0);
-        Dispatcher Dispatcher { get; }
+        Dispatcher Dispatcher { get; set; }
     }
 }

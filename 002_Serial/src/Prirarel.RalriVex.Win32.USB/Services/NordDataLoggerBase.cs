@@ -226,7 +226,7 @@ namespace Prirarel.RalriVex.Win32.USB.Services
         protected RepetitionState leftLegSqueeze1 = RepetitionState.NotInRepetition;
         protected RepetitionState rightLegSqueeze1 = RepetitionState.NotInRepetition;
         protected RepetitionState bothLegs = RepetitionState.NotInRepetition;
-        public Dispatcher Dispatcher { get; }
+        public Dispatcher Dispatcher { get; set; }
 
         public SerialPort GetOpenPort(string portNumber)
         {

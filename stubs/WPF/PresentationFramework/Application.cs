@@ -1,0 +1,34 @@
+// Stands in for WPF (PresentationFramework) in the tests' process on Linux, where WPF does not run: the members the
+// code below the views calls. The application is running (with no resources and no window); collections need no
+// binding synchronisation without views.
+using System.Collections;
+
+namespace System.Windows
+{
+    public class Application : Threading.DispatcherObject
+    {
+        public static Application Current { get; } = new Application();
+
+        public Window MainWindow { get; set; }
+
+        public object TryFindResource(object resourceKey) => null;
+
+        public void Shutdown()
+        {
+        }
+    }
+
+    public class Window : DependencyObject
+    {
+    }
+}
+
+namespace System.Windows.Data
+{
+    public static class BindingOperations
+    {
+        public static void EnableCollectionSynchronization(IEnumerable collection, object lockObject)
+        {
+        }
+    }
+}
