@@ -6,7 +6,6 @@ using Akavache;
 using Akavache.Sqlite3;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Unity;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
@@ -30,7 +29,7 @@ namespace Prirarel.RalriVex.Tests
         public CoreServicesTests()
         {
             BlobCache.Secure = new SQLiteEncryptedBlobCache(Path.Combine(this.folder, "secret.db"));
-            this.container = NordBordContainer();
+            this.container = TestHost.Container(new NordBordCoreModule());
         }
 
         public void Dispose()
@@ -49,7 +48,7 @@ namespace Prirarel.RalriVex.Tests
             storage.InsertSecure(new Team { Id = Guid.NewGuid(), Name = "Harbour" });
 
             BlobCache.Secure = new SQLiteEncryptedBlobCache(Path.Combine(this.folder, "secret.db"));
-            var reopened = NordBordContainer().Resolve<IStorageService>();
+            var reopened = TestHost.Container(new NordBordCoreModule()).Resolve<IStorageService>();
             Assert.Equal(100, await reopened.RetrieveSettingAsync<int>(SettingKeys.NordBordFrequency));
             Assert.Equal(0.5, await reopened.RetrieveSettingAsync<double?>("ZoomBoundRate"));
             Assert.Equal(10, await reopened.RetrieveSettingAsync("PrepTimeInSeconds", 10));
@@ -77,7 +76,7 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
-        public async Task A_queued_test_is_kept_while_the_api_is_unreachable_and_sent_when_it_is_reachable()
+        public async Task A_queued_test_is_kept_while_the_api_is_unreachable_and_sent_to_the_athletes_history_when_it_is_reachable()
         {
             var cloud = await TestHost.StartCloudAsync();
             await TestHost.SignInAsync(this.container);
@@ -104,17 +103,9 @@ namespace Prirarel.RalriVex.Tests
             uploader.RestartUploads();
 
             await TestHost.Until(() => uploader.UploadCount == 0);
-            var sent = await this.container.Resolve<INordBordApiService>().GetTestSummaryAsync(teamRegion, athleteId, testId, CancellationToken.None);
-            Assert.Equal(310, sent.LeftMaxForce);
-        }
-
-        private static IContainerExtension NordBordContainer()
-        {
-            var container = new UnityContainerExtension();
-            container.RegisterSingleton<IEventAggregator, EventAggregator>();
-            new CoreModule().RegisterTypes(container);
-            new NordBordCoreModule().RegisterTypes(container);
-            return container;
+            // The athlete's history, as the NordBord test context reads it, holds the test.
+            var history = await this.container.Resolve<INordBordApiService>().GetTestHistoryAsync(teamRegion, athleteId, summary.TestTypeId, CancellationToken.None);
+            Assert.Equal(310, Assert.Single(history).LeftMaxForce);
         }
     }
 }

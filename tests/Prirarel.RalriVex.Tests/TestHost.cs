@@ -6,10 +6,14 @@ using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
+using Prism.Events;
 using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Unity;
 using Prirarel.Cloud.StandIn;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Models;
+using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.Services;
 using Xunit;
 
@@ -26,6 +30,16 @@ namespace Prirarel.RalriVex.Tests
 
     public static class TestHost
     {
+        /// <summary>The container as a program's modules build it: the core's and the device's (NordBord or GroinBar).</summary>
+        public static IContainerExtension Container(IModule deviceModule)
+        {
+            var container = new UnityContainerExtension();
+            container.RegisterSingleton<IEventAggregator, EventAggregator>();
+            new CoreModule().RegisterTypes(container);
+            deviceModule.RegisterTypes(container);
+            return container;
+        }
+
         public static async Task<WebApplication> StartCloudAsync()
         {
             var cloud = CloudStandIn.Create(CloudStandIn.DefaultPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
