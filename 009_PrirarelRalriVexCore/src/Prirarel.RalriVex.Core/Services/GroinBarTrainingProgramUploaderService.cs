@@ -29,7 +29,6 @@ namespace Prirarel.RalriVex.Core.Services
         private readonly IConnectivityService connectivityService;
         private readonly IEventAggregator eventAggregator;
         private readonly IGroinBarExerciseConfigService groinBarExerciseConfigService;
-        private readonly SynchronizationContext synchronizationContext;
         private IGroinBarService groinBarService;
 
         private CancellationTokenSource cancellationTokenSource;
@@ -48,9 +47,6 @@ namespace Prirarel.RalriVex.Core.Services
             this.teamRegion = default(TeamRegion);
             this.isActive = false;
             this.locker = new SemaphoreSlim(1, 1);
-
-            // The uploads run on the thread that makes the service (the UI thread's dispatcher in the program).
-            this.synchronizationContext = SynchronizationContext.Current ?? new SynchronizationContext();
         }
 
         /// <summary>
@@ -200,10 +196,10 @@ namespace Prirarel.RalriVex.Core.Services
 
         private void StartUpload()
         {
-            this.synchronizationContext.Post(state =>
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 this.UploadTrainingPrograms();
-            }, null);
+            }));
         }
 
         private async void UploadTrainingPrograms()
