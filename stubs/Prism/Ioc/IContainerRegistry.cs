@@ -49,7 +49,10 @@ namespace Prism.Ioc
 
         /// <summary>Registers a view for navigation as Prism does: type object to TView under the name (default: the type's name).</summary>
         public static IContainerRegistry RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null)
-            => registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+            => registry.RegisterForNavigation(typeof(TView), name ?? typeof(TView).Name);
+
+        public static IContainerRegistry RegisterForNavigation(this IContainerRegistry registry, Type type, string name)
+            => registry.Register(typeof(object), type, name);
     }
 
     /// <summary>The application's container, for what XAML creates (view models, regions); set by PrismApplication.</summary>

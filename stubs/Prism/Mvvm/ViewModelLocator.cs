@@ -1,5 +1,6 @@
 // Stands in for Prism (Prism.Wpf): Prism.Mvvm.ViewModelLocator, written from this code's callers (XAML
-// prism:ViewModelLocator.AutoWireViewModel="True"): Views.X gets ViewModels.XViewModel, resolved from the container.
+// prism:ViewModelLocator.AutoWireViewModel="True"): the view gets its view model (ViewModelLocationProvider),
+// resolved from the container.
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -23,10 +24,7 @@ namespace Prism.Mvvm
                 return;
             }
 
-            var viewType = view.GetType();
-            var viewModelName = viewType.FullName.Replace(".Views.", ".ViewModels.")
-                + (viewType.Name.EndsWith("View") ? "Model" : "ViewModel");
-            var viewModelType = viewType.Assembly.GetType(viewModelName);
+            var viewModelType = ViewModelLocationProvider.GetViewModelType(view.GetType());
             if (viewModelType != null)
             {
                 view.DataContext = ContainerLocator.Container?.Resolve(viewModelType) ?? Activator.CreateInstance(viewModelType);

@@ -17,7 +17,6 @@ using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.NordBord.Events;
 using Prirarel.RalriVex.NordBord.Properties;
 using Prirarel.RalriVex.Win32.USB.Services;
 
@@ -258,9 +257,9 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         public PopupViewModel UploadCountPopupViewModel { get; }
 
-        public ICommand RestartUploadsCommand { get; }
+        public DelegateCommand RestartUploadsCommand { get; }
 
-        public ICommand DeleteUploadsCommand { get; }
+        public DelegateCommand DeleteUploadsCommand { get; }
 
         public ICommand ExportToCsvCommand { get; }
 
@@ -268,7 +267,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         private void TogglePauseOrStartTest()
         {
-            StartPauseButton.Command.Execute(null);
+            StartPauseButton.Command.Execute();
         }
 
         private bool CanStartTest()
@@ -355,7 +354,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 }
             }
 
-            if (nordBordTrainingContext.IsTrainingMode && nordBordTrainingContext.CurrentTrainingState != TrainingState.Rest
+            if (nordBordTrainingContext.IsTrainingMode && nordBordTrainingContext.CurrentTrainingState != TrainingState.RestRep
                 && nordBordTrainingContext.CurrentTrainingState != TrainingState.None)
             {
                 return true;

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.NordBord.Events;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.NordBord.Views;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
@@ -129,17 +129,17 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         {
             switch (TrainingState.Value)
             {
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.ProgramSelected:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.ProgramStart:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingProgramStartOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.CountDown:
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.Delay:
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.DelayEnded:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.GetReady:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.RestRep:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.RestSet:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingCountDownOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.NormalEnded:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.Finished:
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingFinishedOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
@@ -196,7 +196,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             {
                 switch (TrainingState.Value)
                 {
-                    case Prirarel.RalriVex.Core.Models.Enums.TrainingState.ProgramSelected:
+                    case Prirarel.RalriVex.Core.Models.Enums.TrainingState.ProgramStart:
                         // Only show a result when a previous exercise item exists, thus we need to subtract (current - 1)
                         if (nordBordTrainingContext.CurrentExerciseItemIndex > 0)
                         {
@@ -208,7 +208,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                             regionManager.RequestNavigate("RightSideBarRegion", "TrainingProgressResultControl", navigationParameters);
                         }
                         break;
-                    case Prirarel.RalriVex.Core.Models.Enums.TrainingState.NormalEnded:
+                    case Prirarel.RalriVex.Core.Models.Enums.TrainingState.Finished:
                         regionManager.RequestNavigate("RightSideBarRegion", "TrainingProgressResultSummaryControl");
                         break;
                     default:

@@ -5,7 +5,7 @@ using Reactive.Bindings.Extensions;
 using System;
 using System.Collections.ObjectModel;
 using Prirarel.RalriVex.Core.Contexts;
-using Prirarel.RalriVex.NordBord.Events;
+using Prirarel.RalriVex.Core.Events;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
 {

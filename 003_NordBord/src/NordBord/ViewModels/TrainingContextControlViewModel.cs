@@ -1,5 +1,6 @@
 using Prism.Mvvm;
 using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
@@ -8,7 +9,6 @@ using Prirarel.RalriVex.Core.Models;
 using System.ComponentModel;
 using System.Reactive;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.NordBord.Extensions;
 using Prirarel.RalriVex.NordBord.Properties;
 using TrainingStateEnum = Prirarel.RalriVex.Core.Models.Enums.TrainingState;
 
@@ -62,7 +62,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                     // so we need to raise the property changed event from this classand static strings are 
                     // not build with the INotifyPropertyChanged pattern. Other functions might be build asynchronous and
                     // implement the public TrainingPhase property, which raises the CurrentTrainingState 
-                    if (s == TrainingStateEnum.AchieveTargetFroceDrain && SelectedExercise.Value.ContractionType != ContractionType.Static)
+                    if (s == TrainingStateEnum.Ramp && SelectedExercise.Value.ContractionType != ContractionType.Static)
                     {
                         return "Achieve the Target Force...";
                     }
@@ -82,7 +82,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             IsTimerVisible = TrainingState
                 .Select(s =>
                 {
-                    if (s == TrainingStateEnum.Rest || s == TrainingStateEnum.AchieveTargetFroceDrain)
+                    if (s == TrainingStateEnum.RestRep || s == TrainingStateEnum.Ramp)
                     {
                         if (SelectedExercise.Value == null)
                         {

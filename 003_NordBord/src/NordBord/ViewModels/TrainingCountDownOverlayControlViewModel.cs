@@ -2,12 +2,13 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using System.Linq;
 using System.Reactive.Linq;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.NordBord.Events;
+using Prirarel.RalriVex.Core.Events;
 using TrainingStateEnum = Prirarel.RalriVex.Core.Models.Enums.TrainingState;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
@@ -68,17 +69,15 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         private bool CanSkip()
         {
             return IsTestRunning.Value
-                && TrainingState.Value != TrainingStateEnum.ExerciseFinished
-                && TrainingState.Value != TrainingStateEnum.Rest;
+                && TrainingState.Value != TrainingStateEnum.Finished
+                && TrainingState.Value != TrainingStateEnum.RestRep;
         }
 
         private void Skip()
         {
             switch (TrainingState.Value)
             {
-                case TrainingStateEnum.Concentric:
-                case TrainingStateEnum.Eccentric:
-                case TrainingStateEnum.Static:
+                case TrainingStateEnum.Training:
                     nordBordTrainingContext.ProceedToNextExercise(false);
                     break;
             }

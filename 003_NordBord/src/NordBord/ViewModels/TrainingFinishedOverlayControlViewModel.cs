@@ -3,6 +3,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
@@ -10,8 +11,7 @@ using System.Timers;
 using System.Windows.Input;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Models;
-using Prirarel.RalriVex.NordBord.Events;
-using Prirarel.RalriVex.NordBord.Extensions;
+using Prirarel.RalriVex.Core.Events;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
 {

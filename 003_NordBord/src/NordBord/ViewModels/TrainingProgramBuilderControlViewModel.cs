@@ -19,7 +19,7 @@ using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.NordBord.Events;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.NordBord.Properties;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels

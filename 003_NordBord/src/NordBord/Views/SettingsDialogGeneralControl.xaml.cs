@@ -4,7 +4,6 @@ using System.Reactive;
 using MahApps.Metro.Controls.Dialogs;
 
 using Prirarel.RalriVex.NordBord.ViewModels;
-using Prirarel.RalriVex.Core.Structs;
 
 namespace Prirarel.RalriVex.NordBord.Views {
     /// <summary>

@@ -12,7 +12,6 @@ using Unity;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.NordBord.Events;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
 {
@@ -216,7 +215,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         }
         void NavigateToSettings()
         {
-            dialogService.ShowDialog(name: "SettingsDialogControl");
+            dialogService.ShowDialog(view: "SettingsDialogControl");
         }
         void NavigateToSupport()
         {

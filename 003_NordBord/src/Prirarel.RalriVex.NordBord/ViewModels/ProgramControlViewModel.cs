@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.NordBord.Services;
 using Prirarel.RalriVex.NordBord.Views;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels

@@ -4,7 +4,6 @@ using Prism.Regions;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.NordBord.Services;
 
 namespace Prirarel.RalriVex.NordBord.ViewModels
 {

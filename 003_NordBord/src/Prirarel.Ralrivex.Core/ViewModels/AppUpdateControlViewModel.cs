@@ -10,7 +10,6 @@ using System.Net;
 using System.Windows.Input;
 using Serilog;
 using Prirarel.RalriVex.Core.Contexts;
-using Prirarel.RalriVex.Core.Contracts.Views;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Services;
 

@@ -5,7 +5,7 @@ using System.Windows.Media.Animation;
 using Serilog;
 using Prirarel.RalriVex.Core.Browser;
 using Prirarel.RalriVex.Core.Contexts;
-using Prirarel.RalriVex.NordBord.ViewModels;
+using Prirarel.RalriVex.Core.ViewModels;
 
 namespace Prirarel.RalriVex.NordBord.Views
 {

@@ -3,7 +3,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Prirarel.RalriVex.Core;
+using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Services;
 

@@ -3,6 +3,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
     using Prism.Events;
     using Prirarel.RalriVex.Core.Events;
     using Prirarel.RalriVex.Core.Models;
+    using Prirarel.RalriVex.Core.ViewModels;
 
     public class ForceSetFullControlViewModel : DataPairFullControlViewModel
     {

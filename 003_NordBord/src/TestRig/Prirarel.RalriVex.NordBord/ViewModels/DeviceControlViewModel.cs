@@ -12,7 +12,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
-using Prirarel.RalriVex.NordBord.Events;
 using Prirarel.RalriVex.Win32.USB;
 using Prirarel.RalriVex.Win32.USB.Services;
 using Prirarel.RalriVex.Win32.USB.Services.Extensions;

@@ -108,13 +108,13 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         {
             switch (TrainingState.Value)
             {
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.Current:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.GetReady:
                     {
                         UpdateTrainingTarget(nordBordTrainingContext.CurrentExerciseItem);
                         break;
                     }
 
-                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.Next:
+                case Prirarel.RalriVex.Core.Models.Enums.TrainingState.RestSet:
                     {
                         UpdateTrainingTarget(nordBordTrainingContext.NextExerciseItem);
                         break;

@@ -29,8 +29,6 @@ using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.NordBord.Events;
-using Prirarel.RalriVex.NordBord.Extensions;
 using Prirarel.RalriVex.Win32.USB;
 using Prirarel.RalriVex.Win32.USB.Services;
 using TrainingStates = Prirarel.RalriVex.Core.Models.Enums.TrainingState;
@@ -636,7 +634,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 }
                 if (!await nordBordTrainingContext.StartExercise())
                 {
-                    if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.ExerciseCompleted)
+                    if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.Finished)
                     {
                         ShowErrorAndNavigateToTrainingProgramBuilder(Properties.Resources.NoForceTargetAvailable);
                     }
@@ -750,14 +748,14 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
             if (nordBordTrainingContext.IsTrainingMode && nordBordTrainingContext.CurrentExerciseItem != null)
             {
-                if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.WaitingForConfirmation)
+                if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.Ramp)
                 {
-                    nordBordTrainingContext.CurrentTrainingState = TrainingStates.ForceExercise;
+                    nordBordTrainingContext.CurrentTrainingState = TrainingStates.Training;
                 }
                 nordBordTrainingContext.ProceedToNextExercise(true);
                 switch (nordBordTrainingContext.CurrentTrainingState)
                 {
-                    case TrainingStates.ExerciseCompleted:
+                    case TrainingStates.Finished:
                     case TrainingStates.Paused:
                         break;
                     default:
@@ -973,7 +971,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                     Ticks = d.Ticks
                 });
 
-            if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.WaitingForConfirmation)
+            if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.Ramp)
             {
                 // peek progress with the raw force data
                 if (!nordBordTrainingContext.CurrentExerciseItem.PeekProgress(rawForceData, ((NordBordTestContext)nordBordTrainingContext).Frequency))
@@ -983,7 +981,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 // goto the next exercise, waiting for confirmation
                 nordBordTrainingContext.ProceedToNextExercise(false);
             }
-            else if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.ForceExercise
+            else if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.Training
                 && nordBordTrainingContext.RecordForceTrace)
             {
                 if (nordBordTrainingContext.CurrentExerciseItem.ContractionType == ContractionType.Velocity)
@@ -1241,7 +1239,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         {
             switch (TrainingState.Value)
             {
-                case TrainingStates.ForceExercise:
+                case TrainingStates.Training:
                     try
                     {
                         if (!(UpdateAxisView))
@@ -1250,7 +1248,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                                 new AxisSection()
                                 {
                                     Value = RightForceValues.Count,
-                                    ToolTip = TrainingStates.PauseDuringExercise.GetEnumDescription(),
+                                    ToolTip = TrainingStates.RestRep.GetEnumDescription(),
                                     Stroke = Brushes.Gray,
                                     StrokeDashArray = StrokeDashArray
                                 });
@@ -1264,26 +1262,26 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
                     }
                     break;
-                case TrainingStates.NewExercise:
+                case TrainingStates.ProgramStart:
                     {
                         ZeroCharts(false);
                         PauseTest();
                         break;
                     }
-                case TrainingStates.PauseDuringExercise:
+                case TrainingStates.RestRep:
                     {
                         UpdateTrainingTargetZoomView(nordBordTrainingContext.CurrentExerciseItem, nordBordTrainingContext.ZoomBoundRate);
                         ResetView(ViewState.ResetDefaultX);
                         break;
                     }
-                case TrainingStates.WaitingForConfirmation:
+                case TrainingStates.Ramp:
                     if (!(((NordBordTestContext)nordBordTrainingContext).IsTestRunning))
                     {
                         StartTest();
 
                     }
                     break;
-                case TrainingStates.Confirmed:
+                case TrainingStates.StartClosed:
                     ClearCharts(true);
                     break;
 
@@ -1658,7 +1656,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
             if (hasChanged)
             {
-                ((NordBordTestContext)nordBordTrainingContext).NotifyPropertyChanged(nameof(((NordBordTestContext)nordBordTrainingContext).LiveMax));
+                ((NordBordTestContext)nordBordTrainingContext).NotifyPropertyChanged(nameof(NordBordTestContext.LiveMax));
             }
         }
 

@@ -136,7 +136,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                     dummy.Language = CultureInfo.CurrentCulture.ConvertToLanguage();
                     TestTypes.Add(dummy);
 
-                    SetModel(models.FirstOrDefault(t => t.Language == Language.EN) ?? models.FirstOrDefault());
+                    SetModel(models.FirstOrDefault(t => t.Language == Language.English) ?? models.FirstOrDefault());
                 }
                 else
                 {

@@ -25,5 +25,9 @@ namespace Prirarel.RalriVex.Core.Models.Enums
         [Description("Resting")]
         RestSet = 9,
         Finished = 10,
+        [Description("Paused")]
+        Paused = 11,
+        [Description("Zeroing")]
+        ResetZero = 12,
     }
 }

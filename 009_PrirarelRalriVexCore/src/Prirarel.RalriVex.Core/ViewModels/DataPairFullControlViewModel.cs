@@ -7,7 +7,7 @@ using Reactive.Bindings.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 
-namespace Prirarel.RalriVex.NordBord.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     public class DataPairFullControlViewModel : DataPairControlViewModel
     {

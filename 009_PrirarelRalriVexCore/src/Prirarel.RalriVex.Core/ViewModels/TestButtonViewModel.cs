@@ -7,7 +7,7 @@ using Serilog;
 using System.Windows.Input;
 using Prirarel.RalriVex.Core.ViewModels;
 
-namespace Prirarel.RalriVex.GroinBar.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     public class TestButtonViewModel : BindableBase
     {
@@ -72,8 +72,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             set { SetProperty(ref isVisible, value); }
         }
 
-        private ICommand command;
-        public ICommand Command
+        private DelegateCommand command;
+        public DelegateCommand Command
         {
             get { return command; }
             set { SetProperty(ref command, value); }

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Prirarel.RalriVex.GroinBar.Views
+namespace Prirarel.RalriVex.Core.Views
 {
     /// <summary>
     ///     LicensesControl.xaml の相互作用ロジック

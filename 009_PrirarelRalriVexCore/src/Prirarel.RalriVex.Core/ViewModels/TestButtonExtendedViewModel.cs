@@ -1,7 +1,7 @@
-using System.Windows.Input;
+using Prism.Commands;
 using Prism.Mvvm;
 
-namespace Prirarel.RalriVex.GroinBar.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     public class TestButtonExtendedViewModel : TestButtonViewModel
     {
@@ -9,8 +9,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         string imageSource2;
         bool isMainShown;
 
-        ICommand command1;
-        ICommand command2;
+        DelegateCommand command1;
+        DelegateCommand command2;
 
         public static readonly TestButtonExtendedViewModel StartPauseButton = new TestButtonExtendedViewModel
         {
@@ -54,7 +54,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             }
         }
 
-        public ICommand Command1
+        public DelegateCommand Command1
         {
             get { return this.command1; }
             set
@@ -66,7 +66,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             }
         }
 
-        public ICommand Command2
+        public DelegateCommand Command2
         {
             get { return this.command2; }
             set { this.SetProperty(ref this.command2, value); }

@@ -1,4 +1,4 @@
-namespace Prirarel.RalriVex.NordBord.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     using System.Collections.ObjectModel;
     using System.Linq;

@@ -7,9 +7,9 @@ using Prism.Mvvm;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using Prirarel.RalriVex.Core.Models;
-using Prirarel.RalriVex.NordBord.Events;
+using Prirarel.RalriVex.Core.Events;
 
-namespace Prirarel.RalriVex.NordBord.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     public class DataPairControlViewModel : BindableBase
     {

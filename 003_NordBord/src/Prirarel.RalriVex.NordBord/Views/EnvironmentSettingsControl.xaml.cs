@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for EnvironmentSettingsControl.xaml
+    /// </summary>
+    public partial class EnvironmentSettingsControl : UserControl
+    {
+        public EnvironmentSettingsControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for ProgramControl.xaml
+    /// </summary>
+    public partial class ProgramControl : UserControl
+    {
+        public ProgramControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for SettingsDialogControl.xaml
+    /// </summary>
+    public partial class SettingsDialogControl : UserControl
+    {
+        public SettingsDialogControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for TestContextControl.xaml
+    /// </summary>
+    public partial class TestContextControl : UserControl
+    {
+        public TestContextControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

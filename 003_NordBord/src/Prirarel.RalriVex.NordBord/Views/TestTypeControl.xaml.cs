@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for TestTypeControl.xaml
+    /// </summary>
+    public partial class TestTypeControl : UserControl
+    {
+        public TestTypeControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Prirarel.RalriVex.NordBord.Views
+{
+    /// <summary>
+    /// Interaction logic for TrainingContextControl.xaml
+    /// </summary>
+    public partial class TrainingContextControl : UserControl
+    {
+        public TrainingContextControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
