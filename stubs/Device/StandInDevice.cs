@@ -186,12 +186,13 @@ namespace Prirarel.RalriVex.DeviceStandIn
         // The ADC value of a force on the stand-in's load cells (2 mV/V), as NordDataLoggerBase.AddCalcPointDirect reckons it
         private static short Acd(double newtons) => (short)Math.Floor(newtons / 981.0 * (SensitivityMvv / 1000.0) * 64.0 * Math.Pow(2.0, 17.0));
 
-        // The pull of each channel: NordBord left and right legs; ForceFrame outer left, inner left, inner right, outer right
+        // The pull of each channel: NordBord left and right legs; ForceFrame outer left, inner left, inner right, outer right,
+        // pressed (negative) as the legs squeeze the inner pads (adduction) and push the outer ones away (abduction)
         private double[] Forces(double time)
         {
             double phase = time % PeriodSeconds;
             double pull = phase < PullSeconds ? Math.Sin(Math.PI * phase / PullSeconds) : 0.0;
-            var peaks = forceFrame ? new[] { -200.0, 300.0, 280.0, -220.0 } : new[] { 300.0, 280.0, 0.0, 0.0 };
+            var peaks = forceFrame ? new[] { -200.0, -300.0, -280.0, -220.0 } : new[] { 300.0, 280.0, 0.0, 0.0 };
 
             return peaks.Select(peak => peak * pull).ToArray();
         }

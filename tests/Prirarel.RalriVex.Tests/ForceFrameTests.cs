@@ -1,30 +1,199 @@
-using Prism.Modularity;
+using System;
+using System.Collections.Concurrent;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Threading.Tasks;
+using Akavache;
+using Akavache.Sqlite3;
+using Microsoft.AspNetCore.Builder;
+using Prism.Ioc;
+using Prism.Regions;
+using Prirarel.RalriVex.Core.Contexts;
+using Prirarel.RalriVex.Core.Models;
+using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Modules;
+using Prirarel.RalriVex.Core.Services;
+using Prirarel.RalriVex.DeviceStandIn;
+using Prirarel.RalriVex.GroinBar.ViewModels;
 using Prirarel.RalriVex.Win32.USB.Modules;
+using Prirarel.RalriVex.Win32.USB.Services;
 using Xunit;
-using ForceFrame = Prirarel.RalriVex.GroinBar;
 
 namespace Prirarel.RalriVex.Tests
 {
     /// <summary>
-    /// The ForceFrame program (004): what its App registers and loads, and its services in the container as its
-    /// modules build it. Its contexts (GroinBarTestContext, GroinBarTrainingContext), IGroinBarService and the charts
-    /// view model make or load WPF objects when built, so the screens on them are not reached here.
+    /// The ForceFrame program (004) through the view models its views bind, in the container as App's modules build it,
+    /// signed in at the cloud stand-in; the stand-in ForceFrame is the device.
     /// </summary>
-    public class ForceFrameTests
+    [Collection("BlobCache")]
+    public class ForceFrameTests : IAsyncLifetime
     {
-        [Fact]
-        public void The_menu_and_the_settings_pages_navigate_to_views_App_registers_and_App_loads_the_four_modules()
+        private WebApplication cloud;
+        private StandInDevice device;
+
+        public async Task InitializeAsync()
         {
-            var menu = new ForceFrame.ViewModels.MenuBarControlViewModel();
-            var views = ForceFrame.AppRegistrations.NavigationViews.Keys;
+            BlobCache.Secure = new SQLiteEncryptedBlobCache(":memory:");
+            this.cloud = await TestHost.StartCloudAsync();
+        }
+
+        public async Task DisposeAsync()
+        {
+            this.device?.Dispose();
+            await this.cloud.DisposeAsync();
+        }
+
+        [Fact]
+        public void The_menu_and_the_settings_pages_navigate_to_views_of_the_program_or_the_core()
+        {
+            // App registers each class of the core's and the program's Views namespaces under its name (RalriVexApplication)
+            var views = new[] { typeof(CoreModule).Assembly, typeof(MenuBarControlViewModel).Assembly }.SelectMany(assembly =>
+            {
+                using var peReader = new PEReader(File.OpenRead(assembly.Location));
+                var metadata = peReader.GetMetadataReader();
+                return metadata.TypeDefinitions.Select(metadata.GetTypeDefinition)
+                    .Where(t => metadata.GetString(t.Namespace).EndsWith(".Views")).Select(t => metadata.GetString(t.Name)).ToList();
+            }).ToList();
+            var menu = new MenuBarControlViewModel();
             Assert.All(new[] { menu.DeviceMenu, menu.ProgramMenu, menu.AthleteMenu, menu.PositionMenu, menu.HistoryMenu, menu.AboutMenu },
                 item => Assert.Contains(item.CommandParameter, views));
-            Assert.All(ForceFrame.ViewModels.SettingsDialogControlViewModel.Categories, c => Assert.Contains($"SettingsDialog{c}Control", views));
+            Assert.All(SettingsDialogControlViewModel.Categories, c => Assert.Contains($"SettingsDialog{c}Control", views));
+        }
 
-            var catalog = new ModuleCatalog();
-            ForceFrame.AppRegistrations.ConfigureModuleCatalog(catalog);
-            Assert.Equal(new[] { typeof(CoreModule), typeof(GroinBarCoreModule), typeof(DeviceModule), typeof(DebugModule) }, catalog.Modules);
+        [Fact]
+        public async Task A_test_started_and_finished_gives_adduction_abduction_and_their_ratio()
+        {
+            var container = await this.StartAsync(withDevice: true);
+            var context = container.Resolve<GroinBarTrainingContext>();
+            var charts = container.Resolve<ChartsControlViewModel>();
+            var buttons = container.Resolve<TestButtonsControlViewModel>();
+            var ratio = container.Resolve<AdAbRatioControlViewModel>();
+            var athletes = container.Resolve<AthleteContext>();
+            athletes.SelectedAthlete = athletes.AthleteList.First();
+            container.Resolve<TestTypeControlViewModel>().SelectedTestType.Value = context.FlattenedTestTypes.First(t => t.ToString() == "Hip AD/AB - Supine (Knee)");
+            container.Resolve<AthletePositionControlViewModel>().DefaultPositionCommand.Execute(null); // foot, bar, paddles, rotation
+
+            buttons.StartPauseButton.Command1.Execute();
+            await TestHost.Until(() => context.RepLeftAdductionResults.Any() && context.RepRightAbductionResults.Any());
+            buttons.FinishButton.Command.Execute();
+            await TestHost.Until(() => context.IsTestFinished && charts.MinLeft < -290);
+
+            // the stand-in squeezes 300 N (left) and 280 N (right) and pushes out 200 N and 220 N
+            var forces = new[] { context.MaxAdduction.Left, context.MaxAdduction.Right, context.MaxAbduction.Left, context.MaxAbduction.Right };
+            Assert.Equal(new[] { 300, 280, 200, 220 }, forces.Select(f => (int)Math.Round(f / 5) * 5));
+            Assert.Equal(1.5, ratio.LeftRatio2.Value, 1);
+            Assert.Equal(1.27, ratio.RightRatio2.Value, 2);
+        }
+
+        [Fact]
+        public async Task A_training_program_runs_through_its_states_and_its_session_is_queued_for_upload()
+        {
+            var container = await this.StartAsync(withDevice: true);
+            var context = container.Resolve<GroinBarTrainingContext>();
+            var charts = container.Resolve<ChartsControlViewModel>();
+            var buttons = container.Resolve<TestButtonsControlViewModel>();
+            var startOverlay = container.Resolve<TrainingProgramStartOverlayControlViewModel>();
+            var states = new ConcurrentQueue<TrainingState>();
+            context.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(context.CurrentTrainingState))
+                {
+                    states.Enqueue(context.CurrentTrainingState);
+                }
+            };
+            var athletes = container.Resolve<AthleteContext>();
+            athletes.SelectedAthlete = athletes.AthleteList.First();
+            context.PrepTimeInSeconds = 1;
+            container.Resolve<ProgramControlViewModel>().IsProgramTrainingOrTest.Value = true;
+            // a target zone of 0 to 220 N, which the stand-in's pushing out keeps
+            ExerciseItem Exercise(Movement movement) => new ExerciseItem
+            {
+                Joint = Joint.Hip, Movement = movement, Position = ExercisePosition.SupineKnee, Laterality = Laterality.Bilateral, ContractionType = ContractionType.Isometric,
+                ForceGoal = 110, Tolerance = 100, ContractionTime = TimeSpan.FromSeconds(1), RestTime = TimeSpan.FromSeconds(1), RestAfterSet = TimeSpan.FromSeconds(1),
+            };
+            var program = new TrainingProgram(Guid.NewGuid(), null, "Hip block", new[] { Exercise(Movement.Adduction), Exercise(Movement.Abduction) }, new[] { DateTime.Today }, DateTime.UtcNow);
+            await context.AddTrainingProgramAsync(program);
+            container.Resolve<TrainingProgramControlViewModel>().SelectedTrainingProgram.Value = program;
+
+            buttons.StartPauseButton.Command1.Execute();
+            await TestHost.Until(() => context.CurrentTrainingState == TrainingState.ProgramStart);
+            startOverlay.StartTrainingCommand.Execute(null);
+            await TestHost.Until(() => context.CurrentTrainingState == TrainingState.ProgramStartNext);
+            startOverlay.StartTrainingCommand.Execute(null);
+            await TestHost.Until(() => context.CurrentTrainingState == TrainingState.Finished);
+            Assert.Equal(new[]
+            {
+                TrainingState.ProgramStart, TrainingState.GetReady, TrainingState.Ramp, TrainingState.Training, TrainingState.RestSet,
+                TrainingState.ProgramStartNext, TrainingState.GetReady, TrainingState.Ramp, TrainingState.Training, TrainingState.Finished,
+            }, states);
+
+            var uploader = (TrainingDataUploaderService)container.Resolve<ITrainingDataUploaderService>();
+            var queued = new ConcurrentQueue<int>();
+            uploader.PropertyChanged += (sender, e) => queued.Enqueue(uploader.UploadCount);
+            await TestHost.Until(() => buttons.UploadButton.Command.CanExecute());
+            buttons.UploadButton.Command.Execute();
+            await TestHost.Until(() => queued.Contains(1) && uploader.UploadCount == 0); // queued, then taken by the cloud
+            GC.KeepAlive(charts);
+        }
+
+        [Fact]
+        public async Task A_test_type_and_a_position_are_added_and_deleted()
+        {
+            var container = await this.StartAsync(withDevice: false);
+            var context = container.Resolve<GroinBarTrainingContext>();
+            var testTypes = container.Resolve<TestTypeControlViewModel>();
+            var positions = () => context.FlattenedTestTypes?.Where(t => t.Name == "Squeeze").Select(t => t.TestPositionName).OrderBy(n => n) ?? Enumerable.Empty<string>();
+
+            var testTypeAdd = container.Resolve<TestTypeAddControlViewModel>();
+            testTypeAdd.OnNavigatedTo(new NavigationContext(null, new Uri("TestTypeAddControl", UriKind.Relative), null));
+            testTypeAdd.TestType.Name = "Squeeze";
+            testTypeAdd.TestType.TestPositions.Single().Name = "Supine";
+            testTypeAdd.ConfirmCommand.Execute(null);
+            testTypeAdd.SaveCommand.Execute(null);
+            await TestHost.Until(() => context.FlattenedTestType?.Name == "Squeeze");
+            var positionAdd = container.Resolve<PlayerPositionAddControlViewModel>();
+            positionAdd.Name = "Seated";
+            positionAdd.SaveCommand.Execute(null);
+            await TestHost.Until(() => context.FlattenedTestType?.TestPositionName == "Seated");
+            await context.LoadTestTypesAsync(forceDownload: true); // as the cloud holds them
+            Assert.Equal(new[] { null, "Seated", "Supine" }, positions());
+
+            testTypes.DeleteTestPositionCommand.Execute(context.FlattenedTestTypes.Single(t => t.TestPositionName == "Seated"));
+            await TestHost.Until(() => !positions().Contains("Seated"));
+            await context.LoadTestTypesAsync(forceDownload: true);
+            Assert.Equal(new[] { null, "Supine" }, positions());
+            testTypes.DeleteTestTypeCommand.Execute(context.FlattenedTestTypes.First(t => t.Name == "Squeeze"));
+            await TestHost.Until(() => !context.TestTypes.Any(t => t.Name == "Squeeze"));
+            await context.LoadTestTypesAsync(forceDownload: true);
+            Assert.Empty(positions());
+        }
+
+        /// <summary>
+        /// The container as App's modules build it, signed in with a team; the stand-in ForceFrame chosen among the devices
+        /// found, as the device page does.
+        /// </summary>
+        private async Task<IContainerExtension> StartAsync(bool withDevice)
+        {
+            var container = TestHost.Container(new GroinBarCoreModule());
+            new DeviceModule().RegisterTypes(container);
+            new DebugModule().RegisterTypes(container);
+            container.RegisterSingleton<IRegionManager, RegionManager>();
+            var context = container.Resolve<GroinBarTrainingContext>(); // made at start (GroinBarCoreModule): it follows the sign-in's team
+            await TestHost.SignInAsync(container);
+            await context.InitializeAsync();
+
+            if (withDevice)
+            {
+                this.device = new StandInDevice(true, "5678", 1);
+                ConfigurationManager.AppSettings.Set("DevicePorts", this.device.PortName);
+                var usbDeviceService = container.Resolve<IUSBDeviceService>();
+                usbDeviceService.SelectedDevice = (await usbDeviceService.ListUSBDevices()).Single(d => d.IsGroinBar);
+            }
+
+            return container;
         }
     }
 }

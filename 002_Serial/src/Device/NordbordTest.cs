@@ -9,8 +9,7 @@ namespace Prirarel.RalriVex.Win32.USB
             Nordic,
             ISO,
             HIP_ABAD,
-            DYNO,
-            Measurement
+            DYNO
         }
 
         /// <summary>

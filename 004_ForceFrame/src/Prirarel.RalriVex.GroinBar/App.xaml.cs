@@ -1,67 +1,42 @@
-using System.IO;
-using System.Reflection;
 using System.Windows;
-using Akavache;
 using Prism.Ioc;
 using Prism.Modularity;
-using Serilog;
-using Prirarel.RalriVex.Core.Constants;
-using Prirarel.RalriVex.Core.Services;
+using Prism.Mvvm;
+using Prirarel.RalriVex.Core.Modules;
+using Prirarel.RalriVex.Core.ViewModels;
+using Prirarel.RalriVex.GroinBar.ViewModels;
 using Prirarel.RalriVex.GroinBar.Views;
+using Prirarel.RalriVex.Win32.USB.Modules;
 
 namespace Prirarel.RalriVex.GroinBar
 {
     /// <summary>
-    /// The start of ForceFrame: logging, the cache, diagnostics, then the container, the modules and the shell.
+    /// The ForceFrame program: the shell (MainWindow, the test screen in its content), the views for navigation and
+    /// the modules.
     /// </summary>
     public partial class App
     {
-        public string AssemblyTitle =>
-            Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? "Prirarel.RalriVex.ForceFrame";
-
-        protected override void OnStartup(StartupEventArgs e)
-        {
-            DiagnosticsClient.Initialize(System.Configuration.ConfigurationManager.AppSettings["DiagnosticsKey"]);
-
-            BlobCache.Secure = AkavacheManager.Initialise(this.AssemblyTitle, new EncryptionProvider())
-                .Open(FileLocations.DatabasePath);
-
-            base.OnStartup(e);
-        }
-
-        protected override async void OnInitialized()
-        {
-            // the configuration service starts Serilog with the settings of the current environment
-            var environment = await this.Container.Resolve<IConfigurationService>().CurrentEnvironmentAsync();
-            Log.Information($"{this.AssemblyTitle} starts in the environment {environment?.Name}.");
-            base.OnInitialized();
-        }
-
-        protected override void OnExit(ExitEventArgs e)
-        {
-            DiagnosticsClient.OnExit();
-            Log.CloseAndFlush();
-            base.OnExit(e);
-        }
-
         protected override Window CreateShell()
         {
+            this.LoadModules();
             return this.Container.Resolve<MainWindow>();
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            AppRegistrations.RegisterTypes(containerRegistry);
+            ViewModelLocationProvider.Register<MainWindow, MainWindowViewModel>();
+            this.RegisterViewsForNavigation(containerRegistry);
 
-            foreach (var view in AppRegistrations.NavigationViews)
-            {
-                containerRegistry.Register(typeof(object), view.Value(), view.Key);
-            }
+            // the menu bar initialises the history that its view shows
+            containerRegistry.RegisterSingleton<HistoryControlViewModel>();
         }
 
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
-            AppRegistrations.ConfigureModuleCatalog(moduleCatalog);
+            moduleCatalog.AddModule<CoreModule>();
+            moduleCatalog.AddModule<DeviceModule>();
+            moduleCatalog.AddModule<GroinBarCoreModule>();
+            moduleCatalog.AddModule<DebugModule>();
         }
     }
 }

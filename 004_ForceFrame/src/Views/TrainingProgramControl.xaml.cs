@@ -18,7 +18,6 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels {
     using Prirarel.RalriVex.Core.Extensions;
     using Prirarel.RalriVex.Core.Models;
     using Prirarel.RalriVex.Core.Services;
-    using Prirarel.RalriVex.GroinBar.Events;
 
     internal class TrainingProgramControlViewModel : BindableBase, INavigationAware {
         #region Fields

@@ -18,7 +18,6 @@ using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.GroinBar.Events;
 using Prirarel.RalriVex.GroinBar.Properties;
 
 #endregion

@@ -23,7 +23,7 @@ using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Services;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 
 #endregion
 

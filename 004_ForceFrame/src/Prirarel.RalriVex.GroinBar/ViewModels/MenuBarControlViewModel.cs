@@ -20,7 +20,6 @@ using Prirarel.RalriVex.Core;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.Core.Contexts;
-using Prirarel.RalriVex.GroinBar.Events;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels
 {

@@ -89,6 +89,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             testType.EnsureTestPositions();
             testType.TestPositions.Add(position);
+            this.groinBarTestContext.UpdateFlattenedTestTypes();
             this.groinBarTestContext.SetFlattenedTestType(testType.Id, position.Id);
             this.GoBack();
         }

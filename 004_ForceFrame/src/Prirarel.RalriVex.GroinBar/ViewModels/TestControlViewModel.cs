@@ -12,7 +12,7 @@ using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.GroinBar.Views;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels

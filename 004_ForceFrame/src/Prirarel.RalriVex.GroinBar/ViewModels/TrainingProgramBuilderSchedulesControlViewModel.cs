@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels
 {

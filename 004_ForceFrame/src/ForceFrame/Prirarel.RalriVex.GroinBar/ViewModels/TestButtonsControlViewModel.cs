@@ -18,7 +18,6 @@ using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.GroinBar.Events;
 using Prirarel.RalriVex.GroinBar.Properties;
 using Prirarel.RalriVex.Win32.USB.Services;
 
@@ -333,7 +332,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
         private void TogglePauseOrStartTest()
         {
-            StartPauseButton.Command.Execute(null);
+            StartPauseButton.Command.Execute();
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
 using Prism.Events;
 using Reactive.Bindings;

@@ -1,4 +1,5 @@
 using Prism.Events;
+using Prirarel.RalriVex.Core.ViewModels;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels
 {

@@ -12,7 +12,6 @@ using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
-using Prirarel.RalriVex.GroinBar.Events;
 
 namespace Prirarel.RalriVex.GroinBar.ViewModels {
     internal class TrainingCountDownOverlayControlViewModel : BindableBase {

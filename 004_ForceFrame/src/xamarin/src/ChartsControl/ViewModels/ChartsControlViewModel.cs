@@ -15,7 +15,6 @@ using Prirarel.RalriVex.Core.Extensions;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.GroinBar.Events;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
@@ -593,7 +592,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 SetEventHandlers();
 
-                testMode = NordbordTest.Mode.Measurement;
+                testMode = NordbordTest.Mode.HIP_ABAD;
                 var repThreshold = 0;
                 dataLogger.StartLogging(0, testMode, TestSelection.Mode.SingleTest, repThreshold, usbDeviceService.SelectedDevice.AttachmentType, usbDeviceService.SelectedDevice.DeviceDescription, false);
                 Log.Information($"{nameof(StartTest)}: Start New Training. Test Mode [{testMode}], Rep Detection [{repThreshold}], Attachment [{usbDeviceService.SelectedDevice.AttachmentType}], Device [{usbDeviceService.SelectedDevice.DeviceDescription}]");

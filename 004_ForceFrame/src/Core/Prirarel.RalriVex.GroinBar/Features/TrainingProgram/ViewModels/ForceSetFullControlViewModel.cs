@@ -3,6 +3,7 @@ using Prism.Events;
 using Reactive.Bindings;
 using Prism.Commands;
 using Prirarel.RalriVex.Core.Events;
+using Prirarel.RalriVex.Core.ViewModels;
 using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Extensions;

@@ -2,6 +2,7 @@ using Prirarel.RalriVex.Core.Models;
 using Reactive.Bindings;
 using Prism.Commands;
 using Prirarel.RalriVex.Core.Events;
+using Prirarel.RalriVex.Core.ViewModels;
 using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prism.Events;

@@ -12,7 +12,7 @@ using Reactive.Bindings.Extensions;
 using Prirarel.RalriVex.Core;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Extensions;
-using Prirarel.RalriVex.GroinBar.Events;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Services;
 

@@ -4,6 +4,7 @@ using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using Prism.Commands;
 using Prirarel.RalriVex.Core.Events;
+using Prirarel.RalriVex.Core.ViewModels;
 using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Extensions;
