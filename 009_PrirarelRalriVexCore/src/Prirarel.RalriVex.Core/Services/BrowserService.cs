@@ -17,7 +17,7 @@ namespace Prirarel.RalriVex.Core.Services
 
             try
             {
-                Process.Start(uri);
+                Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
                 return true;
             }
             catch (Exception)

@@ -79,14 +79,14 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             if (!string.IsNullOrEmpty(filename))
             {
                 var path = new FileInfo(filename);
-                Process.Start(path.DirectoryName);
+                Process.Start(new ProcessStartInfo(path.DirectoryName) { UseShellExecute = true });
             }
         }
 
         private void OpenLogFolder()
         {
             var logFile = new FileInfo(FileLocations.LoggingPath);
-            Process.Start(logFile.DirectoryName);
+            Process.Start(new ProcessStartInfo(logFile.DirectoryName) { UseShellExecute = true });
         }
 
         private void NavigateToSupport()
