@@ -114,7 +114,7 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal(310, sent.LeftMaxForce);
         }
 
-        private static IContainerExtension NordBordContainer()
+        internal static IContainerExtension NordBordContainer()
         {
             var container = new UnityContainerExtension();
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
@@ -159,7 +159,7 @@ namespace Prirarel.RalriVex.Tests
             return JObject.Parse(await token.Content.ReadAsStringAsync());
         }
 
-        private static async Task Until(Func<bool> condition)
+        internal static async Task Until(Func<bool> condition)
         {
             for (var i = 0; i < 200 && !condition(); i++)
             {

@@ -46,41 +46,33 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
         /// </summary>
         public MenuBarControlViewModel()
         {
-            DeviceMenu = this.ObserveProperty(o => MenuItemViewModel.DeviceMenu, true)
-                .ToReactiveProperty();
+            DeviceMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.DeviceMenu);
             DeviceMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             DeviceMenu.Value.CommandParameter = "DeviceControl";
 
-            ProgramMenu = this.ObserveProperty(o => MenuItemViewModel.ProgramMenu, true)
-                .ToReactiveProperty();
+            ProgramMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.ProgramMenu);
             ProgramMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             ProgramMenu.Value.CommandParameter = "ProgramControl";
 
-            AthleteMenu = this.ObserveProperty(o => MenuItemViewModel.AthleteMenu, true)
-                .ToReactiveProperty();
+            AthleteMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.AthleteMenu);
             AthleteMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             AthleteMenu.Value.CommandParameter = "AthleteControl";
 
-            PositionMenu = this.ObserveProperty(o => MenuItemViewModel.PositionMenu, true)
-                .ToReactiveProperty();
+            PositionMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.PositionMenu);
             PositionMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             PositionMenu.Value.CommandParameter = "AthletePositionControl";
 
-            HistoryMenu = this.ObserveProperty(o => MenuItemViewModel.HistoryMenu, true)
-                .ToReactiveProperty();
+            HistoryMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.HistoryMenu);
             HistoryMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             HistoryMenu.Value.CommandParameter = "HistoryControl";
 
-            SettingsMenu = this.ObserveProperty(o => MenuItemViewModel.SettingsMenu, true)
-                .ToReactiveProperty();
+            SettingsMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.SettingsMenu);
             SettingsMenu.Value.Command = new DelegateCommand(NavigateToSettings);
 
-            SupportMenu = this.ObserveProperty(o => MenuItemViewModel.SupportMenu, true)
-                .ToReactiveProperty();
+            SupportMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.SupportMenu);
             SupportMenu.Value.Command = new DelegateCommand(NavigateToSupport);
 
-            AboutMenu = this.ObserveProperty(o => MenuItemViewModel.AboutMenu, true)
-                .ToReactiveProperty();
+            AboutMenu = new ReactiveProperty<MenuItemViewModel>(MenuItemViewModel.AboutMenu);
             AboutMenu.Value.Command = new DelegateCommand<string>(NavigateLeftSideBar);
             AboutMenu.Value.CommandParameter = "AboutControl";
         }
