@@ -57,13 +57,13 @@ namespace Prirarel.RalriVex.Tests
         [Fact]
         public async Task Environment_chosen_on_the_settings_page_is_stored_and_read_back()
         {
-            var settings = CoreServicesTests.NordBordContainer().Resolve<EnvironmentSettingsControlViewModel>();
+            var settings = TestHost.Container(new NordBordCoreModule()).Resolve<EnvironmentSettingsControlViewModel>();
             settings.LoadedCommand.Execute(null);
-            await CoreServicesTests.Until(() => settings.Environments.Any(e => e.Name == Environment.Local));
+            await TestHost.Until(() => settings.Environments.Any(e => e.Name == Environment.Local));
 
             settings.SelectedEnvironment = settings.Environments.Single(e => e.Name == Environment.Local);
 
-            Assert.Equal(Environment.Local, (await CoreServicesTests.NordBordContainer().Resolve<IConfigurationService>().CurrentEnvironmentAsync()).Name);
+            Assert.Equal(Environment.Local, (await TestHost.Container(new NordBordCoreModule()).Resolve<IConfigurationService>().CurrentEnvironmentAsync()).Name);
         }
 
         private static IEnumerable<string> ViewNames(Assembly assembly)
