@@ -11,9 +11,11 @@ using Akavache;
 using Akavache.Sqlite3;
 using Prism.Ioc;
 using Reactive.Bindings;
+using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.NordBord.ViewModels;
+using Prirarel.RalriVex.Win32.USB.Modules;
 using Xunit;
 using Environment = Prirarel.RalriVex.Core.Models.Environment;
 
@@ -64,6 +66,30 @@ namespace Prirarel.RalriVex.Tests
             settings.SelectedEnvironment = settings.Environments.Single(e => e.Name == Environment.Local);
 
             Assert.Equal(Environment.Local, (await TestHost.Container(new NordBordCoreModule()).Resolve<IConfigurationService>().CurrentEnvironmentAsync()).Name);
+        }
+
+        [Fact]
+        public async Task Sample_rate_and_repetition_threshold_set_on_the_settings_pages_are_stored_and_read_back()
+        {
+            var container = NordBordContainer();
+            var general = container.Resolve<SettingsDialogGeneralControlViewModel>();
+            var repThreshold = container.Resolve<SettingsRepThresholdControlViewModel>();
+
+            general.DeviceFrequency.Value = 200;
+            repThreshold.AddRepThresholdCommand.Execute(50d);
+            repThreshold.AddRepThresholdCommand.Execute(-10d);
+
+            var context = NordBordContainer().Resolve<NordBordTestContext>();
+            await context.InitializeAsync();
+            Assert.Equal((200, 190), (context.Frequency, context.RepThreshold));
+        }
+
+        /// <summary>The container as NordBord's modules build it (their services; the device's).</summary>
+        private static IContainerExtension NordBordContainer()
+        {
+            var container = TestHost.Container(new NordBordCoreModule());
+            new DeviceModule().RegisterTypes(container);
+            return container;
         }
 
         private static IEnumerable<string> ViewNames(Assembly assembly)
