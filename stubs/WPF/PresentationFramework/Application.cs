@@ -32,3 +32,16 @@ namespace System.Windows.Data
         }
     }
 }
+
+namespace System.Windows.Interop
+{
+    /// <summary>The window handle of a window: none here (the tests' process has no windows).</summary>
+    public sealed class WindowInteropHelper
+    {
+        public WindowInteropHelper(Window window)
+        {
+        }
+
+        public IntPtr Handle => IntPtr.Zero;
+    }
+}
