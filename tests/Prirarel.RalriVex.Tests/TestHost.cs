@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNetCore.Builder;
@@ -30,6 +33,19 @@ namespace Prirarel.RalriVex.Tests
 
     public static class TestHost
     {
+        private static int CloudPort;
+
+        /// <summary>The cloud stand-in listens on a free port, where the Local environment looks for it.</summary>
+        [ModuleInitializer]
+        internal static void PickCloudPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            CloudPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            System.Environment.SetEnvironmentVariable("RALRIVEX_CLOUD_PORT", CloudPort.ToString());
+        }
+
         /// <summary>The container as a program's modules build it: the core's and the device's (NordBord or GroinBar).</summary>
         public static IContainerExtension Container(IModule deviceModule)
         {
@@ -42,7 +58,7 @@ namespace Prirarel.RalriVex.Tests
 
         public static async Task<WebApplication> StartCloudAsync()
         {
-            var cloud = CloudStandIn.Create(CloudStandIn.DefaultPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var cloud = CloudStandIn.Create(CloudPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
             await cloud.StartAsync();
             return cloud;
         }

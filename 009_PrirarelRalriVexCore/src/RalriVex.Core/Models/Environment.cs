@@ -31,8 +31,8 @@ namespace Prirarel.RalriVex.Core.Models
 
 		public const string Ci2AuthorityUri = "https://auth.dev.example";
 
-		// The Prirarel cloud stand-in on this machine (stubs/Cloud, started on port 5080).
-		public const string LocalAuthorityUri = "http://127.0.0.1:5080";
+		// The Prirarel cloud stand-in on this machine (stubs/Cloud), on port 5080 or the one RALRIVEX_CLOUD_PORT names.
+		public static readonly string LocalAuthorityUri = "http://127.0.0.1:" + (System.Environment.GetEnvironmentVariable("RALRIVEX_CLOUD_PORT") ?? "5080");
 
 		public const string ProductionConfigJsonUri = "https://cdn.prd.example/config.json";
 
@@ -46,7 +46,7 @@ namespace Prirarel.RalriVex.Core.Models
 
 		public const string Ci2ConfigJsonUri = "https://cdn.ci2.example/config.json";
 
-		public const string LocalConfigJsonUri = "http://127.0.0.1:5080/config.json";
+		public static readonly string LocalConfigJsonUri = LocalAuthorityUri + "/config.json";
 
 		public static readonly Environment
 			Auth0Production = new Environment
