@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Configuration;
-using System.IO;
 using System.Linq;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using System.Threading.Tasks;
 using Akavache;
 using Akavache.Sqlite3;
@@ -50,13 +47,7 @@ namespace Prirarel.RalriVex.Tests
         public void The_menu_and_the_settings_pages_navigate_to_views_of_the_program_or_the_core()
         {
             // App registers each class of the core's and the program's Views namespaces under its name (RalriVexApplication)
-            var views = new[] { typeof(CoreModule).Assembly, typeof(MenuBarControlViewModel).Assembly }.SelectMany(assembly =>
-            {
-                using var peReader = new PEReader(File.OpenRead(assembly.Location));
-                var metadata = peReader.GetMetadataReader();
-                return metadata.TypeDefinitions.Select(metadata.GetTypeDefinition)
-                    .Where(t => metadata.GetString(t.Namespace).EndsWith(".Views")).Select(t => metadata.GetString(t.Name)).ToList();
-            }).ToList();
+            var views = new[] { typeof(CoreModule).Assembly, typeof(MenuBarControlViewModel).Assembly }.SelectMany(TestHost.ViewNames).ToList();
             var menu = new MenuBarControlViewModel();
             Assert.All(new[] { menu.DeviceMenu, menu.ProgramMenu, menu.AthleteMenu, menu.PositionMenu, menu.HistoryMenu, menu.AboutMenu },
                 item => Assert.Contains(item.CommandParameter, views));

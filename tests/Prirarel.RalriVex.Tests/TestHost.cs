@@ -1,7 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNetCore.Builder;
@@ -30,6 +37,19 @@ namespace Prirarel.RalriVex.Tests
 
     public static class TestHost
     {
+        private static int CloudPort;
+
+        /// <summary>The cloud stand-in listens on a free port, where the Local environment looks for it.</summary>
+        [ModuleInitializer]
+        internal static void PickCloudPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            CloudPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            System.Environment.SetEnvironmentVariable("RALRIVEX_CLOUD_PORT", CloudPort.ToString());
+        }
+
         /// <summary>The container as a program's modules build it: the core's and the device's (NordBord or GroinBar).</summary>
         public static IContainerExtension Container(IModule deviceModule)
         {
@@ -42,7 +62,7 @@ namespace Prirarel.RalriVex.Tests
 
         public static async Task<WebApplication> StartCloudAsync()
         {
-            var cloud = CloudStandIn.Create(CloudStandIn.DefaultPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var cloud = CloudStandIn.Create(CloudPort, Path.Combine(AppContext.BaseDirectory, "seed.json"));
             await cloud.StartAsync();
             return cloud;
         }
@@ -74,6 +94,17 @@ namespace Prirarel.RalriVex.Tests
                 ["client_id"] = "ralrivex-local"
             }));
             return JObject.Parse(await token.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>The names of the classes of an assembly's Views namespaces (read from its metadata: views are WPF types).</summary>
+        public static IEnumerable<string> ViewNames(Assembly assembly)
+        {
+            using var reader = new PEReader(File.OpenRead(assembly.Location));
+            var metadata = reader.GetMetadataReader();
+            return metadata.TypeDefinitions.Select(metadata.GetTypeDefinition)
+                .Where(t => metadata.GetString(t.Namespace).EndsWith(".Views"))
+                .Select(t => metadata.GetString(t.Name))
+                .ToList();
         }
 
         public static async Task Until(Func<bool> condition)
