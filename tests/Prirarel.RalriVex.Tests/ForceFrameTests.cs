@@ -30,6 +30,7 @@ namespace Prirarel.RalriVex.Tests
     {
         private WebApplication cloud;
         private StandInDevice device;
+        private IDataLogger dataLogger;
 
         public async Task InitializeAsync()
         {
@@ -39,6 +40,7 @@ namespace Prirarel.RalriVex.Tests
 
         public async Task DisposeAsync()
         {
+            this.dataLogger?.GetOpenPort(this.device.PortName).Close(); // kept open by name: a later stand-in may get the name
             this.device?.Dispose();
             await this.cloud.DisposeAsync();
         }
@@ -114,12 +116,15 @@ namespace Prirarel.RalriVex.Tests
             startOverlay.StartTrainingCommand.Execute(null);
             await TestHost.Until(() => context.CurrentTrainingState == TrainingState.ProgramStartNext);
             startOverlay.StartTrainingCommand.Execute(null);
-            await TestHost.Until(() => context.CurrentTrainingState == TrainingState.Finished);
+            await TestHost.Until(() => states.Contains(TrainingState.Finished));
             Assert.Equal(new[]
             {
                 TrainingState.ProgramStart, TrainingState.GetReady, TrainingState.Ramp, TrainingState.Training, TrainingState.RestSet,
                 TrainingState.ProgramStartNext, TrainingState.GetReady, TrainingState.Ramp, TrainingState.Training, TrainingState.Finished,
             }, states);
+            var finished = container.Resolve<TrainingFinishedOverlayControlViewModel>(); // the overlay shown on Finished
+            finished.OnNavigatedTo(null);
+            Assert.Equal((2, 1d), (finished.ExercisesCount, finished.RepPerExercisesAverage));
 
             var uploader = (TrainingDataUploaderService)container.Resolve<ITrainingDataUploaderService>();
             var queued = new ConcurrentQueue<int>();
@@ -163,8 +168,8 @@ namespace Prirarel.RalriVex.Tests
         }
 
         /// <summary>
-        /// The container as App's modules build it, signed in with a team; the stand-in ForceFrame chosen among the devices
-        /// found, as the device page does.
+        /// The container as App's modules build it, signed in with a team; the stand-in ForceFrame (bar and frame attached)
+        /// chosen on the device page.
         /// </summary>
         private async Task<IContainerExtension> StartAsync(bool withDevice)
         {
@@ -179,9 +184,10 @@ namespace Prirarel.RalriVex.Tests
             if (withDevice)
             {
                 this.device = new StandInDevice(true, "5678", 1);
+                this.dataLogger = container.Resolve<IDataLogger>();
                 ConfigurationManager.AppSettings.Set("DevicePorts", this.device.PortName);
-                var usbDeviceService = container.Resolve<IUSBDeviceService>();
-                usbDeviceService.SelectedDevice = (await usbDeviceService.ListUSBDevices()).Single(d => d.IsGroinBar);
+                container.Resolve<DeviceControlViewModel>().InitializeCommand.Execute(null); // the only ForceFrame found is chosen
+                await TestHost.Until(() => container.Resolve<IUSBDeviceService>().SelectedDevice?.SerialNumber == "5678" && context.IsBarFrameAttached == true);
             }
 
             return container;
