@@ -1,21 +1,30 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
 using System.Reactive.Concurrency;
+using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using Akavache.Sqlite3;
+using Newtonsoft.Json;
+using Prism.Events;
 using Prism.Ioc;
+using Prism.Regions;
 using Reactive.Bindings;
 using Prirarel.RalriVex.Core.Contexts;
+using Prirarel.RalriVex.Core.Events;
+using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.Services;
+using Prirarel.RalriVex.DeviceStandIn;
 using Prirarel.RalriVex.NordBord.ViewModels;
 using Prirarel.RalriVex.Win32.USB.Modules;
+using Prirarel.RalriVex.Win32.USB.Services;
 using Xunit;
 using Environment = Prirarel.RalriVex.Core.Models.Environment;
 
@@ -29,6 +38,8 @@ namespace Prirarel.RalriVex.Tests
     public class NordBordTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ralrivex-tests-" + Guid.NewGuid().ToString("N"));
+        private StandInDevice device;
+        private IDataLogger dataLogger;
 
         public NordBordTests()
         {
@@ -38,6 +49,8 @@ namespace Prirarel.RalriVex.Tests
 
         public void Dispose()
         {
+            this.dataLogger?.GetOpenPort(this.device.PortName).Close();
+            this.device?.Dispose();
             BlobCache.Secure = new SQLiteEncryptedBlobCache(":memory:");
             Directory.Delete(this.folder, true);
         }
@@ -84,12 +97,107 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal((200, 190), (context.Frequency, context.RepThreshold));
         }
 
+        [Fact]
+        public async Task Test_on_the_device_for_the_chosen_athlete_gives_results_and_is_uploaded()
+        {
+            await using var cloud = await TestHost.StartCloudAsync();
+            var (container, buttons, charts, results) = await this.FinishedTestAsync();
+
+            Assert.Equal((1, 1, 1, 1), (results.RepLeftResults.Value.Count, results.RepRightResults.Value.Count, results.LeftRep.Value, results.RightRep.Value));
+            var left = results.RepLeftResults.Value.Single().Value; // the device pulls up to 300 N, the repetition threshold is 150 N
+            Assert.InRange(left, 150, 300);
+            await TestHost.Until(() => charts.MaxLeft >= left);
+            Assert.True(buttons.UploadButton.Command.CanExecute());
+            var context = container.Resolve<NordBordTestContext>();
+            var testId = context.TestId;
+            buttons.UploadButton.Command.Execute();
+
+            // Once the queue is empty, the program shows the athlete's last test as the cloud holds it: this one.
+            await TestHost.Until(() => context.IsDataFromApi && context.TestId == testId);
+            Assert.Equal(0, buttons.UploadCount.Value);
+        }
+
+        [Fact]
+        public async Task Finished_test_is_exported_to_the_csv_and_json_files_the_user_accepts()
+        {
+            await using var cloud = await TestHost.StartCloudAsync();
+            var (container, buttons, _, _) = await this.FinishedTestAsync();
+
+            var home = System.Environment.GetEnvironmentVariable("HOME"); // the dialogs open in Personal: $HOME/Documents
+            System.Environment.SetEnvironmentVariable("HOME", this.folder);
+            var documents = Directory.CreateDirectory(Path.Combine(this.folder, "Documents")).FullName;
+            try
+            {
+                buttons.ExportToCsvCommand.Execute(null);
+                buttons.ExportToJsonCommand.Execute(null);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("HOME", home);
+            }
+
+            var testId = container.Resolve<NordBordTestContext>().TestId;
+            Assert.Contains(testId.ToString(), File.ReadAllText(Directory.GetFiles(documents, "NB-*.csv").Single()));
+            var exported = JsonConvert.DeserializeObject<NordBordTestData>(File.ReadAllText(Directory.GetFiles(documents, "NB-*.json").Single()));
+            Assert.Equal(testId, exported.TestId);
+            Assert.NotEmpty(exported.ForceTrace.Forces);
+        }
+
         /// <summary>The container as NordBord's modules build it (their services; the device's).</summary>
         private static IContainerExtension NordBordContainer()
         {
             var container = TestHost.Container(new NordBordCoreModule());
             new DeviceModule().RegisterTypes(container);
+            container.RegisterSingleton<IRegionManager, RegionManager>();
             return container;
+        }
+
+        /// <summary>
+        /// Signed in, the (stand-in) device found at its port and selected, an athlete, the Nordic test and a knee position chosen
+        /// on their pages: the test buttons are enabled; Start, a repetition on the device, Finish.
+        /// </summary>
+        private async Task<(IContainerExtension, TestButtonsControlViewModel, ChartsControlViewModel, TestResultsControlViewModel)> FinishedTestAsync()
+        {
+            this.device = new StandInDevice(false, "1234", 1);
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove("DevicePorts");
+            config.AppSettings.Settings.Add("DevicePorts", this.device.PortName);
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+
+            var container = NordBordContainer();
+            this.dataLogger = container.Resolve<IDataLogger>();
+            await TestHost.SignInAsync(container);
+            await container.Resolve<NordBordTrainingContext>().InitializeAsync();
+            var buttons = container.Resolve<TestButtonsControlViewModel>();
+            var charts = container.Resolve<ChartsControlViewModel>();
+            var results = container.Resolve<TestResultsControlViewModel>();
+            Assert.False(buttons.StartPauseButton.Command.CanExecute());
+
+            var devices = container.Resolve<DeviceControlViewModel>();
+            devices.InitializeCommand.Execute(null);
+            await TestHost.Until(() => devices.SelectedDevice.Value != null);
+            var testTypes = container.Resolve<TestTypeControlViewModel>();
+            testTypes.OnNavigatedTo(null);
+            await TestHost.Until(() => testTypes.AvailableTestTypes.Value?.Any() == true);
+            testTypes.SelectedTestType.Value = testTypes.AvailableTestTypes.Value.First(t => t.Name == "Nordic");
+            // The athlete's last test and knee position load in the background: the position is chosen after them.
+            var positionLoaded = new TaskCompletionSource();
+            Action<string> onPositionLoaded = _ => positionLoaded.TrySetResult();
+            container.Resolve<IEventAggregator>().GetEvent<AthleteTestPositionChangedEvent>().Subscribe(onPositionLoaded);
+            var athletes = container.Resolve<AthleteContext>();
+            await TestHost.Until(() => athletes.AthleteList.Any());
+            athletes.SelectedAthlete = athletes.AthleteList.First();
+            await positionLoaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            var positions = container.Resolve<AthletePositionControlViewModel>();
+            positions.SelectedPosition.Value = positions.FilteredPositions.Value.First(p => p.KneePositionID == 3);
+            await TestHost.Until(() => buttons.StartPauseButton.Command.CanExecute());
+
+            buttons.StartPauseButton.Command.Execute();
+            await TestHost.Until(() => results.RepLeftResults.Value.Any() && results.RepRightResults.Value.Any());
+            Assert.True(buttons.FinishButton.Command.CanExecute());
+            buttons.FinishButton.Command.Execute();
+            return (container, buttons, charts, results);
         }
 
         private static IEnumerable<string> ViewNames(Assembly assembly)
