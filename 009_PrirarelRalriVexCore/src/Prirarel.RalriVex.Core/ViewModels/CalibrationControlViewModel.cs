@@ -157,7 +157,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
         public DeviceProperties SelectedDevice
         {
             get => selectedDevice;
-            set => SetProperty(ref selectedDevice, value);
+            set => SetProperty(ref selectedDevice, value, () => RaisePropertyChanged(nameof(IsDeviceSelected)));
         }
 
         public bool IsDeviceSelected => SelectedDevice != null;
