@@ -39,6 +39,7 @@ namespace Prirarel.RalriVex.NordBord
         protected override void OnInitialized()
         {
             this.Container.Resolve<IRegionManager>().RequestNavigate("MainContentRegion", nameof(TestControl));
+            this.Container.Resolve<IRegionManager>().RequestNavigate("RightSideBarRegion", nameof(TestResultsControl));
             base.OnInitialized();
         }
     }

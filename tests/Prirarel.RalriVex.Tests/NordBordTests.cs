@@ -143,6 +143,44 @@ namespace Prirarel.RalriVex.Tests
             Assert.NotEmpty(exported.ForceTrace.Forces);
         }
 
+        [Fact]
+        public async Task History_shows_the_personal_best_and_the_baseline_which_is_edited_in_the_cloud()
+        {
+            await using var cloud = await TestHost.StartCloudAsync();
+            var container = NordBordContainer();
+            await TestHost.SignInAsync(container);
+            var context = container.Resolve<NordBordTrainingContext>();
+            await context.InitializeAsync();
+            var history = container.Resolve<HistoryControlViewModel>();
+            history.InitializeCommand.Execute(null);
+            await ChooseNordicTestAndAthleteAsync(container);
+
+            history.UseNextTestAsBaseline.Value = true;
+            context.RepLeftResults.Add(new Force(310, "1", true));
+            context.RepRightResults.Add(new Force(295, "1", true));
+            Assert.True(await context.UploadData());
+            var uploader = (NordBordDataUploaderService)container.Resolve<IDataUploaderService>();
+            await TestHost.Until(() => uploader.UploadCount == 0 && uploader.CurrentStatus == UploadStatus.None);
+            await context.LoadAthleteTestInformationAsync(); // as the test buttons do once the queue is empty
+
+            Assert.Equal((310, 295), (history.PersonalBestForceSet.Value.Left.Value, history.PersonalBestForceSet.Value.Right.Value));
+            var baseline = history.BaselineForceSet.Value;
+            Assert.Equal(310, baseline.Left.Value);
+            baseline.EditLeftCommand.Execute(null);
+            baseline.EditableLeft.Value = 250;
+            baseline.SetLeftCommand.Execute(null);
+
+            var athletes = container.Resolve<AthleteContext>();
+            ForceSet stored = null;
+            for (var i = 0; i < 100 && stored?.Left != 250; i++)
+            {
+                await Task.Delay(50);
+                stored = await container.Resolve<INordBordService>().DownloadTestBaselineAsync(athletes.SelectedTeamRegion, athletes.SelectedAthlete.Id, context.TestType.Id);
+            }
+
+            Assert.Equal((250, 295), (stored.Left, stored.Right));
+        }
+
         /// <summary>The container as NordBord's modules build it (their services; the device's).</summary>
         private static IContainerExtension NordBordContainer()
         {
@@ -177,18 +215,7 @@ namespace Prirarel.RalriVex.Tests
             var devices = container.Resolve<DeviceControlViewModel>();
             devices.InitializeCommand.Execute(null);
             await TestHost.Until(() => devices.SelectedDevice.Value != null);
-            var testTypes = container.Resolve<TestTypeControlViewModel>();
-            testTypes.OnNavigatedTo(null);
-            await TestHost.Until(() => testTypes.AvailableTestTypes.Value?.Any() == true);
-            testTypes.SelectedTestType.Value = testTypes.AvailableTestTypes.Value.First(t => t.Name == "Nordic");
-            // The athlete's last test and knee position load in the background: the position is chosen after them.
-            var positionLoaded = new TaskCompletionSource();
-            Action<string> onPositionLoaded = _ => positionLoaded.TrySetResult();
-            container.Resolve<IEventAggregator>().GetEvent<AthleteTestPositionChangedEvent>().Subscribe(onPositionLoaded);
-            var athletes = container.Resolve<AthleteContext>();
-            await TestHost.Until(() => athletes.AthleteList.Any());
-            athletes.SelectedAthlete = athletes.AthleteList.First();
-            await positionLoaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await ChooseNordicTestAndAthleteAsync(container);
             var positions = container.Resolve<AthletePositionControlViewModel>();
             positions.SelectedPosition.Value = positions.FilteredPositions.Value.First(p => p.KneePositionID == 3);
             await TestHost.Until(() => buttons.StartPauseButton.Command.CanExecute());
@@ -198,6 +225,25 @@ namespace Prirarel.RalriVex.Tests
             Assert.True(buttons.FinishButton.Command.CanExecute());
             buttons.FinishButton.Command.Execute();
             return (container, buttons, charts, results);
+        }
+
+        /// <summary>
+        /// The Nordic test chosen on the test type page, then an athlete: the athlete's last test and knee position
+        /// load in the background, then they are shown.
+        /// </summary>
+        private static async Task ChooseNordicTestAndAthleteAsync(IContainerProvider container)
+        {
+            var testTypes = container.Resolve<TestTypeControlViewModel>();
+            testTypes.OnNavigatedTo(null);
+            await TestHost.Until(() => testTypes.AvailableTestTypes.Value?.Any() == true);
+            testTypes.SelectedTestType.Value = testTypes.AvailableTestTypes.Value.First(t => t.Name == "Nordic");
+            var positionLoaded = new TaskCompletionSource();
+            Action<string> onPositionLoaded = _ => positionLoaded.TrySetResult();
+            container.Resolve<IEventAggregator>().GetEvent<AthleteTestPositionChangedEvent>().Subscribe(onPositionLoaded);
+            var athletes = container.Resolve<AthleteContext>();
+            await TestHost.Until(() => athletes.AthleteList.Any());
+            athletes.SelectedAthlete = athletes.AthleteList.First();
+            await positionLoaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
         private static IEnumerable<string> ViewNames(Assembly assembly)

@@ -40,6 +40,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
             ShowCommand        = new DelegateCommand<AthleteListItem>(this.ShowAthlete, this.CanShowAthlete);
             EditCommand        = new DelegateCommand<AthleteListItem>(this.EditAthlete, this.CanEditAthlete);
             RefreshCommand     = new DelegateCommand(this.Refresh);
+            EditGroupCommand   = new DelegateCommand<AthleteListItem>(this.EditGroup, this.CanEditGroup);
         }
 
         public AthleteControlViewModel(IEventAggregator          eventAggregator,
@@ -103,6 +104,8 @@ namespace Prirarel.RalriVex.Core.ViewModels
             ((DelegateCommand<AthleteListItem>)EditCommand).ObservesProperty(() => SelectedTeam.Value)
                        .ObservesProperty(() => IsEditAthletePermission.Value);
 
+            ((DelegateCommand<AthleteListItem>)EditGroupCommand).ObservesProperty(() => IsEditGroupPermission.Value);
+
 
             eventAggregator.GetEvent<AthleteRefreshEvent>().Subscribe(HandleAthleteRefreshEvent);
         }
@@ -136,6 +139,8 @@ namespace Prirarel.RalriVex.Core.ViewModels
         public ICommand ShowCommand { get; private set; }
 
         public ICommand EditCommand { get; private set; }
+
+        public ICommand EditGroupCommand { get; private set; }
 
         public ReadOnlyReactiveProperty<ObservableCollection<AthleteListItem>> FilteredAthletes { get; private set; }
 
@@ -211,6 +216,16 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 { nameof(AthleteListItem.Id), athleteListItem.Id },
             };
             regionManager.RequestNavigate("LeftSideBarRegion", "AthleteEditorControl", navigationParameters);
+        }
+
+        private bool CanEditGroup(AthleteListItem athleteListItem)
+        {
+            return IsEditGroupPermission?.Value == true && athleteListItem != null && athleteListItem.GroupId != Guid.Empty;
+        }
+
+        private void EditGroup(AthleteListItem athleteListItem)
+        {
+            regionManager.RequestNavigate("LeftSideBarRegion", "AthleteGroupEditorControl", new NavigationParameters { { "Id", athleteListItem.GroupId } });
         }
 
         private void FilteredAthletes_PropertyChanged(object sender, PropertyChangedEventArgs e)
