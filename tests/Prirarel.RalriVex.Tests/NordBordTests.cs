@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
 using System.Reactive.Concurrency;
-using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using Akavache.Sqlite3;
