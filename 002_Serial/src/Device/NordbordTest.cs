@@ -9,7 +9,10 @@ namespace Prirarel.RalriVex.Win32.USB
             Nordic,
             ISO,
             HIP_ABAD,
-            DYNO
+            DYNO,
+
+            // A ForceFrame training's measurement (its only caller): on the four paddles
+            Measurement = HIP_ABAD
         }
 
         /// <summary>

@@ -293,7 +293,8 @@ namespace Prirarel.RalriVex.Core.Extensions
             return endIndex >= 0;
         }
 
-        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> items, Func<T, TKey> property)
+        // Not an extension method: System.Linq has one of the same name and signature since .NET 6
+        public static IEnumerable<T> DistinctBy<T, TKey>(IEnumerable<T> items, Func<T, TKey> property)
         {
             var general = new GenericPropertyComparer<T, TKey>(property);
             return items.Distinct(general);

@@ -727,8 +727,9 @@ namespace Prirarel.RalriVex.Core.Contexts
             {
                 this.AthleteList.Clear();
 
-                var groups = Enumerable.DistinctBy(this.AthleteGroups?
-                  .Where(g => g != null && g.Id != Guid.Empty), g => g.Id)
+                var groups = this.AthleteGroups?
+                  .Where(g => g != null && g.Id != Guid.Empty)
+                  .DistinctBy(g => g.Id)
                   .ToDictionary(g => g.Id, g => g);
 
                 var list = this.Athletes

@@ -42,9 +42,10 @@ namespace Prirarel.RalriVex.Core.Services
 
             var regionsToSearch = (string.IsNullOrEmpty(teamRegion.RegionCode)
                                    ? fallbackRegions
-                                   : Enumerable.DistinctBy(Enumerable
+                                   : Enumerable
                                        .Repeat((teamRegion.RegionCode, isFallback: false), 1)
-                                       .Concat(fallbackRegions), i => i.Item1))
+                                       .Concat(fallbackRegions)
+                                       .DistinctBy(i => i.Item1))
                 .ToArray();
 
             foreach (var (regionCode, isFallback) in regionsToSearch)
@@ -80,15 +81,18 @@ namespace Prirarel.RalriVex.Core.Services
                 apiResponse?.SetError(allTeams.Select(r => r.apiResponse.Error).FirstOrDefault(e => e != null));
                 apiResponse?.SetIsQueued(allTeams.Any(r => r.apiResponse.IsQueued));
 
-                var defaultRegionTeams = Enumerable.DistinctBy(allTeams
-                    .SelectMany(r => r.defaultRegionTeams ?? Enumerable.Empty<Team>()), team => team.Id)
+                var defaultRegionTeams = allTeams
+                    .SelectMany(r => r.defaultRegionTeams ?? Enumerable.Empty<Team>())
+                    .DistinctBy(team => team.Id)
                     .ToList();
-                var otherTeams = Enumerable.DistinctBy(allTeams
-                    .SelectMany(r => r.otherTeams ?? Enumerable.Empty<Team>()), team => team.Id)
+                var otherTeams = allTeams
+                    .SelectMany(r => r.otherTeams ?? Enumerable.Empty<Team>())
+                    .DistinctBy(team => team.Id)
                     .ToList();
 
-                return Enumerable.DistinctBy(defaultRegionTeams
-                    .Concat(otherTeams), team => team.Id)
+                return defaultRegionTeams
+                    .Concat(otherTeams)
+                    .DistinctBy(team => team.Id)
                     .OrderBy(team => team.Name)
                     .ToList();
             }

@@ -592,7 +592,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 SetEventHandlers();
 
-                testMode = NordbordTest.Mode.HIP_ABAD;
+                testMode = NordbordTest.Mode.Measurement;
                 var repThreshold = 0;
                 dataLogger.StartLogging(0, testMode, TestSelection.Mode.SingleTest, repThreshold, usbDeviceService.SelectedDevice.AttachmentType, usbDeviceService.SelectedDevice.DeviceDescription, false);
                 Log.Information($"{nameof(StartTest)}: Start New Training. Test Mode [{testMode}], Rep Detection [{repThreshold}], Attachment [{usbDeviceService.SelectedDevice.AttachmentType}], Device [{usbDeviceService.SelectedDevice.DeviceDescription}]");
