@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Reflection;
+using System.Windows;
 using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
@@ -102,7 +103,7 @@ namespace Prirarel.RalriVex.Core.Services
         {
             try
             {
-                string appTitle = (Assembly.GetEntryAssembly()?.GetCustomAttributes(typeof(AssemblyTitleAttribute)).FirstOrDefault()
+                string appTitle = (typeof(Application).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute)).FirstOrDefault()
                     as AssemblyTitleAttribute)?.Title ?? "RalriVex";
 
                 Log.Logger = new LoggerConfiguration()
