@@ -7,7 +7,6 @@ namespace Prirarel.RalriVex.Core.Models
     {
         None,
         Uploading,
-        Deleting,
-        Deleted
+        Deleting
     }
 }

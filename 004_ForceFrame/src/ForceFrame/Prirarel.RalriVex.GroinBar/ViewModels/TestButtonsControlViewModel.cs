@@ -705,12 +705,12 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         {
             if (UploadCount.Value == 0)
             {
-                if (dataUploaderService.CurrentStatus == UploadStatus.Deleted ||
-                    trainingDataUploaderService.CurrentStatus == UploadStatus.Deleted)
+                if (dataUploaderService.CurrentStatus == UploadStatus.Deleting ||
+                    trainingDataUploaderService.CurrentStatus == UploadStatus.Deleting)
                 {
                     eventAggregator.GetEvent<TestButtonsPopupEvent>().Publish((TestButtonId.None, Resources.UploadDeleted, false, null));
-                    if (dataUploaderService.CurrentStatus == UploadStatus.Deleted) dataUploaderService.CurrentStatus = UploadStatus.None;
-                    if (trainingDataUploaderService.CurrentStatus == UploadStatus.Deleted) trainingDataUploaderService.CurrentStatus = UploadStatus.None;
+                    if (dataUploaderService.CurrentStatus == UploadStatus.Deleting) dataUploaderService.CurrentStatus = UploadStatus.None;
+                    if (trainingDataUploaderService.CurrentStatus == UploadStatus.Deleting) trainingDataUploaderService.CurrentStatus = UploadStatus.None;
                 }
                 else
                 {
