@@ -1,23 +1,8 @@
-// Stands in for LiveCharts: LiveCharts.Defaults, a namespace one file names (with no member called); its
-// ObservableValue is a chart value that tells when it changes.
-using System.ComponentModel;
-
+// Stands in for LiveCharts: LiveCharts.Defaults, a namespace one file names (with no member called); it holds
+// LiveCharts' ObservableValue, with none of its members.
 namespace LiveCharts.Defaults
 {
-    public class ObservableValue : INotifyPropertyChanged
+    public class ObservableValue
     {
-        private double value;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public double Value
-        {
-            get => this.value;
-            set
-            {
-                this.value = value;
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Value)));
-            }
-        }
     }
 }

@@ -1,10 +1,8 @@
-// Stands in for MahApps.Metro: MahApps.Metro.Controls.Dialogs, a namespace three files name (with no member called).
+// Stands in for MahApps.Metro: MahApps.Metro.Controls.Dialogs, a namespace three files name (with no member called);
+// it holds MahApps' MessageDialogResult, with none of its values.
 namespace MahApps.Metro.Controls.Dialogs
 {
     public enum MessageDialogResult
     {
-        Canceled = -1,
-        Negative = 0,
-        Affirmative = 1,
     }
 }

@@ -28,8 +28,6 @@ namespace Prism.Regions
 
         void Add(object view);
 
-        void Remove(object view);
-
         void RemoveAll();
 
         void Activate(object view);
@@ -74,12 +72,6 @@ namespace Prism.Regions
             {
                 this.Activate(view);
             }
-        }
-
-        public void Remove(object view)
-        {
-            this.activeViews.Remove(view);
-            this.views.Remove(view);
         }
 
         public void RemoveAll()

@@ -4,18 +4,15 @@
 // property RegionManager.RegionName (XAML) binds a ContentControl to the region of that name through
 // RegionContentControl, so that using RegionManager from code touches no WPF type.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using Prism.Ioc;
 
 namespace Prism.Regions
 {
-    public interface IRegionCollection : IEnumerable<IRegion>
+    public interface IRegionCollection
     {
         IRegion this[string regionName] { get; }
-
-        bool ContainsRegionWithName(string regionName);
     }
 
     public interface IRegionManager
@@ -76,12 +73,6 @@ namespace Prism.Regions
                     }
                 }
             }
-
-            public bool ContainsRegionWithName(string regionName) => this.regions.ContainsKey(regionName);
-
-            public IEnumerator<IRegion> GetEnumerator() => this.regions.Values.GetEnumerator();
-
-            IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
         }
     }
 }
