@@ -47,7 +47,7 @@ namespace Prirarel.RalriVex.Core.Extensions
             }
         }
 
-        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, string status, string message, bool isError = true, bool isNotified = true)
+        public static void Publish(this RequestInfo requestInfo, IEventAggregator eventAggregator, string status, string message, bool isError = false, bool isNotified = true)
         {
             if (requestInfo != null && !string.IsNullOrWhiteSpace(message) && eventAggregator != null)
             {
