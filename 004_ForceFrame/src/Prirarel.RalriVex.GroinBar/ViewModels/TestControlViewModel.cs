@@ -157,6 +157,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     regionManager.RequestNavigate("ChartsOverlayRegion", "TrainingFinishedOverlayControl");
                     IsChartsOverlayVisible.Value = true;
                     break;
+                case Core.Models.Enums.TrainingState.Paused:
+                    break;
                 default:
                     IsChartsOverlayVisible.Value = false;
                     break;
