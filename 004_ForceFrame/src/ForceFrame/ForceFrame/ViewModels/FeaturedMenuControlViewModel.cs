@@ -94,34 +94,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
                 switch (this.oneForcePaddle)
                 {
-                    case PaddleSide.OuterLeft:
-                        this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
-                            .Select(f =>
-                            {
-                                if (f == null)
-                                    return null;
-
-                                var vm = new ForceControlViewModel(this.eventAggregator);
-                                vm.Initialize(f, false);
-                                return vm;
-                            })
-                            .ToReadOnlyReactiveProperty();
-                        break;
                     case PaddleSide.InnerLeft:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
-                            .Select(f =>
-                            {
-                                if (f == null)
-                                    return null;
-
-                                var vm = new ForceControlViewModel(this.eventAggregator);
-                                vm.Initialize(f, true);
-                                return vm;
-                            })
-                            .ToReadOnlyReactiveProperty();
-                        break;
-                    case PaddleSide.OuterRight:
-                        this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAbduction, true)
                             .Select(f =>
                             {
                                 if (f == null)
@@ -134,6 +108,32 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                             .ToReadOnlyReactiveProperty();
                         break;
                     case PaddleSide.InnerRight:
+                        this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
+                            .Select(f =>
+                            {
+                                if (f == null)
+                                    return null;
+
+                                var vm = new ForceControlViewModel(this.eventAggregator);
+                                vm.Initialize(f, true);
+                                return vm;
+                            })
+                            .ToReadOnlyReactiveProperty();
+                        break;
+                    case PaddleSide.OuterLeft:
+                        this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAbduction, true)
+                            .Select(f =>
+                            {
+                                if (f == null)
+                                    return null;
+
+                                var vm = new ForceControlViewModel(this.eventAggregator);
+                                vm.Initialize(f, false);
+                                return vm;
+                            })
+                            .ToReadOnlyReactiveProperty();
+                        break;
+                    case PaddleSide.OuterRight:
                         this.FeaturedForce = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAbduction, true)
                             .Select(f =>
                             {
