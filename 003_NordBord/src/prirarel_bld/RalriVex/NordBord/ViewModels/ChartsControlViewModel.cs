@@ -634,7 +634,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 }
                 if (!await nordBordTrainingContext.StartExercise())
                 {
-                    if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.Finished)
+                    if (nordBordTrainingContext.CurrentTrainingState == TrainingStates.None)
                     {
                         ShowErrorAndNavigateToTrainingProgramBuilder(Properties.Resources.NoForceTargetAvailable);
                     }
