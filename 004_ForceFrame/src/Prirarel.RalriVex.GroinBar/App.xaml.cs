@@ -26,9 +26,6 @@ namespace Prirarel.RalriVex.GroinBar
         {
             ViewModelLocationProvider.Register<MainWindow, MainWindowViewModel>();
             this.RegisterViewsForNavigation(containerRegistry);
-
-            // the menu bar initialises the history that its view shows
-            containerRegistry.RegisterSingleton<HistoryControlViewModel>();
         }
 
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
