@@ -2,9 +2,9 @@ using System.Windows;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Mvvm;
+using Prism.Regions;
 using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.ViewModels;
-using Prirarel.RalriVex.GroinBar.ViewModels;
 using Prirarel.RalriVex.GroinBar.Views;
 using Prirarel.RalriVex.Win32.USB.Modules;
 
@@ -34,6 +34,12 @@ namespace Prirarel.RalriVex.GroinBar
             moduleCatalog.AddModule<DeviceModule>();
             moduleCatalog.AddModule<GroinBarCoreModule>();
             moduleCatalog.AddModule<DebugModule>();
+        }
+
+        protected override void OnInitialized()
+        {
+            this.Container.Resolve<IRegionManager>().RequestNavigate("RightSideBarRegion", nameof(TestResultsControl));
+            base.OnInitialized();
         }
     }
 }
