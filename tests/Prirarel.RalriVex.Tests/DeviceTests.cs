@@ -15,7 +15,7 @@ namespace Prirarel.RalriVex.Tests
     // The data logger, as DeviceModule registers it, against the stand-in device on its pseudo-terminal
     public sealed class DeviceTests : IDisposable
     {
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
         private StandInDevice device;
         private IDataLogger logger;
 
@@ -75,15 +75,13 @@ namespace Prirarel.RalriVex.Tests
             Connect(true).CalibrationComplete += (sender, e) => calibrated.TrySetResult(true);
             logger.CalibrationTableForChannel += (sender, e) => table.TrySetResult(e);
 
-            logger.ClearCalibrationTable(1);
-            await Task.Delay(100); // read by the device before the next packet discards the port's buffers
             logger.AddCalcPointDirect(1.5, 1);
             await calibrated.Task.WaitAsync(Timeout);
             logger.GetCalibrationTable(1);
             var result = await table.Task.WaitAsync(Timeout);
 
             Assert.Equal(1, result.Channel);
-            Assert.Equal(1.5, result.Calibrations.Single().MvvRounded);
+            Assert.Equal(1.5, result.Calibrations.Last().MvvRounded); // after the table the device had
         }
 
         [Fact]

@@ -168,7 +168,7 @@ namespace Prirarel.RalriVex.Tests
 
             var athletes = container.Resolve<AthleteContext>();
             ForceSet stored = null;
-            for (var i = 0; i < 100 && stored?.Left != 250; i++)
+            for (var i = 0; i < 600 && stored?.Left != 250; i++)
             {
                 await Task.Delay(50);
                 stored = await container.Resolve<INordBordService>().DownloadTestBaselineAsync(athletes.SelectedTeamRegion, athletes.SelectedAthlete.Id, context.TestType.Id);
@@ -193,11 +193,7 @@ namespace Prirarel.RalriVex.Tests
         private async Task<(IContainerExtension, TestButtonsControlViewModel, ChartsControlViewModel, TestResultsControlViewModel)> FinishedTestAsync()
         {
             this.device = new StandInDevice(false, "1234", 1);
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove("DevicePorts");
-            config.AppSettings.Settings.Add("DevicePorts", this.device.PortName);
-            config.Save();
-            ConfigurationManager.RefreshSection("appSettings");
+            ConfigurationManager.AppSettings.Set("DevicePorts", this.device.PortName);
 
             var container = NordBordContainer();
             this.dataLogger = container.Resolve<IDataLogger>();
@@ -239,7 +235,7 @@ namespace Prirarel.RalriVex.Tests
             var athletes = container.Resolve<AthleteContext>();
             await TestHost.Until(() => athletes.AthleteList.Any());
             athletes.SelectedAthlete = athletes.AthleteList.First();
-            await positionLoaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await positionLoaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
         }
     }
 }

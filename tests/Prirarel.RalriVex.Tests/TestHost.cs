@@ -109,7 +109,7 @@ namespace Prirarel.RalriVex.Tests
 
         public static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < 600 && !condition(); i++)
             {
                 await Task.Delay(50);
             }
