@@ -68,7 +68,7 @@ namespace Prirarel.RalriVex.Tests
         [Fact]
         public async Task Environment_chosen_on_the_settings_page_is_stored_and_read_back()
         {
-            var settings = TestHost.Container(new NordBordCoreModule()).Resolve<EnvironmentSettingsControlViewModel>();
+            var settings = TestHost.Container(new NordBordCoreModule()).Resolve<Core.ViewModels.EnvironmentSettingsControlViewModel>();
             settings.LoadedCommand.Execute(null);
             await TestHost.Until(() => settings.Environments.Any(e => e.Name == Environment.Local));
 

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Prirarel.RalriVex.NordBord.Views
+namespace Prirarel.RalriVex.Core.Views
 {
     /// <summary>
     /// Interaction logic for EnvironmentSettingsControl.xaml

@@ -10,11 +10,11 @@ using System.Windows.Input;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Services;
 
-namespace Prirarel.RalriVex.NordBord.ViewModels
+namespace Prirarel.RalriVex.Core.ViewModels
 {
     using Model = Prirarel.RalriVex.Core.Models.Environment;
 
-    internal class EnvironmentSettingsControlViewModel : BindableBase
+    public class EnvironmentSettingsControlViewModel : BindableBase
     {
         private readonly IConfigurationService configurationService;
         private readonly IEventAggregator eventAggregator;
