@@ -44,6 +44,7 @@ namespace Prirarel.RalriVex.Tests
             Connect(forceFrame, serialNumber, attachmentType ?? 0).DeviceVersion += (sender, e) => answers.Enqueue(e);
 
             Assert.True(await logger.GetVersionAndSerialNoAndDeviceType());
+            await TestHost.Until(() => answers.Any(a => a.SerialNumber != null) && (attachmentType == null || answers.Any(a => a.AttachmentType != null)));
             Assert.StartsWith(kind, answers.First().Version);
             Assert.Equal(serialNumber, answers.Single(a => a.SerialNumber != null).SerialNumber);
             Assert.Equal(attachmentType, answers.SingleOrDefault(a => a.AttachmentType != null)?.AttachmentType);
