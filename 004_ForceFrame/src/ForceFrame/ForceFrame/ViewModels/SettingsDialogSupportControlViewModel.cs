@@ -86,14 +86,14 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             if (!string.IsNullOrEmpty(path))
             {
                 var info = new FileInfo(path);
-                Process.Start(info.DirectoryName);
+                Process.Start(new ProcessStartInfo(info.DirectoryName) { UseShellExecute = true });
             }
         }
 
         private void OpenLogFolder()
         {
             var info = new FileInfo(FileLocations.LoggingPath);
-            Process.Start(info.DirectoryName);
+            Process.Start(new ProcessStartInfo(info.DirectoryName) { UseShellExecute = true });
         }
 
         private void NavigateToSupport()
