@@ -1320,7 +1320,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 .Add(new AxisSection
                                 {
                                     Value = RightForceValues.Count,
-                                    ToolTip = TrainingStates.ProgramStartNext.GetEnumDescription(),
+                                    ToolTip = TrainingStates.ProgramStart.GetEnumDescription(),
                                     Stroke = Brushes.Gray,
                                     StrokeDashArray = StrokeDashArray,
                                 });
