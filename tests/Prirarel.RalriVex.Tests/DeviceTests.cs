@@ -69,23 +69,6 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
-        public async Task Calibration_point_comes_back_in_the_channel_table()
-        {
-            var calibrated = new TaskCompletionSource<bool>();
-            var table = new TaskCompletionSource<CalibrationTable>();
-            Connect(true).CalibrationComplete += (sender, e) => calibrated.TrySetResult(true);
-            logger.CalibrationTableForChannel += (sender, e) => table.TrySetResult(e);
-
-            logger.AddCalcPointDirect(1.5, 1);
-            await calibrated.Task.WaitAsync(Timeout);
-            logger.GetCalibrationTable(1);
-            var result = await table.Task.WaitAsync(Timeout);
-
-            Assert.Equal(1, result.Channel);
-            Assert.Equal(1.5, result.Calibrations.Last().MvvRounded); // after the table the device had
-        }
-
-        [Fact]
         public void Packet_with_a_wrong_checksum_is_refused()
         {
             var packet = DevicePacket.CreateCommandPacket(DeviceCommand.AnsSerialNo, 1, 2);

@@ -82,7 +82,7 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
-        public async Task A_training_program_runs_through_its_states_and_its_session_is_queued_for_upload()
+        public async Task A_training_program_built_runs_through_its_states_and_its_session_is_queued_for_upload()
         {
             var container = await this.StartAsync(withDevice: true);
             var context = container.Resolve<GroinBarTrainingContext>();
@@ -101,14 +101,20 @@ namespace Prirarel.RalriVex.Tests
             athletes.SelectedAthlete = athletes.AthleteList.First();
             context.PrepTimeInSeconds = 1;
             container.Resolve<ProgramControlViewModel>().IsProgramTrainingOrTest.Value = true;
-            // a target zone of 0 to 220 N, which the stand-in's pushing out keeps
-            ExerciseItem Exercise(Movement movement) => new ExerciseItem
-            {
-                Joint = Joint.Hip, Movement = movement, Position = ExercisePosition.SupineKnee, Laterality = Laterality.Bilateral, ContractionType = ContractionType.Isometric,
-                ForceGoal = 110, Tolerance = 100, ContractionTime = TimeSpan.FromSeconds(1), RestTime = TimeSpan.FromSeconds(1), RestAfterSet = TimeSpan.FromSeconds(1),
-            };
-            var program = new TrainingProgram(Guid.NewGuid(), null, "Hip block", new[] { Exercise(Movement.Adduction), Exercise(Movement.Abduction) }, new[] { DateTime.Today }, DateTime.UtcNow);
-            await context.AddTrainingProgramAsync(program);
+            // the program built on the builder page (the training programs' Add, in the left side bar): its new exercise, edited, and a copy
+            var builder = container.Resolve<TrainingProgramBuilderControlViewModel>();
+            builder.OnNavigatedTo(new NavigationContext(container.Resolve<IRegionManager>().Regions["LeftSideBarRegion"].NavigationService, new Uri("TrainingProgramBuilderControl", UriKind.Relative), null));
+            var adduction = builder.ExerciseItems.Single();
+            (adduction.Joint, adduction.Movement, adduction.Position) = (Joint.Hip, Movement.Adduction, ExercisePosition.SupineKnee);
+            (adduction.ForceGoal, adduction.Tolerance) = (110, 100); // a target zone of 0 to 220 N (100 %), which the stand-in's pushing out keeps
+            (adduction.ContractionTime, adduction.RestTime, adduction.RestAfterSet) = (TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+            builder.CopyExerciseItemCommand.Execute(adduction);
+            builder.ExerciseItems.Last().Movement = Movement.Abduction;
+            builder.TrainingProgram.Name = "Hip block";
+            builder.SaveTrainingProgramCommand.Execute(null);
+            await TestHost.Until(() => context.TrainingPrograms.Any(p => p.Name == "Hip block"));
+            var program = context.TrainingPrograms.Single(p => p.Name == "Hip block"); // in the programs list
+            Assert.Equal(new[] { Movement.Adduction, Movement.Abduction }, program.Exercises.Select(e => e.Movement));
             container.Resolve<TrainingProgramControlViewModel>().SelectedTrainingProgram.Value = program;
 
             buttons.StartPauseButton.Command1.Execute();
@@ -165,6 +171,28 @@ namespace Prirarel.RalriVex.Tests
             await TestHost.Until(() => !context.TestTypes.Any(t => t.Name == "Squeeze"));
             await context.LoadTestTypesAsync(forceDownload: true);
             Assert.Empty(positions());
+        }
+
+        [Fact]
+        public async Task About_checks_the_cloud_for_an_update_and_the_licences_page_shows_the_texts_shipped()
+        {
+            var container = await this.StartAsync(withDevice: false);
+            var about = container.Resolve<AboutControlViewModel>();
+            for (var click = 0; click < 5; click++)
+            {
+                about.VersionUpgradeCommand.Execute(null); // the fifth click on the version checks
+            }
+
+            var context = container.Resolve<GroinBarTrainingContext>();
+            await TestHost.Until(() => context.AppVersion != null);
+            Assert.Equal(("1.0.0.0", false), (context.AppVersion.LatestVersion, context.AppVersion.RequiresUpdate)); // the cloud's latest: this build
+            Assert.True(container.Resolve<AppUpdateControlViewModel>().SkipLaterCommand.CanExecute(null)); // not forced: the update dialog may be left
+
+            var licenses = container.Resolve<Core.ViewModels.LicensesControlViewModel>();
+            licenses.LoadedCommand.Execute(null);
+            var newtonsoft = licenses.Licenses.Single(l => l.Title.StartsWith("Newtonsoft.Json v"));
+            newtonsoft.LoadContentCommand.Execute(newtonsoft);
+            await TestHost.Until(() => newtonsoft.Content?.Contains("James Newton-King") == true);
         }
 
         /// <summary>

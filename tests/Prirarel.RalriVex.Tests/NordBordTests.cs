@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Threading.Tasks;
@@ -12,9 +13,11 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Reactive.Bindings;
+using Prirarel.RalriVex.Core.Constants;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
+using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.Services;
 using Prirarel.RalriVex.DeviceStandIn;
@@ -177,6 +180,45 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal((250, 295), (stored.Left, stored.Right));
         }
 
+        [Fact]
+        public async Task Calibration_value_entered_on_the_device_page_comes_back_in_the_table_the_page_shows()
+        {
+            var container = NordBordContainer();
+            await this.SelectDeviceAsync(container);
+            var calibration = container.Resolve<Core.ViewModels.CalibrationControlViewModel>();
+            calibration.IsNordBord = true; // as the Device settings page sets it
+
+            calibration.InnerLeftValue = 1.5; // mV/V of the left load cell (channel 0)
+            calibration.ShowConfirmationCommand.Execute(new object[] { PaddleSide.InnerLeft, null });
+            Assert.True(calibration.CalibrateCommand.CanExecute(null));
+            calibration.CalibrateCommand.Execute(null);
+
+            await TestHost.Until(() => calibration.IsInnerLeftCalibrationSucceeded == true && calibration.IsDataShowing && calibration.Data.Contains("Channel=3"));
+            Assert.Contains("MvvRounded=1.5", calibration.Data.Split("Channel=").Single(table => table.StartsWith("0")));
+        }
+
+        [Fact]
+        public async Task Support_file_holds_the_logs()
+        {
+            var container = NordBordContainer();
+            var support = container.Resolve<SettingsDialogSupportControlViewModel>();
+            support.LogSeverity = "Debug"; // the log is started again at the level chosen on the page, and written
+            support.LogSeverity = "Normal";
+            var logs = Directory.GetFiles(Path.GetDirectoryName(FileLocations.LoggingPath)).Select(Path.GetFileName).ToHashSet();
+
+            var zip = await container.Resolve<ISupportService>().SaveSupportFileAsync("coach"); // as the page's command, which then opens its folder
+            try
+            {
+                using var archive = ZipFile.OpenRead(zip);
+                Assert.NotEmpty(logs);
+                Assert.Subset(archive.Entries.Select(e => e.FullName).ToHashSet(), logs);
+            }
+            finally
+            {
+                File.Delete(zip);
+            }
+        }
+
         /// <summary>The container as NordBord's modules build it (their services; the device's).</summary>
         private static IContainerExtension NordBordContainer()
         {
@@ -192,11 +234,7 @@ namespace Prirarel.RalriVex.Tests
         /// </summary>
         private async Task<(IContainerExtension, TestButtonsControlViewModel, ChartsControlViewModel, TestResultsControlViewModel)> FinishedTestAsync()
         {
-            this.device = new StandInDevice(false, "1234", 1);
-            ConfigurationManager.AppSettings.Set("DevicePorts", this.device.PortName);
-
             var container = NordBordContainer();
-            this.dataLogger = container.Resolve<IDataLogger>();
             await TestHost.SignInAsync(container);
             await container.Resolve<NordBordTrainingContext>().InitializeAsync();
             var buttons = container.Resolve<TestButtonsControlViewModel>();
@@ -204,9 +242,7 @@ namespace Prirarel.RalriVex.Tests
             var results = container.Resolve<TestResultsControlViewModel>();
             Assert.False(buttons.StartPauseButton.Command.CanExecute());
 
-            var devices = container.Resolve<DeviceControlViewModel>();
-            devices.InitializeCommand.Execute(null);
-            await TestHost.Until(() => devices.SelectedDevice.Value != null);
+            await this.SelectDeviceAsync(container);
             await ChooseNordicTestAndAthleteAsync(container);
             var positions = container.Resolve<AthletePositionControlViewModel>();
             positions.SelectedPosition.Value = positions.FilteredPositions.Value.First(p => p.KneePositionID == 3);
@@ -217,6 +253,17 @@ namespace Prirarel.RalriVex.Tests
             Assert.True(buttons.FinishButton.Command.CanExecute());
             buttons.FinishButton.Command.Execute();
             return (container, buttons, charts, results);
+        }
+
+        /// <summary>The stand-in NordBord found at its port and, alone, selected on the device page.</summary>
+        private async Task SelectDeviceAsync(IContainerProvider container)
+        {
+            this.device = new StandInDevice(false, "1234", 1);
+            ConfigurationManager.AppSettings.Set("DevicePorts", this.device.PortName);
+            this.dataLogger = container.Resolve<IDataLogger>();
+            var devices = container.Resolve<DeviceControlViewModel>();
+            devices.InitializeCommand.Execute(null);
+            await TestHost.Until(() => devices.SelectedDevice.Value != null);
         }
 
         /// <summary>

@@ -45,3 +45,11 @@ namespace System.Windows.Interop
         public IntPtr Handle => IntPtr.Zero;
     }
 }
+
+namespace System.Windows.Controls
+{
+    /// <summary>A binding's validation error (the training program builder's ErrorCommand): no view raises it here.</summary>
+    public class ValidationErrorEventArgs : RoutedEventArgs
+    {
+    }
+}

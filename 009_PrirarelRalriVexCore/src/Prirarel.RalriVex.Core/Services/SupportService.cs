@@ -207,7 +207,7 @@ namespace Prirarel.RalriVex.Core.Services
             {
                 if (directories != null && directories.Any())
                 {
-                    foreach (var dir in directories)
+                    foreach (var dir in directories.Where(Directory.Exists)) // a folder the program has not written yet (e.g. JSON) holds nothing to send
                     {
                         DirectoryCopy(dir, supportCopyPath, true);
                     }

@@ -363,6 +363,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 Log.Information("{Class}.{Method}: Side={side}, Channel={channel}, MVV={mvv}",
                     nameof(CalibrationControlViewModel), nameof(Calibrate), side, channel, value);
 
+                dataLogger.SetComPortNumber(deviceService.SelectedDevice.COMPort); // as ReadCalTableShow: the logger may not have the port yet
                 dataLogger.ClearCalibrationTable(channel.Value);
                 dataLogger.AddCalcPointDirect(value.Value, channel.Value);
 
@@ -476,6 +477,11 @@ namespace Prirarel.RalriVex.Core.ViewModels
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(async () =>
             {
+                if (CalibrationCount == 0)
+                {
+                    return; // answered already: the logger also reports the table's clearing, sent just before the point
+                }
+
                 CloseConfirmation();
 
                 TurnStatus(side);
