@@ -18,10 +18,9 @@ namespace Prirarel.RalriVex.Core.Browser
     public class OidcInteractiveLogin : IInteractiveLogin
     {
         /// <summary>
-        /// The window the sign-in window is shown over (set by the shell). A field: the container reads no WPF type
-        /// from it (the container reflects over properties), so the login resolves where WPF does not load.
+        /// The window the sign-in window is shown over (set by the shell).
         /// </summary>
-        public static System.Windows.Window OwnerWindow;
+        public static System.Windows.Window OwnerWindow { get; set; }
 
         public async Task<LoginResult> LoginAsync(string authority, string clientId, string scopes, CancellationToken cancellationToken)
         {

@@ -580,12 +580,9 @@ namespace Prirarel.RalriVex.Core.Models
 
         private ICommand CreateCompleteEditingCommand()
         {
-            // The handlers, which take a WPF type, close over a local: they are methods of a class of their own, not of the
-            // item, so that serializing the item (the cache, the upload queue) reflects over no WPF type.
-            var item = this;
             return new DelegateCommand<DependencyObject>(
-                obj => item.IsEditable = false,
-                obj => item.ErrorCount == 0 && (obj == null || obj.IsValid()));
+                obj => this.IsEditable = false,
+                obj => this.ErrorCount == 0 && (obj == null || obj.IsValid()));
         }
 
         private void RaiseTargetsChanged()
