@@ -8,12 +8,14 @@ using Akavache.Sqlite3;
 using Microsoft.AspNetCore.Builder;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Regions;
 using Prirarel.RalriVex.Core.Contexts;
 using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Modules;
 using Prirarel.RalriVex.Core.Services;
+using Prirarel.RalriVex.Core.ViewModels;
 using Xunit;
 
 namespace Prirarel.RalriVex.Tests
@@ -43,9 +45,15 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal(HarbourCityFc, athleteContext.SelectedTeamId);
             Assert.Equal(new[] { "Kovac", "Okafor", "Reyes" }, athleteContext.Athletes.Select(a => a.FamilyName).OrderBy(n => n));
 
-            var athlete = NewAthlete();
-            Assert.True(await athleteContext.AddAthleteAsync(athlete, refresh: true)); // the athletes are loaded again from the cloud
-            Assert.Contains(athleteContext.Athletes, a => a.Id == athlete.Id);
+            container.RegisterSingleton<IRegionManager, RegionManager>();
+            var editor = container.Resolve<AthleteEditorControlViewModel>(); // the athlete page's Add, in the left side bar
+            editor.OnNavigatedTo(new NavigationContext(container.Resolve<IRegionManager>().Regions["LeftSideBarRegion"].NavigationService, new Uri("AthleteEditorControl", UriKind.Relative),
+                new NavigationParameters { { nameof(AthleteContext.SelectedTeamId), athleteContext.SelectedTeamId } }));
+            await TestHost.Until(() => editor.Athlete != null);
+            var athlete = editor.Athlete;
+            (athlete.GivenName, athlete.FamilyName, athlete.BirthDate, athlete.Sex, athlete.Height) = ("Ava", "Lindqvist", new DateTime(2003, 5, 9), Sex.Female, 174m);
+            editor.SaveCommand.Execute(null); // the athletes are loaded again from the cloud
+            await TestHost.Until(() => athleteContext.Athletes.Any(a => a.Id == athlete.Id));
             await TestHost.Until(() => athleteContext.AthletesDetailed.Any(a => a.Id == athlete.Id && a.Height == 174m && a.Sex == Sex.Female));
         }
 

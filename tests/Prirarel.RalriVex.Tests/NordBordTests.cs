@@ -181,6 +181,29 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
+        public async Task Test_type_added_on_the_test_type_page_is_in_the_cloud_and_the_list_and_an_empty_name_is_refused()
+        {
+            await using var cloud = await TestHost.StartCloudAsync();
+            var container = NordBordContainer();
+            await TestHost.SignInAsync(container);
+            var testTypes = container.Resolve<TestTypeControlViewModel>();
+            testTypes.OnNavigatedTo(null);
+            await TestHost.Until(() => testTypes.AvailableTestTypes.Value?.Any() == true);
+            var add = container.Resolve<TestTypeAddControlViewModel>(); // the page's Add, in the left side bar
+
+            add.OnNavigatedTo(new NavigationContext(container.Resolve<IRegionManager>().Regions["LeftSideBarRegion"].NavigationService, new Uri("TestTypeAddControl", UriKind.Relative), null));
+            Assert.True(add.SaveCommand.CanExecute(null));
+            add.SaveCommand.Execute(null);
+            Assert.NotNull(add.EmptyNameTestTypes);
+            add.TestType.Name = "Single leg Nordic";
+            add.SaveCommand.Execute(null);
+
+            await TestHost.Until(() => testTypes.AvailableTestTypes.Value?.Any(t => t.Name == "Single leg Nordic") == true);
+            var inCloud = await container.Resolve<INordBordApiService>().GetNordBordTestTypesAsync(container.Resolve<AthleteContext>().SelectedTeamRegion, default);
+            Assert.Single(inCloud, t => t.Name == "Single leg Nordic");
+        }
+
+        [Fact]
         public async Task Calibration_value_entered_on_the_device_page_comes_back_in_the_table_the_page_shows()
         {
             var container = NordBordContainer();

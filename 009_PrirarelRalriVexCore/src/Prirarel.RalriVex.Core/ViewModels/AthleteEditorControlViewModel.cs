@@ -65,7 +65,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
             var existing = await athleteContext.GetAthleteDetailAsync(navigationContext.GetParameter<Guid>(nameof(AthleteListItem.Id)));
             Athlete = existing != null
                 ? new AthleteDetail(existing)
-                : new AthleteDetail { TeamId = navigationContext.GetParameter<Guid>(nameof(AthleteContext.SelectedTeamId)) };
+                : new AthleteDetail { TeamId = navigationContext.GetParameter<Guid>(nameof(AthleteContext.SelectedTeamId)), AthleteGroups = new List<Guid>() };
         }
 
         private bool CanSave() => Athlete != null;

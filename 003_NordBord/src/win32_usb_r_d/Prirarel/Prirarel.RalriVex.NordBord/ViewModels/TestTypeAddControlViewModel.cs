@@ -142,9 +142,9 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 {
                     SetModel(nordBordTestContext.TestTypes.FirstOrDefault(t => t.Id == id));
                 }
-
-                IsReadOnly = model?.IsDefaultNordBordTestType() ?? false;
             }
+
+            IsReadOnly = model?.IsDefaultNordBordTestType() ?? false;
 
             DiagnosticsClient.TrackPageView("TestTypeAddControl-" + (IsReadOnly ? "ReadOnly" : IsAdd ? "Add" : "Edit"));
 
