@@ -14,8 +14,6 @@ namespace Prism.Common
 
         public object this[string key] => this.entries.FirstOrDefault(e => e.Key == key).Value;
 
-        public int Count => this.entries.Count;
-
         public void Add(string key, object value) => this.entries.Add(new KeyValuePair<string, object>(key, value));
 
         public bool ContainsKey(string key) => this.entries.Any(e => e.Key == key);

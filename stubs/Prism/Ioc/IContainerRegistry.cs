@@ -30,8 +30,6 @@ namespace Prism.Ioc
     {
         public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
 
-        public static T Resolve<T>(this IContainerProvider provider, string name) => (T)provider.Resolve(typeof(T), name);
-
         public static IContainerRegistry RegisterInstance<TInterface>(this IContainerRegistry registry, TInterface instance)
             => registry.RegisterInstance(typeof(TInterface), instance);
 
@@ -43,13 +41,6 @@ namespace Prism.Ioc
 
         public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
             => registry.Register(typeof(TFrom), typeof(TTo));
-
-        public static IContainerRegistry Register<T>(this IContainerRegistry registry)
-            => registry.Register(typeof(T), typeof(T));
-
-        /// <summary>Registers a view for navigation as Prism does: type object to TView under the name (default: the type's name).</summary>
-        public static IContainerRegistry RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null)
-            => registry.RegisterForNavigation(typeof(TView), name ?? typeof(TView).Name);
 
         public static IContainerRegistry RegisterForNavigation(this IContainerRegistry registry, Type type, string name)
             => registry.Register(typeof(object), type, name);

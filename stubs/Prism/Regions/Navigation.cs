@@ -37,18 +37,12 @@ namespace Prism.Regions
 
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool? result, Exception error = null)
+        public NavigationResult(bool? result)
         {
-            this.Context = context;
             this.Result = result;
-            this.Error = error;
         }
 
-        public NavigationContext Context { get; }
-
         public bool? Result { get; }
-
-        public Exception Error { get; }
     }
 
     public interface IRegionNavigationJournal

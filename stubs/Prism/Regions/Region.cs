@@ -13,13 +13,10 @@ namespace Prism.Regions
 {
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
-        bool Contains(object value);
     }
 
     public interface IRegion
     {
-        string Name { get; }
-
         IViewsCollection Views { get; }
 
         IViewsCollection ActiveViews { get; }
@@ -35,8 +32,6 @@ namespace Prism.Regions
 
     public interface IRegionNavigationService
     {
-        IRegion Region { get; }
-
         IRegionNavigationJournal Journal { get; }
 
         void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters);
@@ -51,13 +46,10 @@ namespace Prism.Regions
         private readonly ViewsCollection views = new ViewsCollection();
         private readonly ViewsCollection activeViews = new ViewsCollection();
 
-        public Region(string name, IContainerProvider containerProvider)
+        public Region(IContainerProvider containerProvider)
         {
-            this.Name = name;
             this.NavigationService = new RegionNavigationService(this, containerProvider);
         }
-
-        public string Name { get; }
 
         public IViewsCollection Views => this.views;
 
@@ -127,11 +119,11 @@ namespace Prism.Regions
                 this.Region.Activate(view);
                 this.journal.RecordNavigation(navigationContext);
                 MvvmHelpers.ViewAndViewModelAction<INavigationAware>(view, n => n.OnNavigatedTo(navigationContext));
-                navigationCallback(new NavigationResult(navigationContext, true));
+                navigationCallback(new NavigationResult(true));
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                navigationCallback(new NavigationResult(navigationContext, false, e));
+                navigationCallback(new NavigationResult(false));
             }
         }
 

@@ -19,8 +19,6 @@ namespace Prism.Regions
 
         public static void SetRegionName(DependencyObject regionTarget, string regionName) => regionTarget.SetValue(RegionNameProperty, regionName);
 
-        public static string GetRegionName(DependencyObject regionTarget) => (string)regionTarget.GetValue(RegionNameProperty);
-
         private static void RegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var regionManager = ContainerLocator.Container?.Resolve<IRegionManager>();

@@ -45,8 +45,6 @@ namespace Prism.Regions
 
         public static void SetRegionName(DependencyObject regionTarget, string regionName) => RegionContentControl.SetRegionName(regionTarget, regionName);
 
-        public static string GetRegionName(DependencyObject regionTarget) => RegionContentControl.GetRegionName(regionTarget);
-
         private class RegionCollection : IRegionCollection
         {
             private readonly Dictionary<string, IRegion> regions = new Dictionary<string, IRegion>();
@@ -65,7 +63,7 @@ namespace Prism.Regions
                     {
                         if (!this.regions.TryGetValue(regionName, out var region))
                         {
-                            region = new Region(regionName, this.containerProvider);
+                            region = new Region(this.containerProvider);
                             this.regions[regionName] = region;
                         }
 

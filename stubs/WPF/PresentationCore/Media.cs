@@ -1,8 +1,5 @@
 // Stands in for WPF (PresentationCore) in the tests' process on Linux, where WPF does not run: the members the code
 // below the views calls (the colours and dashes of chart sections, visibility).
-using System.Collections;
-using System.Collections.Generic;
-
 namespace System.Windows
 {
     public enum Visibility
@@ -15,15 +12,7 @@ namespace System.Windows.Media
 {
     public struct Color
     {
-        public byte A { get; set; }
-
-        public byte R { get; set; }
-
-        public byte G { get; set; }
-
-        public byte B { get; set; }
-
-        public static Color FromRgb(byte r, byte g, byte b) => new Color { A = 255, R = r, G = g, B = b };
+        public static Color FromRgb(byte r, byte g, byte b) => new Color();
     }
 
     public static class Colors
@@ -42,10 +31,7 @@ namespace System.Windows.Media
     {
         public SolidColorBrush(Color color)
         {
-            this.Color = color;
         }
-
-        public Color Color { get; }
     }
 
     public static class Brushes
@@ -53,14 +39,10 @@ namespace System.Windows.Media
         public static SolidColorBrush Gray => new SolidColorBrush(Color.FromRgb(128, 128, 128));
     }
 
-    public sealed class DoubleCollection : IEnumerable<double>
+    public sealed class DoubleCollection
     {
-        private readonly List<double> values = new List<double>();
-
-        public void Add(double value) => this.values.Add(value);
-
-        public IEnumerator<double> GetEnumerator() => this.values.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
+        public void Add(double value)
+        {
+        }
     }
 }

@@ -101,8 +101,6 @@ namespace System.Windows.Threading
 
         public TimeSpan Interval { get; set; }
 
-        public bool IsEnabled => this.timer != null;
-
         public event EventHandler Tick;
 
         public void Start()
