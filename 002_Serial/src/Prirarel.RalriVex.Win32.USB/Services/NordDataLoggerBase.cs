@@ -1210,12 +1210,11 @@ namespace Prirarel.RalriVex.Win32.USB.Services
             byte[] array = new byte[NordBordCommand.CHIPID.Length + 1];
             NordBordCommand.CHIPID.CopyTo(array, 0);
             array[array.Length - 1] = 13;
-            NordBordCommand.CHIPID = array;
 
             if (!string.IsNullOrEmpty(comPortNumber))
             {
                 SerialPort comPort = GetOpenPort(comPortNumber);
-                comPort.Write(NordBordCommand.CHIPID, 0, NordBordCommand.CHIPID.Length);
+                comPort.Write(array, 0, array.Length);
             }
         }
 
@@ -1236,12 +1235,11 @@ namespace Prirarel.RalriVex.Win32.USB.Services
             byte[] array = new byte[NordBordCommand.UPLOAD.Length + 1];
             NordBordCommand.UPLOAD.CopyTo(array, 0);
             array[array.Length - 1] = 13;
-            NordBordCommand.UPLOAD = array;
 
             if (!string.IsNullOrEmpty(comPortNumber))
             {
                 SerialPort comPort = GetOpenPort(comPortNumber);
-                comPort.Write(NordBordCommand.UPLOAD, 0, NordBordCommand.UPLOAD.Length);
+                comPort.Write(array, 0, array.Length);
             }
         }
 
@@ -1257,8 +1255,7 @@ namespace Prirarel.RalriVex.Win32.USB.Services
                 byte[] array = new byte[NordBordCommand.BOOTNEW.Length + 1];
                 NordBordCommand.BOOTNEW.CopyTo(array, 0);
                 array[array.Length - 1] = 13;
-                NordBordCommand.BOOTNEW = array;
-                comPort.Write(NordBordCommand.BOOTNEW, 0, NordBordCommand.BOOTNEW.Length);
+                comPort.Write(array, 0, array.Length);
             }
         }
 
