@@ -37,17 +37,27 @@ namespace Prirarel.RalriVex.Win32.USB.Serial
             SerialResponse response = null;
 
             var signal = new ManualResetEvent(false);
+            var received = new List<byte>();
 
             void SerialDataHandler(object sender, SerialDataReceivedEventArgs args)
             {
                 var toRead = port.BytesToRead;
                 var bin = new byte[toRead];
-                port.Read(bin, 0, toRead);
+                var read = port.Read(bin, 0, toRead);
 
                 if (toRead == 0)
                 {
                     return;
                 }
+
+                received.AddRange(bin.Take(read));
+
+                if (received.Count < 4 || received.Count < 4 + received[3] + 2)
+                {
+                    return;
+                }
+
+                bin = received.ToArray();
 
                 var receivedData = bin.Skip(4).Reverse().Skip(2).Reverse().ToArray();
 
@@ -58,23 +68,28 @@ namespace Prirarel.RalriVex.Win32.USB.Serial
             }
 
             port.DataReceived += SerialDataHandler;
-            port.Write(request, 0, request.Length);
-
-            if (waitForResponse)
+            try
             {
-                signal.WaitOne();
-            }
+                port.Write(request, 0, request.Length);
 
-            port.DataReceived -= SerialDataHandler;
-
-            if (port.IsOpen)
-            {
-                try
+                if (waitForResponse)
                 {
-                    port.Close();
+                    signal.WaitOne(port.ReadTimeout);
                 }
-                catch
+            }
+            finally
+            {
+                port.DataReceived -= SerialDataHandler;
+
+                if (port.IsOpen)
                 {
+                    try
+                    {
+                        port.Close();
+                    }
+                    catch
+                    {
+                    }
                 }
             }
 
