@@ -95,6 +95,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         private void DownloadAndInstall()
         {
+            if (webClient?.IsBusy == true)
+            {
+                return;
+            }
+
             IsInstallationCompleted = null;
 
             PrepareDownloadTemp();
