@@ -149,7 +149,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         ~TestButtonsControlViewModel()
         {
-            eventAggregator?.GetEvent<TestButtonsCanExecuteChangedEvent>().Unsubscribe(UpdatePreCondition);
+            if (eventAggregator == null)
+            {
+                return;
+            }
+            eventAggregator.GetEvent<TestButtonsCanExecuteChangedEvent>().Unsubscribe(UpdatePreCondition);
             eventAggregator.GetEvent<FinishTestEvent>().Unsubscribe(FinishTest);
             eventAggregator.GetEvent<TogglePauseOrStartTestEvent>().Unsubscribe(TogglePauseOrStartTest);
             eventAggregator.GetEvent<TestButtonsPopupEvent>().Unsubscribe(ShowPopup);
