@@ -49,7 +49,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         ~TestResultsControlViewModel()
         {
-            this.eventAggregator.GetEvent<TestButtonEvent>().Unsubscribe(TurnOnAllResults);
+            this.eventAggregator?.GetEvent<TestButtonEvent>().Unsubscribe(TurnOnAllResults);
         }
 
         #endregion
