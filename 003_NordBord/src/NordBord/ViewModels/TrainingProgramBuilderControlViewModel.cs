@@ -426,7 +426,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
             if (SelectedAthlete.Value != null && ExerciseItems != null)
             {
-                foreach (var exercise in ExerciseItems)
+                foreach (var exercise in ExerciseItems.ToList())
                 {
                     if (exercise != null)
                         await exercise.UpdateTestHistories(nordBordApiService, athleteContext, 5, nordBordTrainingContext.TestTypes);
