@@ -143,6 +143,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         ~MenuBarControlViewModel()
         {
+            if (eventAggregator == null)
+            {
+                return;
+            }
+
             eventAggregator.GetEvent<AthleteTestPositionChangedEvent>().Unsubscribe(SelectedPlayerPositionEvent_Handler);
             eventAggregator.GetEvent<AthleteTestPositionSelectedEvent>().Unsubscribe(SelectedPlayerPositionEvent_Handler);
             eventAggregator.GetEvent<AthleteSelectedEvent>().Unsubscribe(SelectedAthleteEvent_Handler);
