@@ -137,6 +137,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         private void UpgradeNow()
         {
+            if (webClient?.IsBusy == true)
+            {
+                return;
+            }
+
             this.IsInstallationCompleted = null;
 
             this.PrepareDownloadTemp();
@@ -188,6 +193,16 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
                 Log.Debug($"File [{LocalAppPath}] {(File.Exists(LocalAppPath) ? "still exists." : "is deleted successfully.")}");
             }
+            else if (e.Error != null)
+            {
+                Log.Error(e.Error, $"Downloading file from [{AppUrl}] failed.");
+                this.IsInstallationCompleted = false;
+
+                if (File.Exists(LocalAppPath))
+                {
+                    File.Delete(LocalAppPath);
+                }
+            }
             else
             {
                 Log.Debug("Driver is downloaded successfully.");
@@ -209,20 +224,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 installProcess.StartInfo.FileName = "msiexec.exe";
                 installProcess.StartInfo.Arguments = $"/passive /i \"{msiFile}\"";
                 installProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
-                installProcess.Start();
-                Serilog.Log.Information("Shutting down current App, to complete installation");
-                System.Windows.Application.Current.Shutdown();
-
-                installProcess.WaitForExit();
-
-                try
-                {
-                    this.IsInstallationCompleted = installProcess.ExitCode == 0;
-                }
-                catch (InvalidOperationException)
-                {
-                    this.IsInstallationCompleted = false;
-                }
+                this.IsInstallationCompleted = installProcess.Start();
             }
             catch (Exception exception)
             {
