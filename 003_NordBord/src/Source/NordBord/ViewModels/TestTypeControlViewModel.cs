@@ -93,7 +93,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             {
                 this.nordBordTestContext.PropertyChanged -= this.NordBordTestContext_PropertyChanged;
             }
-            this.eventAggregator.GetEvent<Core.Events.TestTypeRefreshEvent>().Unsubscribe(this.TestTypeRefreshEvent_Handler);
+            this.eventAggregator?.GetEvent<Core.Events.TestTypeRefreshEvent>().Unsubscribe(this.TestTypeRefreshEvent_Handler);
         }
 
         public ReadOnlyReactivePropertySlim<System.Collections.ObjectModel.ObservableCollection<TestTypeItem>> AvailableTestTypes { get; }
