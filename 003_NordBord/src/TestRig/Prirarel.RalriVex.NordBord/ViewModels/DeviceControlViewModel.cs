@@ -165,6 +165,13 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 {
                     Devices.Value.Clear();
 
+                    if (SelectedDevice.Value != null)
+                    {
+                        SelectedDevice.Value = null;
+                        nordBordTestContext.IsTestRunning = false;
+                        nordBordTestContext.IsSelectionEnabled = true;
+                    }
+
                     // Small delay to allow the UI to update
                     await Task.Delay(200);
                     return;
