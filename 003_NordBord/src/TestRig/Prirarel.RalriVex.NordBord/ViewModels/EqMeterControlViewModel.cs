@@ -65,8 +65,15 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         ~EqMeterControlViewModel()
         {
-            TrainingState.PropertyChanged -= TrainingState_PropertyChanged;
-            dataLogger.DataReceived -= DataReceived_EventHandler;
+            if (TrainingState != null)
+            {
+                TrainingState.PropertyChanged -= TrainingState_PropertyChanged;
+            }
+
+            if (dataLogger != null)
+            {
+                dataLogger.DataReceived -= DataReceived_EventHandler;
+            }
         }
 
         public GearedValues<double> LeftForceValues
