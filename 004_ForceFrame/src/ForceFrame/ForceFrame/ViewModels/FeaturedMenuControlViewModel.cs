@@ -38,9 +38,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     var isOneForce = t.IsOneForce(out this.oneForcePaddle);
                     this.IsOneForceVisible = isOneForce;
                     return isOneForce;
-                }).ToReadOnlyReactivePropertySlim();
+                }).ToReadOnlyReactivePropertySlim(mode: ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             this.IsOneForceTest.PropertyChanged += this.IsOneForceTest_PropertyChanged;
+            this.IsOneForceTest_PropertyChanged(this.IsOneForceTest, null);
 
             this.FeaturedInnerForceSet = this.groinBarTestHistoryContext.ObserveProperty(t => t.FeaturedAdduction, true)
                 .Select(f =>
