@@ -156,8 +156,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 .Select(a => new ForceSetFullControlViewModel(a, Resources.Max))
                 .ToReadOnlyReactiveProperty();
 
-            IsOneForce = SelectedTestType.Select(t => t.IsOneForce(out oneForcePaddle)).ToReadOnlyReactiveProperty();
+            IsOneForce = SelectedTestType.Select(t => t.IsOneForce(out oneForcePaddle))
+                .ToReadOnlyReactiveProperty(mode: ReactivePropertyMode.RaiseLatestValueOnSubscribe);
             IsOneForce.PropertyChanged += IsOneForce_PropertyChanged;
+            IsOneForce_PropertyChanged(IsOneForce, new PropertyChangedEventArgs(nameof(IsOneForce.Value)));
 
             var hasTestRun = groinBarTrainingContext.ObserveProperty(c => c.HasTestRun);
 
