@@ -188,8 +188,9 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 .ToReadOnlyReactiveProperty();
             IsOneForceTest = TestType
                 .Select(t => t.IsOneForce(out oneForcePaddle))
-                .ToReadOnlyReactiveProperty();
+                .ToReadOnlyReactiveProperty(mode: ReactivePropertyMode.None);
             IsOneForceTest.PropertyChanged += IsOneForceTest_PropertyChanged;
+            IsOneForceTest_PropertyChanged(IsOneForceTest, new PropertyChangedEventArgs(nameof(IsOneForceTest.Value)));
 
             InnerDescription = TestType
                 .Select(t => t?.InnerDescription)
