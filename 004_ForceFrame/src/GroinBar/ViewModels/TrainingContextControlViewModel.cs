@@ -49,9 +49,11 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             IsOneForceTest = SelectedExercise
                 .Select(e => e?.ExerciseConfig?.FindTestTypeWithPosition(this.groinBarTrainingContext.FlattenedTestTypes)?.IsOneForce(out oneForcePaddle) ?? false)
-                .ToReadOnlyReactiveProperty();
+                .ToReadOnlyReactiveProperty(mode: ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             IsOneForceTest.PropertyChanged += IsOneForceTest_PropertyChanged;
+            SelectedExercise_PropertyChanged(SelectedExercise, null);
+            IsOneForceTest_PropertyChanged(IsOneForceTest, null);
         }
 
         ~TrainingContextControlViewModel()
