@@ -524,7 +524,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 if (previousSelectedTesTtype != null)
                 {
                     SelectedTestType.Value = AvailableTestTypes.Value?.FirstOrDefault(t =>
-                        previousSelectedTesTtype.Id == t.Id);
+                        previousSelectedTesTtype.Id == t.Id &&
+                        previousSelectedTesTtype.TestPositionId == t.TestPositionId);
                 }
 
                 SearchText.ForceNotify();
