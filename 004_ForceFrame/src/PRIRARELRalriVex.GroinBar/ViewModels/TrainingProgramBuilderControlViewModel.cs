@@ -214,7 +214,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 for (int i = 1; i < int.MaxValue - 1; i++)
                 {
                     string newName = string.Format(newModel, i);
-                    if (!this.groinBarTrainingContext.TrainingPrograms.Any(e => e.Name.Equals(newName, StringComparison.CurrentCultureIgnoreCase)))
+                    if (this.groinBarTrainingContext.TrainingPrograms?.Any(e => e.Name.Equals(newName, StringComparison.CurrentCultureIgnoreCase)) != true)
                     {
                         this.TrainingProgram.Name = newName;
                         break;
@@ -532,7 +532,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             Log.Debug("SelectedAthlete_PropertyChanged");
             if (this.SelectedAthlete.Value != null && this.ExerciseItems != null)
             {
-                foreach (ExerciseItem exerciseItem in this.ExerciseItems)
+                foreach (ExerciseItem exerciseItem in this.ExerciseItems.ToList())
                 {
                     if (exerciseItem != null)
                     {
