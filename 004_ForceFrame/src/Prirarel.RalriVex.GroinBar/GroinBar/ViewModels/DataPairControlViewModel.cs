@@ -45,9 +45,12 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             if (model != null)
             {
-                ID = Model.Select(m => m.ID).ToReactiveProperty();
-                Left = Model.Select(m => m.Left).ToReadOnlyReactiveProperty();
-                Right = Model.Select(m => m.Right).ToReadOnlyReactiveProperty();
+                ID = Model.Where(m => m != null).Select(m => m.ID).ToReactiveProperty();
+                Left = Model.Where(m => m != null).Select(m => m.Left).ToReadOnlyReactiveProperty();
+                Right = Model.Where(m => m != null).Select(m => m.Right).ToReadOnlyReactiveProperty();
+                RaisePropertyChanged(nameof(ID));
+                RaisePropertyChanged(nameof(Left));
+                RaisePropertyChanged(nameof(Right));
 
                 if (model is ForceSet foce)
                 {
@@ -55,6 +58,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                     IsLeftForceEnabled.PropertyChanged += this.UpdateMaxAndAverage;
                     IsRightForceEnabled = foce.ToReactivePropertyAsSynchronized(m => m.IsRightEnabled);
                     IsRightForceEnabled.PropertyChanged += this.UpdateMaxAndAverage;
+                    RaisePropertyChanged(nameof(IsLeftForceEnabled));
+                    RaisePropertyChanged(nameof(IsRightForceEnabled));
                 }                
             }else
             {
@@ -69,6 +74,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         {
             this.Initialize(model);
             this.ID = new ReactiveProperty<string>(newId);
+            RaisePropertyChanged(nameof(ID));
         }
 
         protected void UpdateMaxAndAverage(object sender, System.ComponentModel.PropertyChangedEventArgs e)
