@@ -53,16 +53,16 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             if (model != null)
             {
-                ID = Model.Select(m => m.ID).ToReactiveProperty();
+                ID = Model.Where(m => m != null).Select(m => m.ID).ToReactiveProperty();
 
                 if (!isRight)
                 {
-                    Force = Model.Select(m => m.Left).ToReadOnlyReactiveProperty();
+                    Force = Model.Where(m => m != null).Select(m => m.Left).ToReadOnlyReactiveProperty();
                     IsForceEnabled = model.ToReactivePropertyAsSynchronized(m => m.IsLeftEnabled);
                 }
                 else
                 {
-                    Force = Model.Select(m => m.Right).ToReadOnlyReactiveProperty();                   
+                    Force = Model.Where(m => m != null).Select(m => m.Right).ToReadOnlyReactiveProperty();                   
                     IsForceEnabled = model.ToReactivePropertyAsSynchronized(m => m.IsRightEnabled);
                 }            
 
