@@ -70,6 +70,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 {
                     Model.Value.Left = value.Value;
                 }
+
+                Model.ForceNotify();
             }
 
             RaisePropertyChanged("Force");
