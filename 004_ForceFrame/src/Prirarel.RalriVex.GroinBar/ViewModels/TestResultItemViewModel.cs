@@ -18,6 +18,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             set
             {
                 SetProperty(ref forceSetViewModel, value);
+                RaisePropertyChanged(nameof(IsLeftForceEnabled));
+                RaisePropertyChanged(nameof(IsRightForceEnabled));
                 if (IsLeftForceEnabled != null) IsLeftForceEnabled.ForceNotify();
                 if (IsRightForceEnabled != null) IsRightForceEnabled.ForceNotify();
             }
