@@ -230,6 +230,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             IsOuterRightVisible = groinBarTrainingContext.ObserveProperty(c => c.IsOuterRightVisible, true).ToReadOnlyReactiveProperty<bool>();
 
             IsTestRunning = groinBarTrainingContext.ToReactivePropertyAsSynchronized(c => c.IsTestRunning);
+            IsTestRunning.Subscribe(_ => ((DelegateCommand)PauseTestCommand).RaiseCanExecuteChanged());
 
             groinBarTrainingContext.RawResultsForFourInputs.CollectionChanged += RawResultsCollectionChanged_Handler;
 
@@ -826,7 +827,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                                 var item = new RawForceDataExtended
                                 {
                                     OuterLeftForce = o.LeftOuter,
-                                    LeftTorque = o.RightLegTorque,
+                                    LeftTorque = o.LeftLegTorque,
                                     Ticks = o.Ticks
                                 };
                                 return item;
@@ -1163,7 +1164,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             {
                 return; // Ignore Negotiator
             }
-            if (isOneForce && !oneForcePaddle.HasFlag(PaddleSide.OuterLeft)) { return; }
+            if (isOneForce && !(oneForcePaddle.HasFlag(PaddleSide.OuterLeft) || oneForcePaddle.HasFlag(PaddleSide.InnerLeft))) { return; }
 
             var repList = ((RepsLists)e).RepsList;
             var rep = repList?.LastOrDefault();
@@ -1570,6 +1571,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             if (groinBarTrainingContext?.SelectedTrainingProgram?.Exercises?.Any(e => e?.ExerciseProgress?.RepetitionProgresses?.Any(r => r?.RawForceData?.Any() ?? false) ?? false) != true)
             {
                 Log.Warning($"{nameof(DrawTrainingChartsFromModel)} Error: No force trace Data available to draw.");
+                return;
             }
 
             LeftForceValues.Clear();
@@ -1579,8 +1581,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             foreach (var exercise in groinBarTrainingContext.SelectedTrainingProgram.Exercises)
             {
+                if (exercise?.ExerciseProgress?.RepetitionProgresses == null) { continue; }
                 foreach (var rep in exercise.ExerciseProgress.RepetitionProgresses)
                 {
+                    if (rep?.RawForceData == null) { continue; }
                     var data = rep.RawForceData;
                     var leftForceValues = data.Select(fs => fs.InnerLeftForce);
                     var rightForceValues = data.Select(fs => fs.InnerRightForce);
