@@ -326,10 +326,19 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
             if (fileInfo.Extension.Equals(value: ".csv", comparisonType: StringComparison.OrdinalIgnoreCase))
             {
-                return TryParseCsv(
-                    fileName: fileName,
-                    nordBordData: out nordBordData,
-                    groinBarData: out groinBarData);
+                try
+                {
+                    return TryParseCsv(
+                        fileName: fileName,
+                        nordBordData: out nordBordData,
+                        groinBarData: out groinBarData);
+                }
+                catch (Exception ex) when (ex is CsvHelperException || ex is NullReferenceException)
+                {
+                    nordBordData = null;
+                    groinBarData = null;
+                    return result;
+                }
             }
 
             if (fileInfo.Extension.Equals(value: ".json", comparisonType: StringComparison.OrdinalIgnoreCase))
@@ -681,7 +690,9 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 this.TestPosition = this.groinBarData?.TestSummary?.TestPositionId.ToString();
                 this.TestId = this.nordBordData?.TestSummary?.TestId.ToString() ??
                               this.groinBarData?.TestSummary?.TestId.ToString();
-                this.Notes = this.nordBordData?.TestSummary?.Notes ?? this.groinBarData?.TestSummary?.Notes;
+                this.Notes = this.nordBordData?.TestSummary?.Notes ?? this.nordBordData?.ForceTrace?.Notes ??
+                             this.groinBarData?.TestSummary?.Notes ?? this.groinBarData?.ForceTrace?.Notes;
+                this.Frequency = this.nordBordData?.DeviceFrequency ?? this.groinBarData?.DeviceFrequency ?? this.Frequency;
 
                 if (this.dataUploaderService is GroinBarDataUploaderService)
                 {
@@ -797,10 +808,17 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 {
                     data = JsonConvert.DeserializeObject<GroinBarTestData>(value: this.ForceData);
                 }
-                catch (JsonException)
+                catch (Exception ex) when (ex is JsonException || ex is ArgumentException)
                 {
                     this.Status = "Unable to deserialize Force Data from the textbox";
                     
+                    return;
+                }
+
+                if (data?.TestSummary is null || data.ForceTrace is null)
+                {
+                    this.Status = "Force Data in the textbox has no summary or trace data";
+
                     return;
                 }
 
@@ -838,9 +856,16 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 {
                     data = JsonConvert.DeserializeObject<NordBordTestData>(value: this.ForceData);
                 }
-                catch (JsonException)
+                catch (Exception ex) when (ex is JsonException || ex is ArgumentException)
                 {
                     this.Status = "Unable to deserialize Force Data from the textbox";
+
+                    return;
+                }
+
+                if (data?.TestSummary is null || data.ForceTrace is null)
+                {
+                    this.Status = "Force Data in the textbox has no summary or trace data";
 
                     return;
                 }
