@@ -91,7 +91,7 @@ namespace Prirarel.RalriVex.Core.Models
         /// </summary>
         /// <param name="force">The <see cref="Force"/> to clone.</param>
         public Force(Force force)
-            : this(force.newtonValue, force.id, force.isMetric, force.isEnabled, force.date)
+            : this(force.Value, force.id, force.isMetric, force.isEnabled, force.date)
         {
         }
 
@@ -291,7 +291,7 @@ namespace Prirarel.RalriVex.Core.Models
         /// <param name="force1">The left hand side operand to add.</param>
         /// <param name="force2">The right hand side operand to add.</param>
         /// <returns>The sum as a force.</returns>
-        public static Force operator +(Force force1, Force force2) => new Force(force1.Value + force2.Value, null, force1.isMetric, true);
+        public static Force operator +(Force force1, Force force2) => new Force(force1.isMetric ? force1.NewtonValue + force2.NewtonValue : force1.PsiValue + force2.PsiValue, null, force1.isMetric, true);
 
         /// <summary>
         /// The subtract operator.
@@ -299,7 +299,7 @@ namespace Prirarel.RalriVex.Core.Models
         /// <param name="force1">The left hand side operand.</param>
         /// <param name="force2">The right hand side operand.</param>
         /// <returns>The result of the operation as a <see cref="Force"/>.</returns>
-        public static Force operator -(Force force1, Force force2) => new Force(force1.Value - force2.Value, null, force1.isMetric, true);
+        public static Force operator -(Force force1, Force force2) => new Force(force1.isMetric ? force1.NewtonValue - force2.NewtonValue : force1.PsiValue - force2.PsiValue, null, force1.isMetric, true);
 
         /// <summary>
         /// The ToString method.
