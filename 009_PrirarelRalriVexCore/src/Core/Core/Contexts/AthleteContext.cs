@@ -138,7 +138,7 @@ namespace Prirarel.RalriVex.Core.Contexts
             get => SelectedTeam?.UseMetricSystem ?? true;
             set
             {
-                if (value != this.UseMetricSystem)
+                if (SelectedTeam != null && value != this.UseMetricSystem)
                 {
                     SelectedTeam.UseMetricSystem = value;
                     this.UpdateTeam(SelectedTeam);
