@@ -103,7 +103,7 @@ namespace Prirarel.RalriVex.Core.Services
 
         public async Task SetupApiConfigAsync()
         {
-            var loadTask = this.loadConfigTask ?? this.LoadApiConfigAsync();
+            var loadTask = this.loadConfigTask != null && !this.loadConfigTask.IsFaulted ? this.loadConfigTask : this.LoadApiConfigAsync();
             this.loadConfigTask = loadTask;
 
             await loadTask.ConfigureAwait(false);
@@ -124,6 +124,11 @@ namespace Prirarel.RalriVex.Core.Services
             this.AuthorityTokenEndpoint = null;
             this.AuthorityUserInfoEndpoint = null;
             this.loadConfigTask = null;
+            lock (this.locker)
+            {
+                this.config = null;
+                this.regionConfig = null;
+            }
 
             this.SetEnvironment();
             this.SetupApiConfigAsync();
