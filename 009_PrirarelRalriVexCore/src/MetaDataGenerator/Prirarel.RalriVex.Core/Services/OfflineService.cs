@@ -31,6 +31,7 @@ namespace Prirarel.RalriVex.Core.Services
         private readonly IEventAggregator eventAggregator;
         private readonly IStorageService storageService;
 
+        private readonly object uploadListLock = new object();
         private CancellationTokenSource cancellationTokenSource;
         private int taskCount;
         private List<OfflineMetaData> uploadList;
@@ -97,14 +98,17 @@ namespace Prirarel.RalriVex.Core.Services
                 await ReadFromLocal();
             }
 
-            this.UploadList.Add(new OfflineMetaData
-                                    {
-                                        HttpMethod = httpMethod,
-                                        RequestUri = requestUri,
-                                        Content = content
-                                    });
+            lock (this.uploadListLock)
+            {
+                this.UploadList.Add(new OfflineMetaData
+                                        {
+                                            HttpMethod = httpMethod,
+                                            RequestUri = requestUri,
+                                            Content = content
+                                        });
+                WriteToLocal(this.UploadList);
+            }
             RaisePropertyChanged(nameof(this.UploadList));
-            WriteToLocal(this.UploadList);
         }
 
         public void StartUpload()
@@ -184,8 +188,11 @@ namespace Prirarel.RalriVex.Core.Services
 
                                                if (index > 0)
                                                {
-                                                   this.UploadList = this.uploadList.Skip(index).ToList();
-                                                   WriteToLocal(this.UploadList);
+                                                   lock (this.uploadListLock)
+                                                   {
+                                                       this.UploadList = this.uploadList.Skip(index).ToList();
+                                                       WriteToLocal(this.UploadList);
+                                                   }
 
                                                    RefreshAthletes();
                                                }
@@ -194,7 +201,7 @@ namespace Prirarel.RalriVex.Core.Services
                                            {
                                                this.taskCount--;
                                            }
-                                       }, cancelationToken);
+                                       }, CancellationToken.None);
         }
 
         private void AthleteContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
