@@ -64,7 +64,7 @@ namespace Prirarel.RalriVex.Core.Converters
                 return GetDefault(targetType);
             }
 
-            return v.ExtractDouble(true);
+            return ToTargetType(v.ExtractDouble(true), targetType);
         }
 
         /// <summary>
@@ -135,10 +135,24 @@ namespace Prirarel.RalriVex.Core.Converters
             else
             {
                 var r = v.ExtractDouble(true);
-                values[0] = double.IsNaN(r) ? GetDefault(targetType) : r;
+                values[0] = double.IsNaN(r) ? GetDefault(targetType) : ToTargetType(r, targetType);
             }
 
             return values;
+        }
+
+        private static object ToTargetType(double d, Type type)
+        {
+            var t = Nullable.GetUnderlyingType(type) ?? type;
+            if (t == typeof(double))
+            {
+                return d;
+            }
+            if (double.IsNaN(d))
+            {
+                return GetDefault(type);
+            }
+            return System.Convert.ChangeType(d, t, CultureInfo.InvariantCulture);
         }
 
         private static object GetDefault(Type type)
