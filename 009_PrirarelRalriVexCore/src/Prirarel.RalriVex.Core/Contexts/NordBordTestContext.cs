@@ -89,6 +89,11 @@ namespace Prirarel.RalriVex.Core.Contexts
             RepLeftResults.CollectionChanged -= RepLeftResultsCollectionChanged_EventHandler;
             RepRightResults.CollectionChanged -= RepRightResultsCollectionChanged_EventHandler;
 
+            if (eventAggregator == null)
+            {
+                return;
+            }
+
             eventAggregator.GetEvent<BaselineEvent>().Unsubscribe(Baseline_EventHandler);
             eventAggregator.GetEvent<TeamSelectedEvent>().Unsubscribe(TeamSelected_EventHandler);
             eventAggregator.GetEvent<AthleteSelectedEvent>().Unsubscribe(AthleteSelected_EventHandler);
@@ -1061,7 +1066,7 @@ namespace Prirarel.RalriVex.Core.Contexts
                 return;
             }
 
-            if (KneePosition == null)
+            if (kneePosition == null)
             {
                 return;
             }
