@@ -34,7 +34,7 @@ namespace Prirarel.RalriVex.Core.Converters
                 var percentage = Prirarel.RalriVex.Core.Extensions.DoubleExtension.ExtractDouble(values[4], true);
                 if (!Double.IsNaN(percentage) && percentage > 0)
                 {
-                    number = (max - min) * percentage;
+                    number = min + (max - min) * percentage;
                 }
             }
             var ratio = (max <= min) ? 1.0 : (number - min) / (max - min); // 全角度に対する割合
