@@ -15,7 +15,7 @@ namespace Prirarel.RalriVex.Core.Converters
         {
             // convert bool by simply inverting it!!
             if (value is bool || targetType == typeof(bool))
-                return !(bool)value;
+                return !(value is bool bv && bv);
 
             if (value is bool? || targetType == typeof(bool?))
             {
@@ -31,7 +31,7 @@ namespace Prirarel.RalriVex.Core.Converters
 
             if (value is Visibility || targetType == typeof(Visibility))
             {
-                switch ((Visibility)value)
+                switch (value as Visibility? ?? Visibility.Collapsed)
                 {
                     case Visibility.Visible:
                         var param = parameter as string;
@@ -51,7 +51,7 @@ namespace Prirarel.RalriVex.Core.Converters
         {
             // convert bool by simply inverting it!!
             if (value is bool || targetType == typeof(bool))
-                return !(bool)value;
+                return !(value is bool bv && bv);
 
             if (value is bool? || targetType == typeof(bool?))
             {
@@ -67,7 +67,7 @@ namespace Prirarel.RalriVex.Core.Converters
 
             if (value is Visibility || targetType == typeof(Visibility))
             {
-                switch ((Visibility)value)
+                switch (value as Visibility? ?? Visibility.Collapsed)
                 {
                     case Visibility.Visible:
                         var param = parameter as string;
