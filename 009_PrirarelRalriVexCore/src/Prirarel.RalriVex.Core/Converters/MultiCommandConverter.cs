@@ -16,9 +16,9 @@ namespace Prirarel.RalriVex.Core.Converters
         {
             // Multiple COmmandsをひとつにまとめる
             var command = new CompositeCommand();
-            foreach (ICommand c in value)
+            foreach (var v in value)
             {
-                command.RegisterCommand(c);
+                if (v is ICommand c) command.RegisterCommand(c);
             }
             return command;
         }
