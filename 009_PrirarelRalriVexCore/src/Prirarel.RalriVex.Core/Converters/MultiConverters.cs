@@ -33,8 +33,8 @@ namespace Prirarel.RalriVex.Core.Converters
                 var enumerator = enumParamDouble.GetEnumerator();
                 foreach (var converter in this)
                 {
-                    enumerator.MoveNext();
-                    result = converter.Convert(result, targetType, enumerator.Current, culture);
+                    var prm = enumerator.MoveNext() ? (object?)enumerator.Current : null;
+                    result = converter.Convert(result, targetType, prm, culture);
                 }
             }
             else if (parameter is IEnumerable<string> enumParamStr)
