@@ -338,7 +338,7 @@ namespace Prirarel.RalriVex.Core.Extensions
 
             try
             {
-                result = CalculateTimeIntervalRFD(trace, index, numberOfTimeInterval, timespan);
+                result = CalculateTimeIntervalRFD(trace, index, numberOfTimeInterval, frequency);
             }
             catch (DivideByZeroException exp)
             {
