@@ -600,6 +600,7 @@ namespace Prirarel.RalriVex.Core.Models
             this.RaisePropertyChanged(nameof(this.ErrorList));
             this.RaisePropertyChanged(nameof(this.ErrorCount));
             this.RaisePropertyChanged(nameof(this.Error));
+            (this.completeEditingCommand as DelegateCommand<DependencyObject>)?.RaiseCanExecuteChanged();
         }
 
         private void ExerciseProgress_PropertyChanged(object sender, PropertyChangedEventArgs e)
