@@ -276,8 +276,14 @@ namespace Prirarel.RalriVex.Core.Services
             }
             finally
             {
+                var restart = this.cancellationTokenSource?.IsCancellationRequested == true;
                 this.cancellationTokenSource = null;
                 this.isActive = false;
+
+                if (restart)
+                {
+                    this.StartUpload();
+                }
             }
         }
 
