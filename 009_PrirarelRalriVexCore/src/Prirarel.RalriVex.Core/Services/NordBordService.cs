@@ -513,6 +513,7 @@ namespace Prirarel.RalriVex.Core.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "UploadTrainingProgramAsync Error:");
+                return false;
             }
 
             if (items.Any(x => x.Id == trainingProgram.Id))
