@@ -254,6 +254,8 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
+            CleanUpEventHandler();
+            InitializeEventHandler();
             Refresh();
         }
 
