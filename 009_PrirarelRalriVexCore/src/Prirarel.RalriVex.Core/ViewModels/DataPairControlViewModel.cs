@@ -48,6 +48,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
         public virtual void Initialize(IDataPair model)
         {
+            ID?.Dispose(); Left?.Dispose(); Right?.Dispose();
             Model.Value = model;
 
             if (model is not null)
