@@ -53,10 +53,10 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
         ~DataUploaderApiControlViewModel()
         {
-            eventAggregator.GetEvent<NordBordDataUploaderEvent>()
+            eventAggregator?.GetEvent<NordBordDataUploaderEvent>()
                .Unsubscribe(NordBordDataUploaderEventHandler);
 
-            eventAggregator.GetEvent<GroinBarDataUploaderEvent>()
+            eventAggregator?.GetEvent<GroinBarDataUploaderEvent>()
                 .Unsubscribe(GroinBarDataUploaderEventHandler);
 
             nordBordData = null;
