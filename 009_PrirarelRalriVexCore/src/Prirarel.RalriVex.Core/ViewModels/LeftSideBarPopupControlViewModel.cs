@@ -31,8 +31,8 @@ namespace Prirarel.RalriVex.Core.ViewModels
         ~LeftSideBarPopupControlViewModel()
         {
             // UnregisterEvent
-            eventAggregator.GetEvent<ResponseLogEvent>().Unsubscribe(this.ResponseLogEventHandler);
-            eventAggregator.GetEvent<LeftBarPopupEvent>().Unsubscribe(this.LeftBarPopupEventHandler);
+            eventAggregator?.GetEvent<ResponseLogEvent>().Unsubscribe(this.ResponseLogEventHandler);
+            eventAggregator?.GetEvent<LeftBarPopupEvent>().Unsubscribe(this.LeftBarPopupEventHandler);
         }
 
         public PopupViewModel PopupViewModel { get; }
