@@ -53,6 +53,11 @@ namespace Prirarel.RalriVex.Core.ViewModels
             }
 
             // UnregisterEvent
+            if (this.eventAggregator == null)
+            {
+                return;
+            }
+
             eventAggregator.GetEvent<LoginEvent>().Unsubscribe(this.LoginLogoutEventHandler);
             eventAggregator.GetEvent<LoginTokenRefreshEvent>().Unsubscribe(this.LoginLogoutEventHandler);
             eventAggregator.GetEvent<LogoutEvent>().Unsubscribe(this.LoginLogoutEventHandler);
