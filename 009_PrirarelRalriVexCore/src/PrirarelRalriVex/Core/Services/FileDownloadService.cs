@@ -25,7 +25,7 @@ namespace Prirarel.RalriVex.Core.Services
 
             lock (locker)
             {
-                if (items.TryGetValue(destFilePath, out var downloadTask) && downloadTask != null)
+                if (items.TryGetValue(destFilePath, out var downloadTask) && downloadTask != null && !downloadTask.IsFaulted && !downloadTask.IsCanceled)
                     return downloadTask;
 
                 downloadTask = DoDownload(sourceUri, destFilePath);
@@ -42,10 +42,20 @@ namespace Prirarel.RalriVex.Core.Services
             var uri = new Uri(sourceUri);
             var client = new System.Net.Http.HttpClient();
             var response = await client.GetAsync(uri).ConfigureAwait(false);
+            response.EnsureSuccessStatusCode();
 
             using (var fs = new FileStream(destFilePath, FileMode.CreateNew))
             {
-                await response.Content.CopyToAsync(fs).ConfigureAwait(false);
+                try
+                {
+                    await response.Content.CopyToAsync(fs).ConfigureAwait(false);
+                }
+                catch
+                {
+                    fs.Dispose();
+                    File.Delete(destFilePath);
+                    throw;
+                }
             }
         }
     }
