@@ -163,8 +163,10 @@ namespace Prirarel.RalriVex.Core.Contexts
         {
             switch (e.PropertyName)
             {
-                case nameof(IsPersonalBestSelected) when IsPersonalBestSelected: Featured = Max; break;
-                case nameof(IsBaselineSelected) when IsBaselineSelected: Featured = Baseline; break;
+                case nameof(IsPersonalBestSelected) when IsPersonalBestSelected:
+                case nameof(Max) when IsPersonalBestSelected: Featured = Max; break;
+                case nameof(IsBaselineSelected) when IsBaselineSelected:
+                case nameof(Baseline) when IsBaselineSelected: Featured = Baseline; break;
                 case nameof(MovingAverageCount):
                 case nameof(IsMovingAverageSelected):
                     {
