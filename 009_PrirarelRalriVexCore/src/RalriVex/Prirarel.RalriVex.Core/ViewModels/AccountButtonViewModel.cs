@@ -94,6 +94,9 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 athleteContext.PropertyChanged -= AthleteContext_PropertyChanged;
             }
 
+            if (eventAggregator == null)
+                return;
+
             eventAggregator.GetEvent<ConnectivityEvent>().Unsubscribe(ConnectivityEventHandler);
             eventAggregator.GetEvent<LoginEvent>().Unsubscribe(LoginLogoutEventHandler);
             eventAggregator.GetEvent<LoginTokenRefreshEvent>().Unsubscribe(LoginLogoutEventHandler);
