@@ -1126,7 +1126,7 @@ namespace Prirarel.RalriVex.Core.Contexts
                     this.MaxAdduction = new ForceSet(leftForce: testSummary.InnerLeftMaxForce, rightForce: Math.Max(testSummary.InnerRightMaxForce, testSummary.OuterRightMaxForce), date: this.TestDate);
                     this.MaxAbduction = ForceSet.Zero;
 
-                    this.AverageAdduction = new ForceSet(leftForce: testSummary.OuterLeftMaxForce, rightForce: Math.Max(testSummary.InnerRightAvgForce, testSummary.OuterRightMaxForce), date: this.TestDate);
+                    this.AverageAdduction = new ForceSet(leftForce: Math.Max(testSummary.InnerLeftAvgForce, testSummary.OuterLeftAvgForce), rightForce: Math.Max(testSummary.InnerRightAvgForce, testSummary.OuterRightAvgForce), date: this.TestDate);
                     this.AverageAbduction = ForceSet.Zero;
 
                     this.RepLeftAdductionCount = Math.Max(testSummary.InnerLeftRepetitions, testSummary.OuterLeftRepetitions);
