@@ -125,7 +125,7 @@ namespace Prirarel.RalriVex.Core.Services
                     serializer.Serialize(file, this.groinBarTestData);
                 }
             }
-            catch (IOException exception)
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
             {
                 Log.Error(exception, "{ExportAsCsv} Error:", nameof(this.ExportAsCsv));
                 return false;
@@ -221,7 +221,7 @@ namespace Prirarel.RalriVex.Core.Services
                     csvWriter.WriteRecords(this.groinBarTestData.ForceTrace.Forces);
                 }
             }
-            catch (IOException exception)
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
             {
                 Log.Error(exception, "{ExportAsCsv} Error:", nameof(this.ExportAsCsv));
                 return false;
