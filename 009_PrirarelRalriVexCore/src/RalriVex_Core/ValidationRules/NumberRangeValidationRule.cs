@@ -41,7 +41,7 @@ namespace Prirarel.RalriVex.Core.ValidationRules {
 				return GetResultWithFallback(0, "Field is required.");
 			}
 
-			if (!double.TryParse((string)value, out double dr)) {
+			if (!double.TryParse(Convert.ToString(value), out double dr)) {
 				if (value is string strValue) {
 					if (string.IsNullOrEmpty(strValue) || strValue.Equals("auto", StringComparison.OrdinalIgnoreCase) || strValue.Equals("default", StringComparison.OrdinalIgnoreCase)) {
 						return ValidationResult.ValidResult;
