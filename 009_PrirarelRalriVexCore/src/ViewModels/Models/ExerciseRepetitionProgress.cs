@@ -328,13 +328,13 @@ namespace Prirarel.RalriVex.Core.Models
             IEnumerable<RawForceData> forcesInZone)
         {
             int rawRestCount = dataCountToBeConsideredDoneBoth - rawForceData.Count;
-            int newRawCount = forces.Count();
-            if (rawRestCount >= newRawCount)
+            int newRawCount = forces?.Count() ?? 0;
+            if (forces != null && rawRestCount >= newRawCount)
             {
                 UpdateDateTime();
                 this.RawForceData.AddRange(forces);
             }
-            else if (rawRestCount > 0)
+            else if (forces != null && rawRestCount > 0)
             {
                 UpdateDateTime();
                 this.RawForceData.AddRange(forces.Take(rawRestCount));
@@ -354,13 +354,13 @@ namespace Prirarel.RalriVex.Core.Models
             IEnumerable<double> rightForcesInZone)
         {
             int rawRestCount = dataCountToBeConsideredDoneBoth - rawForceData.Count;
-            int newRawCount = forces.Count();
-            if (rawRestCount >= newRawCount)
+            int newRawCount = forces?.Count() ?? 0;
+            if (forces != null && rawRestCount >= newRawCount)
             {
                 UpdateDateTime();
                 this.RawForceData.AddRange(forces);
             }
-            else if (rawRestCount > 0)
+            else if (forces != null && rawRestCount > 0)
             {
                 UpdateDateTime();
                 this.RawForceData.AddRange(forces.Take(rawRestCount));
@@ -391,7 +391,10 @@ namespace Prirarel.RalriVex.Core.Models
                 int newLeftCount = leftForces.Count();
                 if (overRestCount >= newLeftCount)
                 {
-                    WorkForcesLeft.AddRange(leftForces);
+                    lock (lockObjectLeft)
+                    {
+                        WorkForcesLeft.AddRange(leftForces);
+                    }
                     WorkForcesLeftTotal += leftForces.Sum();
                     isProgressed |= true;
                 }
@@ -402,7 +405,10 @@ namespace Prirarel.RalriVex.Core.Models
                 else
                 {
                     var takenLeftForces = leftForces.Take(overRestCount);
-                    WorkForcesLeft.AddRange(takenLeftForces);
+                    lock (lockObjectLeft)
+                    {
+                        WorkForcesLeft.AddRange(takenLeftForces);
+                    }
                     WorkForcesLeftTotal += takenLeftForces.Sum();
                     isProgressed |= true;
                     isLeftReducedNow = true;
@@ -415,7 +421,10 @@ namespace Prirarel.RalriVex.Core.Models
                 if (overRestCount >= newLeftCount)
                 {
                     DataCountLeft += newLeftCount;
-                    WorkForcesInZoneLeft.AddRange(leftForcesInZone);
+                    lock (lockObjectInZoneLeft)
+                    {
+                        WorkForcesInZoneLeft.AddRange(leftForcesInZone);
+                    }
                     WorkForcesInZoneLeftTotal += leftForcesInZone.Sum();
                     isProgressed |= isUpdated;
                 }
@@ -423,7 +432,10 @@ namespace Prirarel.RalriVex.Core.Models
                 {
                     DataCountLeft += overRestCount;
                     var takenLeftForcesInZone = leftForcesInZone.Take(overRestCount);
-                    WorkForcesInZoneLeft.AddRange(takenLeftForcesInZone);
+                    lock (lockObjectInZoneLeft)
+                    {
+                        WorkForcesInZoneLeft.AddRange(takenLeftForcesInZone);
+                    }
                     WorkForcesInZoneLeftTotal += takenLeftForcesInZone.Sum();
                     isProgressed |= isUpdated;
                 }
@@ -434,7 +446,10 @@ namespace Prirarel.RalriVex.Core.Models
                 int newRightCount = rightForces.Count();
                 if (overRestCount >= newRightCount)
                 {
-                    WorkForcesRight.AddRange(rightForces);
+                    lock (lockObjectRight)
+                    {
+                        WorkForcesRight.AddRange(rightForces);
+                    }
                     WorkForcesRightTotal += rightForces.Sum();
                     isProgressed |= isUpdated;
                 }
@@ -445,7 +460,10 @@ namespace Prirarel.RalriVex.Core.Models
                 else
                 {
                     var takenRightForces = rightForces.Take(overRestCount);
-                    WorkForcesRight.AddRange(takenRightForces);
+                    lock (lockObjectRight)
+                    {
+                        WorkForcesRight.AddRange(takenRightForces);
+                    }
                     WorkForcesRightTotal += takenRightForces.Sum();
                     isProgressed |= isUpdated;
                     isRightReducedNow = true;
@@ -458,7 +476,10 @@ namespace Prirarel.RalriVex.Core.Models
                 if (overRestCount >= newRightCount)
                 {
                     DataCountRight += newRightCount;
-                    WorkForcesInZoneRight.AddRange(rightForcesInZone);
+                    lock (lockObjectInZoneRight)
+                    {
+                        WorkForcesInZoneRight.AddRange(rightForcesInZone);
+                    }
                     WorkForcesInZoneRightTotal += rightForcesInZone.Sum();
                     isProgressed |= isUpdated;
                 }
@@ -466,7 +487,10 @@ namespace Prirarel.RalriVex.Core.Models
                 {
                     DataCountRight += overRestCount;
                     var takenRightForcesInZone = rightForcesInZone.Take(overRestCount);
-                    WorkForcesInZoneRight.AddRange(takenRightForcesInZone);
+                    lock (lockObjectInZoneRight)
+                    {
+                        WorkForcesInZoneRight.AddRange(takenRightForcesInZone);
+                    }
                     WorkForcesInZoneRightTotal += takenRightForcesInZone.Sum();
                     isProgressed |= isUpdated;
                 }
