@@ -38,6 +38,7 @@ namespace Prirarel.RalriVex.Core.Services
             if (athlete == null || !teamRegion.IsValid)
             {
                 Serilog.Log.Warning("{AthleteService}.{AddAsync}({athlete}) ({TeamId}): Invalid Parameters", nameof(AthleteService), nameof(AddAsync), athlete, athlete?.TeamId ?? Guid.Empty);
+                return null;
             }
 
             if (!await this.cloudAthleteApiService.AddAthleteAsync(athlete, teamRegion))
