@@ -152,9 +152,12 @@ namespace Prirarel.RalriVex.Core.Models
 
         public static ForceSet operator -(ForceSet forceSet)
         {
-            var dFSet = new ForceSet(forceSet);
-            dFSet.Left = -dFSet.Left;
-            dFSet.Right = -dFSet.Right;
+            var dFSet = new ForceSet(-forceSet.Left, -forceSet.Right,
+                forceSet.ID, forceSet.Date)
+            {
+                IsLeftEnabled = forceSet.IsLeftEnabled,
+                IsRightEnabled = forceSet.IsRightEnabled
+            };
             return dFSet;
         }
 
@@ -335,12 +338,12 @@ namespace Prirarel.RalriVex.Core.Models
                 if (forceSet.IsLeftEnabled | disregardIsEnabled)
                 {
                     leftIsEnableadCount++;
-                    leftForcesSum += forceSet.LeftForce.Value;
+                    leftForcesSum += forceSet.Left;
                 }
                 if (forceSet.IsRightEnabled | disregardIsEnabled)
                 {
                     rightIsEnableadCount++;
-                    rightForcesSum += forceSet.rightForce.Value;
+                    rightForcesSum += forceSet.Right;
                 }
             }
 
