@@ -55,7 +55,8 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels {
             }    
 
             if (!string.IsNullOrEmpty(culture)){
-                SelectedCulture = Cultures.FirstOrDefault(c => c.Name.Equals(culture, StringComparison.OrdinalIgnoreCase));
+                SelectedCulture = Cultures.FirstOrDefault(c => c.Name.Equals(culture, StringComparison.OrdinalIgnoreCase))
+                    ?? Cultures.FirstOrDefault(c => c.Name.ToLower().StartsWith("en"));
             } else {
 				SelectedCulture = Cultures.FirstOrDefault(c => c.Name.ToLower().StartsWith("en"));
             }
