@@ -49,6 +49,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             TestType = groinBarTestContext.ObserveProperty(t => t.FlattenedTestType).ToReadOnlyReactiveProperty();
             IsOneForceTest = TestType.Select(ft => ft.IsOneForce(out oneForcePaddle)).ToReadOnlyReactiveProperty();
             TestType.PropertyChanged += IsOneForceTest_PropertyChanged;
+            IsOneForceTest_PropertyChanged(TestType, null);
 
 
             Notes = groinBarTestContext.ToReactivePropertyAsSynchronized(c => c.Notes);
