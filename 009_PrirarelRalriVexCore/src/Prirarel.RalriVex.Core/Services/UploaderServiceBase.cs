@@ -201,8 +201,10 @@ namespace Prirarel.RalriVex.Core.Services
             }
             finally
             {
+                bool restart;
                 lock (this.activeLocker)
                 {
+                    restart = this.cancellationTokenSource.IsCancellationRequested;
                     this.isActive = false;
                     this.cancellationTokenSource = null;
                 }
@@ -210,6 +212,11 @@ namespace Prirarel.RalriVex.Core.Services
                 if (this.CurrentStatus == UploadStatus.Uploading)
                 {
                     this.CurrentStatus = UploadStatus.None;
+                }
+
+                if (restart)
+                {
+                    this.RestartUploads();
                 }
             }
         }
