@@ -380,6 +380,7 @@ namespace Prirarel.RalriVex.Core.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "UploadTrainingProgramAsync Error:");
+                return result;
             }
 
             items.RemoveAll(x => x.Id == trainingProgram.Id);
