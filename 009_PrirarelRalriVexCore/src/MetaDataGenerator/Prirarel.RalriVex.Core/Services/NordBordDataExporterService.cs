@@ -102,7 +102,7 @@ namespace Prirarel.RalriVex.Core.Services
                     writer.Serialize(sw, nordBordTestData);
                 }
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 Log.Error(e, "{ExportAsCsv} Error:", "ExportAsCsv");
                 return false;
@@ -184,7 +184,7 @@ namespace Prirarel.RalriVex.Core.Services
                     writer.WriteRecords(nordBordTestData.ForceTrace.Forces);
                 }
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 Log.Error(e, "{ExportAsCsv} Error:", "ExportAsCsv");
                 return false;
