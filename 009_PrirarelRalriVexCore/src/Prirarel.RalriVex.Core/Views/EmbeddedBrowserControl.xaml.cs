@@ -12,6 +12,7 @@ namespace Prirarel.RalriVex.Core.Views
         {
             DataContextChanged += EmbeddedBrowserControl_DataContextChanged;
             Unloaded += EmbeddedBrowserControl_Unloaded;
+            Loaded += EmbeddedBrowserControl_Loaded;
             InitializeComponent();
         }
 
@@ -30,6 +31,20 @@ namespace Prirarel.RalriVex.Core.Views
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(EmbeddedBrowserControlViewModel.Uri)) UpdateUri();
+        }
+
+        private void EmbeddedBrowserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            Unloaded -= EmbeddedBrowserControl_Unloaded;
+            Unloaded += EmbeddedBrowserControl_Unloaded;
+            DataContextChanged -= EmbeddedBrowserControl_DataContextChanged;
+            DataContextChanged += EmbeddedBrowserControl_DataContextChanged;
+            if (ViewModel != null)
+            {
+                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+                UpdateUri();
+            }
         }
 
         private void EmbeddedBrowserControl_Unloaded(object sender, RoutedEventArgs e)
