@@ -25,7 +25,7 @@ namespace Prirarel.Nordbord.Core.DTO.V2019Q2
         [JsonIgnore]
         public DateTime TimeStamp
         {
-            get => timeStamp;
+            get => timeStamp.Ticks == Ticks ? timeStamp : new DateTime(Ticks);
             set
             {
                 timeStamp = value;
