@@ -86,5 +86,12 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal(4d, trace.CalculateImpulse(0.6, false, 50));
             Assert.True(double.IsNaN(trace.CalculateImpulse(10, true, 50)));
         }
+
+        [Fact]
+        public void Rate_of_force_development_is_the_force_reached_200_ms_after_the_start_per_second()
+        {
+            var trace = Enumerable.Repeat(0d, 20).Concat(new[] { 100d, 200, 300, 400 }).Concat(Enumerable.Repeat(500d, 30));
+            Assert.Equal(2500d, trace.CalculateRFD(50, 200)); // 500 N in 0.2 s
+        }
     }
 }

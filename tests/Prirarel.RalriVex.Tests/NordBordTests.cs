@@ -94,6 +94,12 @@ namespace Prirarel.RalriVex.Tests
             var context = NordBordContainer().Resolve<NordBordTestContext>();
             await context.InitializeAsync();
             Assert.Equal((200, 190), (context.Frequency, context.RepThreshold));
+
+            container.Resolve<IStorageService>().SetSettings("Culture", "tlh"); // stored, but not one the program offers
+            var cultures = container.Resolve<CulturesControlViewModel>();
+            cultures.InitializeCommand.Execute(null);
+            await TestHost.Until(() => cultures.SelectedCulture != null);
+            Assert.StartsWith("en", cultures.SelectedCulture.Name);
         }
 
         [Fact]
@@ -155,6 +161,7 @@ namespace Prirarel.RalriVex.Tests
             await ChooseNordicTestAndAthleteAsync(container);
 
             history.UseNextTestAsBaseline.Value = true;
+            history.IsBaselineSelected.Value = true; // featured before the baseline is there
             context.RepLeftResults.Add(new Force(310, "1", true));
             context.RepRightResults.Add(new Force(295, "1", true));
             Assert.True(await context.UploadData());
@@ -165,6 +172,7 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal((310, 295), (history.PersonalBestForceSet.Value.Left.Value, history.PersonalBestForceSet.Value.Right.Value));
             var baseline = history.BaselineForceSet.Value;
             Assert.Equal(310, baseline.Left.Value);
+            Assert.Equal(310, container.Resolve<NordBordTestHistoryContext>().Featured.Left);
             baseline.EditLeftCommand.Execute(null);
             baseline.EditableLeft.Value = 250;
             baseline.SetLeftCommand.Execute(null);
@@ -210,6 +218,8 @@ namespace Prirarel.RalriVex.Tests
             await this.SelectDeviceAsync(container);
             var calibration = container.Resolve<Core.ViewModels.CalibrationControlViewModel>();
             calibration.IsNordBord = true; // as the Device settings page sets it
+            calibration.OnNavigatedFrom(null); // the page left and shown again
+            calibration.OnNavigatedTo(null);
 
             calibration.InnerLeftValue = 1.5; // mV/V of the left load cell (channel 0)
             calibration.ShowConfirmationCommand.Execute(new object[] { PaddleSide.InnerLeft, null });
