@@ -81,7 +81,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
                 IsTrainingProgramSelected.PropertyChanged -= ChangeContextAndEqMeter;
             }
 
-            this.eventAggregator.GetEvent<ChartsOverlayIsVisibleEvent>().Unsubscribe(ChartsOverlayIsVisibleEvent_Handler);
+            this.eventAggregator?.GetEvent<ChartsOverlayIsVisibleEvent>().Unsubscribe(ChartsOverlayIsVisibleEvent_Handler);
         }
 
         #endregion

@@ -84,7 +84,7 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             DropAcceptDescription.DragDrop -= DragDrop_EventHandler;
             DropAcceptDescription.DragOver -= DragOver_EventHandler;
 
-            eventAggregator.GetEvent<TrainingProgramSchedulesEvent>().Unsubscribe(TrainingProgramSchedulesEventHandler);
+            eventAggregator?.GetEvent<TrainingProgramSchedulesEvent>().Unsubscribe(TrainingProgramSchedulesEventHandler);
         }
 
         public TrainingProgram TrainingProgram

@@ -229,6 +229,11 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
         ~HistoryControlViewModel()
         {
+            if (UseNextTestAsBaseline == null)
+            {
+                return;
+            }
+
             UseNextTestAsBaseline.PropertyChanged -= UseNextTestAsBaseLineChanged_EventHandler;
             IsPersonalBestSelected.PropertyChanged -= IsSelectionChanged_EventHandler;
             IsBaselineSelected.PropertyChanged -= IsSelectionChanged_EventHandler;

@@ -113,7 +113,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             }
             this.DropAcceptDescription.DragDrop -= this.DragDrop_EventHandler;
             this.DropAcceptDescription.DragOver -= this.DragOver_EventHandler;
-            this.eventAggregator.GetEvent<TrainingProgramSchedulesEvent>()
+            this.eventAggregator?.GetEvent<TrainingProgramSchedulesEvent>()
                 .Unsubscribe(this.TrainingProgramSchedulesEventHandler);
         }
 

@@ -127,7 +127,7 @@ namespace Prirarel.RalriVex.Core.ViewModels
                 SelectedAthlete.PropertyChanged -= SelectedAthleteChanged;
             }
 
-            eventAggregator.GetEvent<AthleteRefreshEvent>().Unsubscribe(HandleAthleteRefreshEvent);
+            eventAggregator?.GetEvent<AthleteRefreshEvent>().Unsubscribe(HandleAthleteRefreshEvent);
 
         }
 

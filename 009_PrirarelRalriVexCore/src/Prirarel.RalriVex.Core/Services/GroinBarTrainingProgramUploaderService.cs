@@ -88,9 +88,9 @@ namespace Prirarel.RalriVex.Core.Services
                 this.athleteContext.PropertyChanged -= this.AthleteContext_PropertyChanged;
             }
 
-            this.eventAggregator.GetEvent<LoginEvent>().Unsubscribe(this.LoginEventHandler);
-            this.eventAggregator.GetEvent<LogoutEvent>().Unsubscribe(this.LogoutEventHandler);
-            this.eventAggregator.GetEvent<ConnectivityEvent>().Unsubscribe(this.ConnectivityEventHandler);
+            this.eventAggregator?.GetEvent<LoginEvent>().Unsubscribe(this.LoginEventHandler);
+            this.eventAggregator?.GetEvent<LogoutEvent>().Unsubscribe(this.LogoutEventHandler);
+            this.eventAggregator?.GetEvent<ConnectivityEvent>().Unsubscribe(this.ConnectivityEventHandler);
         }
 
         #endregion // Constructors

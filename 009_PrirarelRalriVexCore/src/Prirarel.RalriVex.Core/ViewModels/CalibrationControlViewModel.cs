@@ -113,6 +113,11 @@ namespace Prirarel.RalriVex.Core.ViewModels
 
         ~CalibrationControlViewModel()
         {
+            if (deviceService == null)
+            {
+                return;
+            }
+
             deviceService.DeviceSelectionChanged -= DeviceService_DeviceSelectionChanged;
 
             CleanUpEventHandler();

@@ -174,6 +174,11 @@ namespace Prirarel.RalriVex.Core.Contexts
             this.repRightAbductionResults.CollectionChanged -= this.RepRightAbductionResults_CollectionChanged;
 
             this.TestTypes = null;
+            if (this.eventAggregator == null)
+            {
+                return;
+            }
+
             this.eventAggregator.GetEvent<TeamSelectedEvent>().Unsubscribe(this.TeamSelected_EventHandler);
             this.eventAggregator.GetEvent<AthleteSelectedEvent>().Unsubscribe(this.AthleteSelected_EventHandler);
             this.eventAggregator.GetEvent<AthleteTestPositionSelectedEvent>().Unsubscribe(this.AthleteTestPositionSelected_EventHandler);

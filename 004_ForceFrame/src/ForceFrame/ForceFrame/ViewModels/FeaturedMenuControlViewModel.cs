@@ -70,6 +70,11 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
         ~FeaturedMenuControlViewModel()
         {
+            if (this.IsOneForceTest == null)
+            {
+                return;
+            }
+
             this.IsOneForceTest.PropertyChanged -= this.IsOneForceTest_PropertyChanged;
         }
 

@@ -57,7 +57,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
             this.IsRotationPositionVisible.PropertyChanged -= this.IsRotationPositionVisible_PropertyChanged;
             this.IsRotationPositionFullList.PropertyChanged -= this.IsRotationPositionFullList_PropertyChanged;
 
-            this.groinBarTestContext.PropertyChanged -= this.GroinBarTestContext_PropertyChanged;
+            if (this.groinBarTestContext != null)
+            {
+                this.groinBarTestContext.PropertyChanged -= this.GroinBarTestContext_PropertyChanged;
+            }
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)

@@ -174,7 +174,12 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         /// </summary>
         ~TestButtonsControlViewModel()
         {
-            eventAggregator?.GetEvent<TestButtonsCanExecuteChangedEvent>().Unsubscribe(UpdatePreCondition);
+            if (eventAggregator == null)
+            {
+                return;
+            }
+
+            eventAggregator.GetEvent<TestButtonsCanExecuteChangedEvent>().Unsubscribe(UpdatePreCondition);
             eventAggregator.GetEvent<FinishTestEvent>().Unsubscribe(FinishTest);
             eventAggregator.GetEvent<TogglePauseOrStartTestEvent>().Unsubscribe(TogglePauseOrStartTest);
             eventAggregator.GetEvent<TestButtonsPopupEvent>().Unsubscribe(ShowPopup);

@@ -176,7 +176,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 groinBarTrainingContext.PropertyChanged -= GroinBarTrainingContext_PropertyChanged;
             }
 
-            eventAggregator.GetEvent<TestTypeRefreshEvent>().Unsubscribe(TestTypeRefreshEvent_Handler);
+            eventAggregator?.GetEvent<TestTypeRefreshEvent>().Unsubscribe(TestTypeRefreshEvent_Handler);
         }
 
         #endregion

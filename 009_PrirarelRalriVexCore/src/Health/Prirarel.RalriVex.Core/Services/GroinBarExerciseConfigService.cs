@@ -50,9 +50,9 @@ namespace Prirarel.RalriVex.Core.Services
 
         ~GroinBarExerciseConfigService()
         {
-            eventAggregator.GetEvent<RefreshEvent>().Unsubscribe(Refresh_EventHandler);
-            eventAggregator.GetEvent<LogoutEvent>().Unsubscribe(Logout_EventHandler);
-            eventAggregator.GetEvent<TeamSelectedEvent>().Unsubscribe(TeamSelected_EventHandler);
+            eventAggregator?.GetEvent<RefreshEvent>().Unsubscribe(Refresh_EventHandler);
+            eventAggregator?.GetEvent<LogoutEvent>().Unsubscribe(Logout_EventHandler);
+            eventAggregator?.GetEvent<TeamSelectedEvent>().Unsubscribe(TeamSelected_EventHandler);
         }
 
         #endregion

@@ -72,9 +72,9 @@ namespace Prirarel.RalriVex.Core.Services
 
         ~OfflineService()
         {
-            this.eventAggregator.GetEvent<LoginEvent>().Unsubscribe(LoginEventHandler);
-            this.eventAggregator.GetEvent<LogoutEvent>().Unsubscribe(LogoutEventHandler);
-            this.eventAggregator.GetEvent<ConnectivityEvent>().Unsubscribe(ConnectivityEventHandler);
+            this.eventAggregator?.GetEvent<LoginEvent>().Unsubscribe(LoginEventHandler);
+            this.eventAggregator?.GetEvent<LogoutEvent>().Unsubscribe(LogoutEventHandler);
+            this.eventAggregator?.GetEvent<ConnectivityEvent>().Unsubscribe(ConnectivityEventHandler);
         }
 
         public List<OfflineMetaData> UploadList

@@ -540,6 +540,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
 
         ~ChartsControlViewModel()
         {
+            if (eventAggregator == null)
+            {
+                return;
+            }
+
             eventAggregator.GetEvent<TestButtonEvent>().Unsubscribe(TestButtonEvent_Handler);
             ((NordBordTestContext)nordBordTrainingContext).RawForceTraceResults.CollectionChanged -= RawResultsCollectionChanged_Handler;
             Frequency.PropertyChanged -= Frequency_PropertyChanged;

@@ -252,6 +252,11 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
         ~ChartsControlViewModel()
         {
+            if (eventAggregator == null)
+            {
+                return;
+            }
+
             eventAggregator.GetEvent<TestButtonEvent>().Unsubscribe(TestButtonEvent_Handler);
             groinBarTrainingContext.RawResultsForFourInputs.CollectionChanged -= RawResultsCollectionChanged_Handler;
             Frequency.PropertyChanged -= Frequency_PropertyChanged;
