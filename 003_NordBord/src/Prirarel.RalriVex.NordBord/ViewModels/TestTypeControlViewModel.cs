@@ -204,11 +204,11 @@ namespace Prirarel.RalriVex.NordBord.ViewModels
             this.IsLoadingTestTypes.Value = !isRefreshFinished;
             if (isRefreshFinished)
             {
-                var previousSelectedTesTtype = this.SelectedTestType.Value;
+                var previousSelectedTestType = this.SelectedTestType.Value;
                 this.SelectedTestType.Value = null;
-                if (previousSelectedTesTtype != null)
+                if (previousSelectedTestType != null)
                 {
-                    this.SelectedTestType.Value = this.AvailableTestTypes.Value?.FirstOrDefault(t => previousSelectedTesTtype.Id == t.Id);
+                    this.SelectedTestType.Value = this.AvailableTestTypes.Value?.FirstOrDefault(t => previousSelectedTestType.Id == t.Id);
                 }
 
                 this.SearchText.ForceNotify();

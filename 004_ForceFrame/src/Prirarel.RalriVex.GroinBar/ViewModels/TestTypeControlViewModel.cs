@@ -518,14 +518,14 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
 
             if (isRefreshFinished)
             {
-                var previousSelectedTesTtype = SelectedTestType.Value;
+                var previousSelectedTestType = SelectedTestType.Value;
                 SelectedTestType.Value = null;
 
-                if (previousSelectedTesTtype != null)
+                if (previousSelectedTestType != null)
                 {
                     SelectedTestType.Value = AvailableTestTypes.Value?.FirstOrDefault(t =>
-                        previousSelectedTesTtype.Id == t.Id &&
-                        previousSelectedTesTtype.TestPositionId == t.TestPositionId);
+                        previousSelectedTestType.Id == t.Id &&
+                        previousSelectedTestType.TestPositionId == t.TestPositionId);
                 }
 
                 SearchText.ForceNotify();

@@ -327,30 +327,30 @@ namespace Prirarel.RalriVex.Core.Models
                 return default;
             }
 
-            var leftIsEnableadCount = 0;
+            var leftIsEnabledCount = 0;
             var leftForcesSum = 0.0;
 
-            var rightIsEnableadCount = 0;
+            var rightIsEnabledCount = 0;
             var rightForcesSum = 0.0;
 
             foreach (var forceSet in selectedCollection)
             {
                 if (forceSet.IsLeftEnabled | disregardIsEnabled)
                 {
-                    leftIsEnableadCount++;
+                    leftIsEnabledCount++;
                     leftForcesSum += forceSet.Left;
                 }
                 if (forceSet.IsRightEnabled | disregardIsEnabled)
                 {
-                    rightIsEnableadCount++;
+                    rightIsEnabledCount++;
                     rightForcesSum += forceSet.Right;
                 }
             }
 
-            var leftForcesAvg = leftIsEnableadCount <= 0 ? double.NaN :
-                leftForcesSum / leftIsEnableadCount;
-            var rightForcesAvg = rightIsEnableadCount <= 0 ? double.NaN :
-                rightForcesSum / rightIsEnableadCount;
+            var leftForcesAvg = leftIsEnabledCount <= 0 ? double.NaN :
+                leftForcesSum / leftIsEnabledCount;
+            var rightForcesAvg = rightIsEnabledCount <= 0 ? double.NaN :
+                rightForcesSum / rightIsEnabledCount;
 
             return new ForceSet(leftForcesAvg, rightForcesAvg);
         }

@@ -52,11 +52,11 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
                 RaisePropertyChanged(nameof(Left));
                 RaisePropertyChanged(nameof(Right));
 
-                if (model is ForceSet foce)
+                if (model is ForceSet forceSet)
                 {
-                    IsLeftForceEnabled = foce.ToReactivePropertyAsSynchronized(m => m.IsLeftEnabled);
+                    IsLeftForceEnabled = forceSet.ToReactivePropertyAsSynchronized(m => m.IsLeftEnabled);
                     IsLeftForceEnabled.PropertyChanged += this.UpdateMaxAndAverage;
-                    IsRightForceEnabled = foce.ToReactivePropertyAsSynchronized(m => m.IsRightEnabled);
+                    IsRightForceEnabled = forceSet.ToReactivePropertyAsSynchronized(m => m.IsRightEnabled);
                     IsRightForceEnabled.PropertyChanged += this.UpdateMaxAndAverage;
                     RaisePropertyChanged(nameof(IsLeftForceEnabled));
                     RaisePropertyChanged(nameof(IsRightForceEnabled));
