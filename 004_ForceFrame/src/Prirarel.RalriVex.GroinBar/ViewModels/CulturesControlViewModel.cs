@@ -50,8 +50,7 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels {
             string culture = null;
 
             if (this.storageService != null) {
-                var c = await this.storageService.RetrieveSettingAsync("Culture");
-                culture = c;
+                culture = await this.storageService.RetrieveSettingAsync("Culture");
             }    
 
             if (!string.IsNullOrEmpty(culture)){

@@ -26,7 +26,7 @@ namespace Prirarel.RalriVex.Core.Converters
         /// </returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var result = (string)null;
+            string result = null;
 
             if (value != null && value is TimeSpan)
                 result = ((TimeSpan)value).ToString(culture, false, true, true);

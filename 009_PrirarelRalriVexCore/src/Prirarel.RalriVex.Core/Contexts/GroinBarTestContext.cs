@@ -1009,10 +1009,10 @@ namespace Prirarel.RalriVex.Core.Contexts
             var testAvgAdduction = this.AverageAdduction;
             var testAvgAbduction = this.AverageAbduction;
 
-            var innerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
-            var innerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
-            var outerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
-            var outerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? (double)0;
+            var innerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? 0;
+            var innerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.InnerRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? 0;
+            var outerLeftImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterLeftForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? 0;
+            var outerRightImpulse = this.RawResultsForFourInputs?.Select(f => f.OuterRightForce).CalculateImpulse((double)this.ImpulseThresholdFixed, isFixedThreshold: true, frequency: this.Frequency) ?? 0;
 
             var countLeftAdd = this.RepLeftAdductionIsEnabledCount;
             var countRightAdd = this.RepRightAdductionIsEnabledCount;

@@ -24,8 +24,7 @@ namespace Prirarel.RalriVex.Core.Services {
 
             CultureInfo cultureInfo = null;
             if (this.storageService != null) {
-                var tmpCulture = await  this.storageService.RetrieveSettingAsync("Culture");
-                culture = tmpCulture;
+                culture = await  this.storageService.RetrieveSettingAsync("Culture");
                 cultureInfo = CultureResources.SupportedCultures.FirstOrDefault(c => c.Name.Equals(culture, System.StringComparison.OrdinalIgnoreCase));
             }
             if (cultureInfo == null && preferredCulture != null) {
