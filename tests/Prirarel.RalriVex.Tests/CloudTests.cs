@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Prirarel.RalriVex.Tests
 {
-    /// <summary>The cloud jobs through the core's services as the modules register them, against the cloud stand-in.</summary>
+    /// <summary>Sign-in, teams, athletes and uploads through the core's services as the modules register them, against the cloud stand-in.</summary>
     [Collection("BlobCache")]
     public class CloudTests : IAsyncLifetime
     {
