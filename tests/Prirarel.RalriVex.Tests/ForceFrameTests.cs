@@ -6,9 +6,11 @@ using System.Threading.Tasks;
 using Akavache;
 using Akavache.Sqlite3;
 using Microsoft.AspNetCore.Builder;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prirarel.RalriVex.Core.Contexts;
+using Prirarel.RalriVex.Core.Events;
 using Prirarel.RalriVex.Core.Models;
 using Prirarel.RalriVex.Core.Models.Enums;
 using Prirarel.RalriVex.Core.Modules;
@@ -79,6 +81,22 @@ namespace Prirarel.RalriVex.Tests
             Assert.Equal(new[] { 300, 280, 200, 220 }, forces.Select(f => (int)Math.Round(f / 5) * 5));
             Assert.Equal(1.5, ratio.LeftRatio2.Value, 1);
             Assert.Equal(1.27, ratio.RightRatio2.Value, 2);
+
+            // finish events that arrive while the upload is awaited are ignored, however many come
+            var events = container.Resolve<IEventAggregator>();
+            var pressed = new ConcurrentQueue<TestButtonId>();
+            events.GetEvent<TestButtonEvent>().Subscribe(pressed.Enqueue);
+            events.GetEvent<TestButtonsPopupEvent>().Subscribe(popup =>
+            {
+                if (popup.Item1 == TestButtonId.Upload)
+                {
+                    events.GetEvent<FinishTestEvent>().Publish();
+                    events.GetEvent<FinishTestEvent>().Publish();
+                }
+            });
+            buttons.UploadButton.Command.Execute();
+            await TestHost.Until(() => pressed.Contains(TestButtonId.Discard));
+            Assert.DoesNotContain(TestButtonId.Finish, pressed);
         }
 
         [Fact]

@@ -354,9 +354,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         /// </summary>
         private void StartTest()
         {
+            if (count > 0) return;
+
             try
             {
-                if (count > 0) return;
                 count++;
 
                 if (groinBarTrainingContext.IsDataFromApi) groinBarTrainingContext.IsDataFromApi = false;
@@ -401,9 +402,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         /// </summary>
         private void ZeroTest()
         {
+            if (count > 0) return;
+
             try
             {
-                if (count > 0) return;
                 count++;
                 eventAggregator.GetEvent<TestButtonEvent>().Publish(TestButtonId.Zero);
             }
@@ -449,10 +451,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         /// </summary>
         private void FinishTest()
         {
+            if (count > 0) return;
+
             try
             {
-                if (count > 0) return;
-
                 count++;
 
                 if (groinBarTrainingContext.IsDataFromApi) groinBarTrainingContext.IsDataFromApi = false;
@@ -537,10 +539,10 @@ namespace Prirarel.RalriVex.GroinBar.ViewModels
         /// </summary>
         private async void UploadTest()
         {
+            if (count > 0) return;
+
             try
             {
-                if (count > 0) return;
-
                 count++;
 
                 eventAggregator.GetEvent<TestButtonsPopupEvent>().Publish((TestButtonId.Upload, Resources.Uploading, false, null));
