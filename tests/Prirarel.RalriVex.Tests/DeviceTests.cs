@@ -69,6 +69,21 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
+        public async Task Dyno_test_gives_each_side_its_peak_torque()
+        {
+            var repetition = new TaskCompletionSource<RepsLists>();
+            Connect(true).LeftRepetitionChanged += (sender, e) => repetition.TrySetResult((RepsLists)e);
+
+            logger.SetSampleRate("100Hz");
+            logger.StartLogging(0, NordbordTest.ToEnum("Dyno"), TestSelection.Mode.Manual, 100, AttachmentTypeEnum.BarOnly, "USB");
+            var rep = (await repetition.Task.WaitAsync(Timeout)).RepsList.Single();
+            logger.StopLogging("USB");
+
+            // the stand-in ForceFrame pulls 300 N on the left inner channel, 0.2835 m from the knee at distance 0
+            Assert.InRange(rep.Left, 82, 85.1);
+        }
+
+        [Fact]
         public void Packet_with_a_wrong_checksum_is_refused()
         {
             var packet = DevicePacket.CreateCommandPacket(DeviceCommand.AnsSerialNo, 1, 2);

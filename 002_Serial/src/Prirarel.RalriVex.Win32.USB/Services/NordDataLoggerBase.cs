@@ -579,10 +579,10 @@ namespace Prirarel.RalriVex.Win32.USB.Services
                     nordBordData.LeftOuter = hipLInner;
                     nordBordData.RightOuter = hipRInner;
 
-                    if (!hipMode && kneeDistance <= 30)
+                    if ((!hipMode || dynoMode) && kneeDistance <= 30)
                     {
-                        nordBordData.LeftLegTorque = kneeL * ((Convert.ToDouble(kneeDistance) / Convert.ToDouble(100) + 0.315) * 0.9);
-                        nordBordData.RightLegTorque = kneeR * ((Convert.ToDouble(kneeDistance) / Convert.ToDouble(100) + 0.315) * 0.9);
+                        nordBordData.LeftLegTorque = kneeLInner * ((Convert.ToDouble(kneeDistance) / Convert.ToDouble(100) + 0.315) * 0.9);
+                        nordBordData.RightLegTorque = kneeRInner * ((Convert.ToDouble(kneeDistance) / Convert.ToDouble(100) + 0.315) * 0.9);
                     }
 
                     var repInfo = CalculateRepDetection(nordBordData);
