@@ -69,7 +69,7 @@ namespace Prirarel.RalriVex.Tests
         }
 
         [Fact]
-        public async Task Dyno_test_gives_each_side_its_peak_torque()
+        public async Task Dyno_repetition_peak_is_the_torque_of_the_pulling_force()
         {
             var repetition = new TaskCompletionSource<RepsLists>();
             Connect(true).LeftRepetitionChanged += (sender, e) => repetition.TrySetResult((RepsLists)e);
